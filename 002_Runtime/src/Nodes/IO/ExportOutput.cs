@@ -1,0 +1,17 @@
+using System;
+
+using NodeFactory = Worldbuilder.Nodes.NodeFactory;
+using WBType = Worldbuilder.Nodes.WBType;
+using NodeFile = Worldbuilder.Nodes.FileIO.NodeFile;
+using NodeFileEntry = Worldbuilder.Nodes.FileIO.NodeFileEntry;
+
+namespace WorldBuilder.Nodes.IO
+{
+    public class ExportOutput : OutputBase
+    {
+        public ExportOutput(NodeTree nodeTree, Guid ownerGuid, Guid outputGuid, string displayName, NodeFactory.VarType varType, string symbolClass = "connector_symbol_filled_circle")
+            : base(nodeTree, ownerGuid, outputGuid, displayName, varType, symbolClass)
+        {
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using Worldbuilder.Nodes.FileIO;
+using UnityEngine;
+using WorldBuilder.Core.Components;
+using WorldBuilder.AssetManagment;
+
+namespace WorldBuilder.Nodes
+{
+    public class SpawnObjectNode : NodeBase
+    {
+        private static List<NodeFactory.VarType> m_InputTypes = new List<NodeFactory.VarType>()
+        {
+            NodeFactory.VarType.Flow,
+            NodeFactory.VarType.Vector3,
+            NodeFactory.VarType.Vector3,
+            NodeFactory.VarType.GameObject
+        };
+        private static List<NodeFactory.VarType> m_OutputTypes = new List<NodeFactory.VarType>();
+
+        IO.InputBase m_FlowIn;
+        IO.InputBase m_PositionInput;
+        IO.InputBase m_RotationInput;
+        IO.InputBase m_ParentInput;
+
+        List<Asset> m_Assets;
+        string m_AssetGuidString;
+        NodeTree m_NodeTree;
+        public static string NODE_GUID { get => "cb9ea505-beb1-45cb-bd1c-d40a0952898d"; }
+        public static string NODE_CLASS_NAME { get => "Spawn Object"; }
+        public override Guid NodeClassGuid { get { return Guid.Parse(NODE_GUID); } }
+        public override string NodeClassName { get => NODE_CLASS_NAME; }
+        public static bool IsSearchable { get => false; }
+        public static List<NodeFactory.VarType> InputTypes { get => m_InputTypes; }
+        public static List<NodeFactory.VarType> OutputTypes { get => m_OutputTypes; }
+
+        protected override void MakeIO(NodeFileEntry nodeFileEntry)
+        {
+            m_FlowIn = Inputs[0];
+            m_FlowIn.DisplayName = "Spawn";
+            m_FlowIn.RunAction = () => {
+                SpawnObject();
+            };
+
+            m_PositionInput = Inputs[1];
+            m_PositionInput.DisplayName = "position";
+
+            m_RotationInput = Inputs[2];
+            m_RotationInput.DisplayName = "rotation";
+
+            m_ParentInput = Inputs[3];
+            m_ParentInput.DisplayName = "parent";
+
+            Outputs[0].DisplayName = "Run";
+        }
+
+        private void SpawnObject()
+        {
+            if (AssetDatabase.Instance == null)
+            {
+                Debug.LogWarning("AssetDatabase is null. Can't spawn object");
+                return;
+            }                
+
+            var asset = AssetDatabase.Instance.Search(Guid.Parse(m_AssetGuidString));
+            GameObject parentObject = null;
+
+
+            if (m_ParentInput.HasValidConnection())
+            {
+                parentObject = ObjectManager.Instance.GetObjectIdentifierData(m_ParentInput.GetGameObjectId())?.gameObject;
+            }
+            if (m_PositionInput.HasValidConnection())
+            {
+                var position = m_PositionInput.GetVector3();
+            }
+            if (m_RotationInput.HasValidConnection())
+            {
+                var rotation = m_RotationInput.GetVector3();
+            }
+
+            Debug.Log("Spawn Object: " + asset.MetaData.Name + " | Parent: " + (parentObject == null ? "null" : parentObject?.name));
+            Run();
+        }
+    }
+}

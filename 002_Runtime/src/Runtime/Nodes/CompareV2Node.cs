@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Worldbuilder.Nodes;
+using Worldbuilder.Nodes.FileIO;
+using UnityEngine.UIElements;
+
+namespace WorldBuilder.Nodes {
+    /// <summary>
+    ///  Compares two Vector2 as if they are identical
+    /// </summary>
+    public class CompareV2Node : NodeBase, INodeBase {
+
+        static readonly List<NodeFactory.VarType> m_InputTypes = new List<NodeFactory.VarType>() { NodeFactory.VarType.Vector2, NodeFactory.VarType.Vector2 };
+        static readonly List<NodeFactory.VarType> m_OutputTypes = new List<NodeFactory.VarType>() { NodeFactory.VarType.Bool };
+
+        WorldBuilder.Nodes.IO.InputBase m_VectorAInput;
+        WorldBuilder.Nodes.IO.InputBase m_VectorBInput;
+        WorldBuilder.Nodes.IO.BoolOutput m_DistanceOutput;
+
+        public static string NODE_GUID { get => "c7b457f8-822f-49f6-83d5-289c3990bc1b"; }
+        public static string NODE_CLASS_NAME { get => "Compare (x,y) == (x,y)"; }
+
+        public override System.Guid NodeClassGuid => System.Guid.Parse(NODE_GUID);
+        public override string NodeClassName => NODE_CLASS_NAME;
+        public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
+        public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
+
+        public CompareV2Node(NodeTree nodeTree, System.Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes) {
+            
+        }
+
+        public CompareV2Node(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes) {
+
+        }
+
+        protected override void MakeIO(NodeFileEntry nodeFileEntry) {
+            m_VectorAInput = Inputs[0];
+            m_VectorAInput.DisplayName = "a";
+            m_VectorBInput = Inputs[1];
+            m_VectorBInput.DisplayName = "b";
+            m_DistanceOutput = Outputs[0] as IO.BoolOutput;
+            m_DistanceOutput.DisplayName = "result";
+            m_DistanceOutput.SetGetValueFunc(() => Compare());
+        }
+
+        bool Compare() {
+            if (!m_VectorAInput.HasValidConnection() || !m_VectorBInput.HasValidConnection()) {
+                return false;
+            }
+            Vector2 a = m_VectorAInput.GetVector2();
+            Vector2 b = m_VectorBInput.GetVector2();
+            return a == b;
+        }
+    }
+
+}

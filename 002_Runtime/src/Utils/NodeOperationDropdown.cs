@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace WorldBuilder.Nodes.Utils
+{
+    public class NodeOperationDropdown
+    {
+        private string m_Operation;
+
+        private List<string> m_OperationList;
+        public string Operation { get { return m_Operation; } }
+
+        public NodeOperationDropdown(string operationStarValue, string leftValueLabel, string rightValueLabel,
+            List<string> operationList)
+        {
+            m_Operation = operationStarValue;
+            m_OperationList = operationList;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace WorldBuilder.UI
+{
+
+    public enum HelpButtonStyles
+    {
+        Default,
+        Flow,
+        Subpage,
+        Window = 4
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace WorldBuilder.UI
+{
+
+    public interface ISubMenu
+    {
+        event Action<IUIMenuPage> OnMenuBuild;
+    }
+}

@@ -1,0 +1,8 @@
+namespace WorldBuilder.UI
+{
+
+    public interface IUIMultiSelection
+    {
+        bool IsSelectedByIndex(int index);
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine.UIElements;
+
+namespace WorldBuilder.UI
+{
+
+    public interface IUISignalConnector
+    {
+
+        VisualElement Root { get; }
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace WorldBuilder.UI
+{
+    public enum SelectionIconSize
+    {
+        Standard,
+        Large
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using WorldBuilder.Core.Processes;
+using Daltavio.Processes;
+using UnityEngine;
+
+namespace WorldBuilder.AssetManagment.Processes
+{
+    public abstract class AssetImportProcess : Daltavio.Processes.Process
+    {
+        protected string m_FilePath = "";
+        protected string m_OutputPath = "";
+        protected byte[] m_File = null;
+        private bool m_IsCLConversionRunning = false;
+
+        protected bool IsCLConversionRunning()
+        {
+            return m_IsCLConversionRunning;
+        }
+        public AssetImportProcess(string filePath, string outputPath) : base()
+        {
+            m_FilePath = filePath;
+            m_OutputPath = outputPath;
+        }
+
+        protected bool TryLoadFile()
+        {
+            if (!File.Exists(m_FilePath))
+            {
+                return false;
+            }
+
+            try
+            {
+                m_File = File.ReadAllBytes(m_FilePath);
+            }
+            catch (Exception e)
+            {
+                UnityEngine.Debug.LogException(e);
+                return false;
+            }
+
+            return true;
+        }
+
+        protected void RunCLConversion(string appPath, string args)
+        {
+			try
+			{
+				if (!Directory.Exists(m_OutputPath))
+				{
+					Directory.CreateDirectory(m_OutputPath);
+				}
+
+				var startInfo = new ProcessStartInfo(appPath, args);
+				startInfo.UseShellExecute = false;
+				startInfo.RedirectStandardOutput = true;
+				startInfo.RedirectStandardError = true;
+				startInfo.CreateNoWindow = true;
+				startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+
+				var convertionProcess = new System.Diagnostics.Process();
+				convertionProcess.StartInfo = startInfo;
+                convertionProcess.EnableRaisingEvents = true;
+
+                var directory = Path.GetDirectoryName(appPath);
+                var outputFilePath = Path.Combine(directory, "process_output.txt");
+                convertionProcess.Exited += (obj, event_args) =>
+                {
+                    var output = convertionProcess.StandardOutput.ReadToEnd();
+                    File.WriteAllText(outputFilePath, output);
+                    File.AppendAllText(outputFilePath, convertionProcess.StandardError.ReadToEnd());
+                    UnityEngine.Debug.Log(output);
+                    m_IsCLConversionRunning = false;
+                };
+
+                m_IsCLConversionRunning = true;
+				convertionProcess.Start();
+			}
+			catch (Exception e)
+			{
+				UnityEngine.Debug.LogError("An error occurred while converting file: " + e.Message + "\nPath: " + m_FilePath);
+			}
+		}
+
+		protected string GetApplicationPath()
+		{
+			return Application.dataPath + "/../";
+		}
+    }
+}

@@ -1,0 +1,10 @@
+namespace WorldBuilder.Core
+{
+    public interface ILocation
+    {
+        string Name { get; }
+        string ProjectPath { get; }
+        string LocationPath { get; }
+        string LogicPath { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace WorldBuilder.Core
+{
+    public interface IMouseHandler
+    {
+        bool IsInLocationViewWorkSpace { get; }
+        bool IsInLocationView { get; }
+    }
+}

@@ -1,0 +1,4 @@
+public interface IProjectTemplateProvider
+{
+    WorldBuilder.Core.Processes.GetProjectTemplatePathProcess CreateGetProjectTemplatePathProcess();
+}

@@ -1,0 +1,7 @@
+namespace WorldBuilder.Plugins
+{
+    public interface ILocalization
+    {
+        string LocalizationFolderName { get; }
+    }
+}

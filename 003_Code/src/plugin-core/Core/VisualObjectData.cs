@@ -1,0 +1,25 @@
+using Newtonsoft.Json;
+using System;
+using UnityEngine;
+using WorldBuilder.AssetManagment;
+using WorldBuilder.Core.Storage;
+using WorldBuilder.Plugins;
+
+namespace WorldBuilder.Core.Components
+{
+    [Serializable]
+    public enum VisualObjectTypes
+    {
+        Solid,
+        SolidAndTeleport,
+        Ghost,
+        Grabbable
+    }
+    [Serializable]
+    public enum ScreenDataTypes
+    {
+        Solid,
+        SolidAndTeleport,
+        Grabbable
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace WorldBuilder.Parameter
+{
+    public interface IParameter<T>
+    {
+        event Action<T> OnValueChanged;
+    }
+}

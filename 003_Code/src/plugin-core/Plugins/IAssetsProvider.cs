@@ -1,0 +1,9 @@
+using WorldBuilder.AssetManagment;
+
+namespace WorldBuilder.Plugins
+{
+    public interface IAssetsProvider
+    {
+        void Refresh();
+    }
+}

@@ -1,0 +1,7 @@
+namespace WorldBuilder.Plugins.UI
+{
+    public interface IMenu
+    {
+        void Rebuild(string openItem = "");
+    }
+}
