@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Daltavio.Processes;
-using WorldBuilder.NetworkManagment;
 using WorldBuilder.Plugins;
-using WorldBuilder.Shared;
 
 namespace WorldBuilder.AssetManagment
 {

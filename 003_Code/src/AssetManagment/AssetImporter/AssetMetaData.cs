@@ -6,6 +6,7 @@ namespace WorldBuilder.AssetManagment
     public enum AssetTypeSettings : byte
     {
         Nothing = 0,                        // Won't be use for the slot system but is there to serialize and show content
+        None = Nothing,
 
         NoSlot = 1,                         // Can't be placed but might be Applied
         FixedSlot = 2,                      // Can be placed and applied
@@ -15,11 +16,14 @@ namespace WorldBuilder.AssetManagment
         Appliable = 16,                     // Can be Applied as material or feature
 
         AppliableViaSpecialFeature = 32,    // Can be Applied via special Features like clone or copy or paste
+        Globals = 64,                       // Belongs to the location as a whole (skybox, scripts, avatar)
+        Hidden = 128,                       // Not shown among the placeable assets
     }
 
     public enum AssetTypes : byte
     {
         Undefined = 0,                              // Not defined yet
+        Invalid = Undefined,
         Empty = 1,                                  // Empty
         Light = 2,
         TextObject = 3,
@@ -31,6 +35,8 @@ namespace WorldBuilder.AssetManagment
         Model3d = 10,                               // PlacableSingleAssetSlot, 
         Avatar = 11,                                // PlacableSingleAssetSlot, 
         Prototype = 12,                             // PlacableSingleAssetSlot, 
+        ReflectionProbe = 13,
+        Granular = 14,
         Image = 50,                                 // PlacableSingleAssetSlot, 
         Text = 51,                                  // CanOpenHoloDocument, DataAsset
         Audio = 52,                                 // Audio, DataAsset

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using WorldBuilder.Utilities;
 using WorldBuilder.AssetManagment;
 using WorldBuilder.Plugins.Serialization;
 

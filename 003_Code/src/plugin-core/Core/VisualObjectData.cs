@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using UnityEngine;
 using WorldBuilder.AssetManagment;
-using WorldBuilder.Core.Storage;
 using WorldBuilder.Plugins;
 
 namespace WorldBuilder.Core.Components

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UIElements;
 
-using WorldBuilder.Projects;
 
 namespace WorldBuilder.UI
 {

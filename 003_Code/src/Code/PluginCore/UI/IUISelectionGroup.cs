@@ -4,12 +4,12 @@ namespace WorldBuilder.UI
     public interface IUISelectionGroup
     {
 
-        IUISelectionEntry SelectedEntry { get; }
+        global::IUISelectionEntry SelectedEntry { get; }
         bool IsSelectionRequired { get; }
 
-        void AddEntry(IUISelectionEntry entry);
-        void RemoveEntry(IUISelectionEntry entry);
-        void Select(IUISelectionEntry entry);
+        void AddEntry(global::IUISelectionEntry entry);
+        void RemoveEntry(global::IUISelectionEntry entry);
+        void Select(global::IUISelectionEntry entry);
 
     }
 }

@@ -7,7 +7,7 @@ using WorldBuilder.UI;
 
 namespace WorldBuilder.AssetManagment
 {
-    public abstract class AssetImporterPluginBase : PluginBase, IAssetImporter
+    public abstract class AssetImporterPluginBase : PluginBase, Plugins.IAssetImporter
     {
         protected abstract string ImporterName { get; }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Daltavio.Processes;
 using UnityEngine;
-using WorldBuilder.NetworkManagment;
 using WorldBuilder.Plugins;
 
 namespace WorldBuilder.AssetManagment

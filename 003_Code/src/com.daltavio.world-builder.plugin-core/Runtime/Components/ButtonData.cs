@@ -43,7 +43,8 @@ namespace WorldBuilder.Core.Components
 			Normal,
 			Pushed,
 			Clicked,
-			Deactivated
+			Deactivated,
+			Toggled = Clicked
 		}
 
 		[JsonProperty("IsActive")]

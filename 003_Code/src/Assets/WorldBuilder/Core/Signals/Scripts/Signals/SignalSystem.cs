@@ -38,7 +38,7 @@ namespace WorldBuilder.Signals
             
         }
 
-        public SignalConnector(SignalTypes incomingTypes, SignalTypes outgoingTypes)
+        public SignalConnector(SignalTypes incomingTypes, SignalTypes outgoingTypes = SignalTypes.Unknown)
         {
             m_AllowedIncomingTypes = incomingTypes;
             m_AllowedOutgoingTypes = outgoingTypes;

@@ -1,0 +1,17 @@
+namespace WorldBuilder.UI
+{
+    public interface IUITagSection
+    {
+    }
+
+    public interface IUITag
+    {
+    }
+}
+
+namespace Worldbuilder.UI
+{
+    public interface IUITableDragAndDropManipulator
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace WorldBuilder.Core.Components
+{
+	public class SnapFieldData : TriggerZoneData
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace WorldBuilder.Licensing
+{
+    public interface ILicenseManager
+    {
+    }
+}
