@@ -363,7 +363,7 @@ namespace WorldBuilder.Nodes
 
             if (flow.InputReference != NodeTree.INVALID_GUID)
             {
-                return NodeTree.Inputs[flow.InputReference];
+                return NodeTree.FindInput(flow.InputReference);
             }
             return null;
         }
@@ -375,7 +375,7 @@ namespace WorldBuilder.Nodes
                 return;
             }
 
-            InputBase nextInput = NodeTree.Inputs[flowOutput.InputReference];
+            InputBase nextInput = NodeTree.FindInput(flowOutput.InputReference);
             if (nextInput != null)
             {
                 nextInput.ExcuteRunAction();

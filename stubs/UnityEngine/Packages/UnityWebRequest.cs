@@ -311,18 +311,13 @@ namespace UnityEngine.Networking
                 }
             }
             isDone = true;
-            m_Operation?.StandInFinish();
+            m_Operation?.Complete();
         }
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
         public UnityWebRequest webRequest { get; internal set; }
-
-        internal void StandInFinish()
-        {
-            // TODO: mark done through Core's AsyncOperation
-        }
     }
 
     public class CertificateHandler : IDisposable
@@ -582,7 +577,7 @@ namespace UnityEngine
 
             int bytesPerSample = bits / 8;
             bool supported = (format == 1 && bytesPerSample >= 1 && bytesPerSample <= 4) || (format == 3 && bits == 32);
-            if (dataOffset < 0 || channels <= 0 || frequency <= 0 || !supported)
+            if (dataOffset < 0 || channels <= 0 || frequency <= 0 || !supported || dataLength < bytesPerSample * channels)
             {
                 error = "Unsupported or invalid WAV data";
                 return null;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using NodeFactory = Worldbuilder.Nodes.NodeFactory;
+using NodeFactory = WorldBuilder.Nodes.NodeFactory;
 using UnityEngine.UIElements;
 
 namespace WorldBuilder.Nodes.IO

@@ -1,6 +1,6 @@
 using System;
 
-using NodeFactory = Worldbuilder.Nodes.NodeFactory;
+using NodeFactory = WorldBuilder.Nodes.NodeFactory;
 
 using UnityEngine.UIElements;
 using UnityEngine;

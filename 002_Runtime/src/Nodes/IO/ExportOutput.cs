@@ -1,7 +1,7 @@
 using System;
 
-using NodeFactory = Worldbuilder.Nodes.NodeFactory;
-using WBType = Worldbuilder.Nodes.WBType;
+using NodeFactory = WorldBuilder.Nodes.NodeFactory;
+using WBType = WorldBuilder.Nodes.NodeFactory.VarType;
 using NodeFile = Worldbuilder.Nodes.FileIO.NodeFile;
 using NodeFileEntry = Worldbuilder.Nodes.FileIO.NodeFileEntry;
 

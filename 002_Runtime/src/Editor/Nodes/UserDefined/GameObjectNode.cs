@@ -2,11 +2,8 @@ using Newtonsoft.Json;
 using System;
 using UnityEngine;
 using Worldbuilder.Nodes.FileIO;
-using WorldBuilder.Behaviours;
 using WorldBuilder.Core;
-using WorldBuilder.Core.Behaviours;
 using WorldBuilder.Core.Components;
-using WorldBuilder.Expressions;
 using WorldBuilder.Nodes.IO;
 
 namespace WorldBuilder.Nodes
@@ -53,6 +50,7 @@ namespace WorldBuilder.Nodes
             VariableMode = nodeFileEntry.VarMode;
             Title = nodeFileEntry.Title;
 
+            if (IsSetter) // a getter node is saved without inputs
             MakeInputs(nodeFileEntry.Identity,
                 nodeFileEntry.Inputs[0].Identity, nodeFileEntry.Inputs[0].ConnectionGuid,
                 nodeFileEntry.Inputs[1].Identity, nodeFileEntry.Inputs[1].ConnectionGuid,

@@ -2,11 +2,8 @@ using Newtonsoft.Json;
 using System;
 using UnityEngine;
 using Worldbuilder.Nodes.FileIO;
-using WorldBuilder.Behaviours;
 using WorldBuilder.Core;
-using WorldBuilder.Core.Behaviours;
 using WorldBuilder.Core.Components;
-using WorldBuilder.Expressions;
 using WorldBuilder.Nodes.IO;
 using WorldBuilder.Signals;
 

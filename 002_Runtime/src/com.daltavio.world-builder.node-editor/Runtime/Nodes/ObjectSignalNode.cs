@@ -1,7 +1,6 @@
 using System;
 using WorldBuilder.Nodes;
 using WorldBuilder.Nodes.IO;
-using WorldBuilder.Modules;
 using WorldBuilder.Signals;
 using WorldBuilder.Core.Components;
 using Worldbuilder.Nodes.FileIO;

@@ -58,7 +58,7 @@ namespace WorldBuilder.Nodes
 
         private void ShowPopup()
         {
-            NodeTree.ReferenceProvider.HopperReference.ShowInfoPopup(m_TitleInput.GetString(), m_MessageInput.GetString(),
+            NodeTree.ReferenceProvider.HopperReference.ShowErrorPopup(m_TitleInput.GetString(), m_MessageInput.GetString(),
                 ("Ok", () => { OnClickOK(); }));
         }
 

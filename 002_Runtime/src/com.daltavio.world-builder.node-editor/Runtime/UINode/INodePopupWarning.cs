@@ -62,7 +62,7 @@ namespace WorldBuilder.Nodes
 
         private void ShowPopup()
         {
-            NodeTree.ReferenceProvider.HopperReference.ShowInfoPopup(m_TitleInput.GetString(), m_MessageInput.GetString(),
+            NodeTree.ReferenceProvider.HopperReference.ShowWarningPopup(m_TitleInput.GetString(), m_MessageInput.GetString(),
                 ("Ok", () => { OnClickOK(); }), ("Cancel", () => { OnClickCancel(); }));
         }
 

@@ -51,7 +51,7 @@ namespace WorldBuilder.Nodes.IO
             m_DisplayName = displayName;
 
            
-            if (nodeTree != null && varType == NodeFactory.VarType.Execution)
+            if (nodeTree != null && varType == NodeFactory.VarType.Flow)
             {
                 var node = nodeTree.FindNode(ownerGuid);
                 if (node != null)
@@ -375,7 +375,7 @@ namespace WorldBuilder.Nodes.IO
 
             }
 
-			if (Type == NodeFactory.VarType.Execution)
+			if (Type == NodeFactory.VarType.Flow)
 			{
 				var oldInputRef = output.InputReference;
 				var oldOutputRef = this.OutputReference;
@@ -388,6 +388,7 @@ namespace WorldBuilder.Nodes.IO
 					Debug.LogWarning("looping flow is invalid!");
 					output.InputReference = oldInputRef;
 					this.OutputReference = oldOutputRef;
+					return false;
 				}
 			}
 			else

@@ -5,7 +5,6 @@ using WorldBuilder.Nodes.IO;
 using Worldbuilder.Nodes.FileIO;
 using WorldBuilder.Core.Components;
 using UnityEngine;
-using Processes;
 
 namespace WorldBuilder.Nodes
 {

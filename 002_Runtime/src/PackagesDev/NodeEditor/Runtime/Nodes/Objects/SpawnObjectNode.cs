@@ -16,7 +16,10 @@ namespace WorldBuilder.Nodes
             NodeFactory.VarType.Vector3,
             NodeFactory.VarType.GameObject
         };
-        private static List<NodeFactory.VarType> m_OutputTypes = new List<NodeFactory.VarType>();
+        private static List<NodeFactory.VarType> m_OutputTypes = new List<NodeFactory.VarType>()
+        {
+            NodeFactory.VarType.Flow
+        };
 
         IO.InputBase m_FlowIn;
         IO.InputBase m_PositionInput;
@@ -33,6 +36,16 @@ namespace WorldBuilder.Nodes
         public static bool IsSearchable { get => false; }
         public static List<NodeFactory.VarType> InputTypes { get => m_InputTypes; }
         public static List<NodeFactory.VarType> OutputTypes { get => m_OutputTypes; }
+
+        public SpawnObjectNode(NodeTree nodeTree, System.Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes, VarMode.notAVariable)
+        {
+            m_AssetGuidString = Guid.Empty.ToString();
+        }
+
+        public SpawnObjectNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes, VarMode.notAVariable)
+        {
+            m_AssetGuidString = nodeFile.StringList[nodeFileEntry.ExtraDataStringId];
+        }
 
         protected override void MakeIO(NodeFileEntry nodeFileEntry)
         {

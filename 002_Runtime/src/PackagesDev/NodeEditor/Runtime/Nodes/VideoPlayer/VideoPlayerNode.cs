@@ -127,7 +127,7 @@ namespace WorldBuilder.Nodes
                 return;
             }
 
-            if (videoScreenData.VideoScreenType == VideoScreenData.VideoScreenTypes.VideoClip)
+            if (videoScreenData.VideoScreenType == VideoScreenData.VideoScreenTypes.Asset)
             {
                 if (!Guid.TryParse(m_VideoSourceData.AssetGuidString, out Guid clipGuid))
                 {
@@ -135,7 +135,7 @@ namespace WorldBuilder.Nodes
                 }
                 videoScreenData.SetAsset(clipGuid);
             }
-            else if (videoScreenData.VideoScreenType == VideoScreenData.VideoScreenTypes.URLVideo)
+            else if (videoScreenData.VideoScreenType == VideoScreenData.VideoScreenTypes.Url)
             {
                 videoScreenData.ChangeVideoUrl(m_VideoSourceData.VideoUrl);
             }

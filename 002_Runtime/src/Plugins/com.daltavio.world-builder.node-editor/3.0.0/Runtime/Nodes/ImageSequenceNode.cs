@@ -162,7 +162,7 @@ public class ImageSequenceNode : NodeBase
 
     private void PreviousImage()
     {
-        GetImageCollectionScreenData()?.NextImage();
+        GetImageCollectionScreenData()?.PreviousImage();
     }
 
     private bool IsPlaying()

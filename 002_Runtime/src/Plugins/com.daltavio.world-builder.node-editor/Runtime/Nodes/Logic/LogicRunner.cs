@@ -142,7 +142,7 @@ namespace WorldBuilder.Nodes {
 
                 if ( source is null || target is null ) {
                     Debug.LogWarning("patch failed");
-                    return;
+                    continue;
                 }
 
                 source.OutputReference = target.OutputGuid;
@@ -155,7 +155,7 @@ namespace WorldBuilder.Nodes {
 
                 if ( target is null || source is null ) {
                     Debug.LogWarning("patch failed");
-                    return;
+                    continue;
                 }
 
                 target.OutputReference = source.OutputGuid;

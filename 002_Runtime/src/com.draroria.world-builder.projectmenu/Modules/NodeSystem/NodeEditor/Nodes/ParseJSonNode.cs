@@ -2,7 +2,7 @@ using System;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Newtonsoft.Json;
-using NodeFactory;
+using static WorldBuilder.Nodes.NodeFactory;
 using Worldbuilder.Nodes.FileIO;
 using WorldBuilder.Nodes.IO;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Newtonsoft.Json;
-using NodeFactory;
+using static WorldBuilder.Nodes.NodeFactory;
 using Worldbuilder.Nodes.FileIO;
 using WorldBuilder.Nodes.IO;
 
@@ -58,7 +58,7 @@ namespace WorldBuilder.Nodes
                 () =>
                 {
                     return m_Result;
-                }, m_Editable: false, "Decimal Number");
+                }, canEdit: false, "Decimal Number");
             output2.InputReference = timeTotalConnectionId;
             output2.DisplayName = "total Seconds";
             Outputs.Add(output2);

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NodeFactory;
+using static WorldBuilder.Nodes.NodeFactory;
 using Worldbuilder.Nodes.FileIO;
 using Daltavio.Processes;
 using Worldbuilder.Nodes;
@@ -73,6 +73,24 @@ namespace WorldBuilder.Nodes
                 Guid.NewGuid(), NodeTree.INVALID_GUID);
         }
 
+        public WebRequestNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity)
+        {
+            m_Result = "";
+            m_Params = nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID
+                ? Newtonsoft.Json.JsonConvert.DeserializeObject<WebRequestNode.Params>(nodeFile.StringList[nodeFileEntry.ExtraDataStringId])
+                : new WebRequestNode.Params() { MessageType = "POST", Url = "http://mydomain/myendpoint" };
+
+            MakeIO(nodeFileEntry.Identity,
+                nodeFileEntry.Inputs[0].Identity, nodeFileEntry.Inputs[0].ConnectionGuid,
+                nodeFileEntry.Inputs[1].Identity, nodeFileEntry.Inputs[1].ConnectionGuid,
+                nodeFileEntry.Inputs[2].Identity, nodeFileEntry.Inputs[2].ConnectionGuid,
+                nodeFileEntry.Outputs[0].Identity, nodeFileEntry.Outputs[0].ConnectionGuid,
+                nodeFileEntry.Outputs[1].Identity, nodeFileEntry.Outputs[1].ConnectionGuid,
+                nodeFileEntry.Outputs[2].Identity, nodeFileEntry.Outputs[2].ConnectionGuid,
+                nodeFileEntry.Outputs[3].Identity, nodeFileEntry.Outputs[3].ConnectionGuid);
+            GroupGuid = nodeFileEntry.GroupGuid;
+        }
+
         private void MakeIO(Guid nodeInstanceGuid,
             Guid flowInputId, Guid flowInputRef,
             Guid headerInputId, Guid headerInputRef,
@@ -118,7 +136,7 @@ namespace WorldBuilder.Nodes
             m_ResultOut = new IO.StringOutput(
               NodeTree, nodeInstanceGuid, resultOutputId,
               GetValue,
-              m_Editable: false,
+              canEditValue: false,
               "Text");
             m_ResultOut.InputReference = resultOutputRef;
             m_ResultOut.DisplayName = "Value";

@@ -77,13 +77,13 @@ namespace WorldBuilder.Nodes
             bool res = m_BoolInput.GetBool();
             if (res && m_IfTrueOutput.InputReference != NodeTree.INVALID_GUID)
             {
-                InputBase next = NodeTree.Inputs[m_IfTrueOutput.InputReference];
+                InputBase next = NodeTree.FindInput(m_IfTrueOutput.InputReference);
                 if (next != null)
                     next.RunAction.Invoke();
             }
             else if (!res && m_IfFalseOutput.InputReference != NodeTree.INVALID_GUID)
             {
-                InputBase next = NodeTree.Inputs[m_IfFalseOutput.InputReference];
+                InputBase next = NodeTree.FindInput(m_IfFalseOutput.InputReference);
                 if (next != null)
                     next.RunAction.Invoke();
             }

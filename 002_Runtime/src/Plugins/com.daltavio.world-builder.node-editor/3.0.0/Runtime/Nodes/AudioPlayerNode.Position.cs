@@ -1,0 +1,8 @@
+public partial class AudioPlayerNode
+{
+    private void SetPosition()
+    {
+        GetAudioData()?.ChangeTime(m_PositionFloatIn.GetFloat());
+        Run();
+    }
+}
