@@ -34,6 +34,8 @@ namespace WorldBuilder.Tests
             var classGuid = Guid.Parse((string)typeof(T).GetProperty("NODE_GUID").GetValue(null));
             var node = Tree.NodeFactory.CreateSignalNode(Tree, signalId, classGuid);
             Tree.CompileIO();
+            if (node != null)
+                m_ExtraData[node.NodeInstanceGuid] = signalId.ToString(); // signal nodes load their signal id from the extra data
             return node;
         }
 

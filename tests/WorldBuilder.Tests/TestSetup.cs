@@ -16,6 +16,8 @@ namespace WorldBuilder.Tests
         protected EngineTest()
         {
             FrameLoop.Reset();
+            WorldBuilder.Core.Components.DataComponentBase.SetLoadShallowAssets(false);
+            WorldBuilder.Core.Components.DataComponentBase.SetShallowAssets(null);
             m_TempFolder = Path.Combine(Path.GetTempPath(), "WorldBuilderTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(m_TempFolder);
         }

@@ -97,6 +97,7 @@ namespace WorldBuilder.Nodes
             Outputs[0].DisplayName = "Run";
             m_IsPlayingOutput = Outputs[1] as IO.BoolOutput;
             m_IsPlayingOutput.DisplayName = "Is Playing";
+            m_IsPlayingOutput.SetGetValueFunc(IsPlaying);
         }
 
         bool IsPlaying()

@@ -168,7 +168,8 @@ public partial class AudioPlayerNode : NodeBase
             return;
         }
 
-        audioData.SetAsset(Guid.Parse(m_AssetGuidString));
+        if (Guid.Parse(m_AssetGuidString) != Guid.Empty) // without an asset of its own the node plays the object's clip
+            audioData.SetAsset(Guid.Parse(m_AssetGuidString));
         audioData.Play();
         Run();
     }

@@ -145,7 +145,8 @@ public class ImageSequenceNode : NodeBase
             return;
         }
 
-        screenData.SetAsset(Guid.Parse(m_AssetGuidString));
+        if (Guid.Parse(m_AssetGuidString) != Guid.Empty) // without an asset of its own the node plays the object's images
+            screenData.SetAsset(Guid.Parse(m_AssetGuidString));
         screenData.SetAutoPlay(true);
         Run();
     }
