@@ -85,6 +85,9 @@ namespace Scripts.Processes
 
             Object.FindAnyObjectByType<StartPointComponent>()?.SetStartPoint(locationData.StartPointData);
 
+            if (m_UseShallowAssets && m_LoadAssetArchiveProcess.LoadedAssets.TryGetValue(locationData.AmbientAudioData.AssetGuidString, out var ambientAudio))
+                Object.FindAnyObjectByType<AmbientAudioComponent>()?.ApplyLocationAmbientAudioData(locationData.AmbientAudioData, ambientAudio.Object as AudioClip);
+
             if (m_UseShallowAssets)
             {
                 foreach (ExportEntity gameObjectData in results)

@@ -26,7 +26,7 @@ namespace Scripts.Serialization
         [SerializeField] GameObject m_HopperReferenceGO;
 
         private IHopperReference m_HopperReference;
-        private IAssetImporter m_AssetImporter = new AssetImport();
+        private WorldBuilder.AssetManagment.IAssetImporter m_AssetImporter = new AssetImport();
 
         public event System.Action<IProject> OnProjectLoaded;
         public event System.Action<ILocation> OnLocationLoaded;
@@ -43,7 +43,7 @@ namespace Scripts.Serialization
         public IParameterSystem GlobalParameters { get; }
         public IPluginProvider PluginProvider { get; }
         public IAssetDatabase AssetDatabase { get; }
-        public IAssetImporter AssetImporter { get { return m_AssetImporter; } }
+        public WorldBuilder.AssetManagment.IAssetImporter AssetImporter { get { return m_AssetImporter; } }
         public IProject Project { get; }
         public ILocation LoadedLocation { get; }
         public Transform HiddenVisualObjectsParent { get; }

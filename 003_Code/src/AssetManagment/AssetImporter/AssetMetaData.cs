@@ -32,6 +32,7 @@ namespace WorldBuilder.AssetManagment
         Button = 6,
         Slider = 7,
         Knob = 8,
+        GameObject = 9,
         Model3d = 10,                               // PlacableSingleAssetSlot, 
         Avatar = 11,                                // PlacableSingleAssetSlot, 
         Prototype = 12,                             // PlacableSingleAssetSlot, 

@@ -63,6 +63,16 @@ namespace WorldBuilder.Core.Components
             return asset?.GetObject() as T;
         }
         
+        /// <summary>
+        /// Takes over the saved values (every [JsonProperty] field, inherited ones too) of a deserialized instance.
+        /// </summary>
+        public void CopyFrom(DataComponentBase other) {
+            for (var type = other.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    if (field.IsDefined(typeof(Newtonsoft.Json.JsonPropertyAttribute), false))
+                        field.SetValue(this, field.GetValue(other));
+        }
+
         public virtual void OnInspectorClosed() {}
         public virtual void OnInspectorOpened() {}
     }

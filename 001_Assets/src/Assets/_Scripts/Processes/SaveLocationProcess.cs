@@ -109,7 +109,7 @@ namespace Scripts.Processes
             var logicFileFileName = m_Location.LocationData.LocationLogicFile;
             var locationSavePath = System.IO.Path.Combine(m_ExportFolderPath, logicFileFileName);
             return new SaveLogicFileProcess(
-                System.IO.Path.Combine(m_Location.ProjectPath, m_Location.LocationData.LocationLogicFile), 
+                m_Location.LogicPath, 
                 locationSavePath
             );
         }

@@ -137,7 +137,7 @@ public class SaveAssetExportListProcess : Process
         File.WriteAllText(path, locationJsonText);
     }
 
-    private void AddAssetsToLocationFile(AssetExportList assetExportList, ZipArchive zipArchive)
+    public static void AddAssetsToLocationFile(AssetExportList assetExportList, ZipArchive zipArchive)
     {
         foreach (AssetExport assetExport in assetExportList.Assets)
         {

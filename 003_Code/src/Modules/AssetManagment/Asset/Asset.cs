@@ -64,7 +64,7 @@ namespace WorldBuilder.AssetManagment
                 return;
             if (m_LoadProcess == null)
                 return;
-            if (m_LoadProcess.Status != Daltavio.Processes.Process.ProcessStatus.Finished)
+            if (m_LoadProcess.Status == Daltavio.Processes.Process.ProcessStatus.Running)
                 return;
             m_LoadProcess.SetAsset(this);
             m_LoadProcess.onFinished += (status) =>

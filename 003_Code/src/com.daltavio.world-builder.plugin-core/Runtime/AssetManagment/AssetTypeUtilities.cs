@@ -183,6 +183,7 @@ namespace WorldBuilder.AssetManagment
             }
             switch (fileEnding)
             {
+                case "glb":
                 case "fbx":
                 case "obj":
                 case "ifc":

@@ -24,7 +24,7 @@ public static class Model3DHelper
     /// <param name="parent">Where we want to delete the unwanted game object.</param>
     private static void Rechild(Transform parent)
     {
-        if(parent.childCount != 1)
+        if(parent.childCount != 1 || parent.GetChild(0).GetComponent<MeshFilter>() != null)
         {
             return;
         }

@@ -1,0 +1,50 @@
+// Stand-in for the Unity player running Hopper: it creates the player's scene, opens the world given on the
+// command line as Hopper opens a world link, steps the frame loop in real time for the given seconds, and passes
+// each line typed on standard input to the open popup as the number of the button the user presses.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
+using UnityEngine;
+
+namespace Player
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.WriteLine("usage: Player <world.vrml> [seconds]");
+                return 1;
+            }
+            float seconds = args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : 10f;
+
+            var hopper = PlayerScene.Create();
+            var typedLines = new ConcurrentQueue<string>();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                    typedLines.Enqueue(line);
+            }) { IsBackground = true }.Start();
+
+            hopper.ChangeLocation(args[0]);
+            var clock = Stopwatch.StartNew();
+            for (int frame = 1; frame * FrameLoop.DeltaTime <= seconds; frame++)
+            {
+                FrameLoop.Step();
+                while (typedLines.TryDequeue(out var line))
+                {
+                    if (!int.TryParse(line.Trim(), out int button) || !hopper.PressPopupButton(button))
+                        UnityEngine.Debug.LogWarning($"No popup button {line.Trim()}");
+                }
+                int wait = (int)(frame * FrameLoop.DeltaTime * 1000 - clock.ElapsedMilliseconds);
+                if (wait > 0)
+                    Thread.Sleep(wait);
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,186 @@
+// Stand-in for the World Builder editor application. It does the editor's part for the editor-side library,
+// in its plainest form: create (or open) a location, import asset files, place one object per asset,
+// then save, pack and describe the world (.wbz + .vrml) in a new Export folder of the project.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Daltavio.Processes;
+using Scripts.Interfaces.References;
+using Scripts.Processes;
+using Scripts.Serialization;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using WorldBuilder.AssetManagment;
+using WorldBuilder.Core;
+using WorldBuilder.Core.Components;
+using WorldBuilder.Core.Vrml;
+using WorldBuilder.Publishing;
+using WorldBuilder.Signals;
+
+namespace WorldBuilderEditor
+{
+    public static class Program
+    {
+        private const string LOCATION_SCENE_NAME = "LocationScene";
+        private const string ASSET_FOLDER = "Local";
+
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.WriteLine("usage: WorldBuilderEditor <project folder> <location name> [logic.wbl] [asset files...] [--domain URL]");
+                return 1;
+            }
+            var arguments = new List<string>(args);
+            string domain = TakeOption(arguments, "--domain");
+            string logicFile = arguments.Count > 2 && arguments[2].EndsWith(".wbl") ? arguments[2] : null;
+            var assetFiles = arguments.GetRange(logicFile == null ? 2 : 3, arguments.Count - (logicFile == null ? 2 : 3));
+            return BuildWorld(arguments[0], arguments[1], logicFile, assetFiles, domain) != null ? 0 : 1;
+        }
+
+        /// <summary>Builds the world; returns the path of its .vrml, or null when a step failed.</summary>
+        public static string BuildWorld(string projectFolder, string locationName, string logicFile, List<string> assetFiles, string domain = null)
+        {
+            var project = new EditorProject(projectFolder);
+            new GameObject("AssetDatabase").AddComponent<AssetDatabase>();
+            new GameObject("ObjectManager").AddComponent<ObjectManager>();
+            new GameObject("SignalsManager").AddComponent<SignalsManager>();
+            var referenceProvider = CreateReferenceProvider();
+            var assetsProvider = new LocalAssetsProvider(project, referenceProvider);
+            assetsProvider.Refresh();
+
+            var location = new Location(project.Path, locationName);
+            if (Directory.Exists(location.LocationPath))
+            {
+                var loadLocationProcess = new LoadLocationProcess(new LoadProcessHooks(), location.LocationDataFile, location.LocationFile,
+                    location.AssetExportListFile, location.LocationAssetArchiveFile, location.LogicPath);
+                if (!Run(loadLocationProcess))
+                    return null;
+                location.SetLocationData(loadLocationProcess.LocationDataResult);
+                Console.WriteLine($"Opened location: {location.LocationPath}");
+            }
+            else
+            {
+                SceneManager.LoadScene(LOCATION_SCENE_NAME, LoadSceneMode.Additive);
+                SceneManager.SetActiveScene(SceneManager.GetSceneByName(LOCATION_SCENE_NAME));
+                location = LocationCreator.CreateNewLocation(project.Path, locationName);
+                Console.WriteLine($"Created location: {location.LocationPath}");
+            }
+
+            for (int i = 0; i < assetFiles.Count; i++)
+            {
+                var asset = ImportAsset(project, referenceProvider, assetsProvider, assetFiles[i]);
+                if (asset == null)
+                    return null;
+                PlaceAsset(asset, new Vector3(2f * i, 1f, 3f));
+            }
+
+            if (logicFile != null)
+                File.Copy(logicFile, location.LogicPath, true);
+
+            if (!Run(new SaveLocationProcess(new SaveProcessHooks(), location, location.LocationPath)))
+                return null;
+            var export = new Export(project, locationName);
+            string worldFolder = Path.Combine(export.ExportPath, locationName);
+            if (!Run(new SaveLocationProcess(new SaveProcessHooks(), location, worldFolder, true)))
+                return null;
+            string packagePath = Path.Combine(export.ExportPath, location.LocationExportFileName);
+            if (!Run(new PackageFilesProcess(worldFolder, packagePath)))
+                return null;
+            Console.WriteLine($"World package: {packagePath}");
+
+            string vrml = VrmlGenerator.VRML_ORIGINAL;
+            vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.DOMAIN_KEY, domain ?? new Uri(export.ExportPath + "/").AbsoluteUri);
+            vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.LOCATION_FILE_NAME, Uri.EscapeDataString(location.LocationExportFileName));
+            vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.CREATOR_NAME, Environment.UserName);
+            vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.CREATOR_LEGAL_NOTICE_KEY, "");
+            vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.CREATOR_COPYRIGHT_KEY, "");
+            vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.MULTIUSER_PROTOCOL, "");
+            vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.NAME, locationName);
+            vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.DESCRIPTION, "");
+            string vrmlPath = Path.Combine(export.ExportPath, locationName + VrmlGenerator.VRML_FILE_ENDING);
+            File.WriteAllText(vrmlPath, vrml);
+            Console.WriteLine($"World description: {vrmlPath}");
+            return vrmlPath;
+        }
+
+        private static Asset ImportAsset(EditorProject project, DeserializationReferenceProvider referenceProvider,
+            LocalAssetsProvider assetsProvider, string filePath)
+        {
+            var assetType = AssetTypeUtilities.GetAssetTypeByFileEnding(Path.GetExtension(filePath).TrimStart('.').ToLowerInvariant());
+            var metaData = new AssetMetaData();
+            metaData.ChangeValues(Guid.NewGuid(), assetType, Path.GetFileNameWithoutExtension(filePath), "", null);
+            string assetFilePath = AssetFileHelper.GenerateAssetFilePath(project, ASSET_FOLDER, metaData);
+            Directory.CreateDirectory(Path.GetDirectoryName(assetFilePath));
+
+            bool done = false, imported = false;
+            AssetImportHandler.ImportAsset(referenceProvider, assetType, assetFilePath, new List<string> { Path.GetFullPath(filePath) }, metaData.Id,
+                id => { done = true; imported = true; },
+                error => { done = true; Debug.LogError(error); });
+            FrameLoop.RunUntil(() => done, 120f);
+            if (!imported)
+            {
+                Debug.LogError($"Could not import {filePath}");
+                return null;
+            }
+            AssetMetaFileHelper.Save(AssetMetaFileHelper.GenerateAssetMetaFilePath(project, ASSET_FOLDER, metaData), metaData);
+            Console.WriteLine($"Imported {assetType}: {assetFilePath}");
+
+            assetsProvider.Refresh();
+            var asset = AssetDatabase.Instance.Search(metaData.Id);
+            asset.Load();
+            FrameLoop.RunUntil(() => asset.IsLoaded, 60f);
+            return asset;
+        }
+
+        private static void PlaceAsset(Asset asset, Vector3 position)
+        {
+            var placed = new GameObject(asset.MetaData.Name);
+            placed.transform.position = position;
+            placed.AddComponent<ObjectIdentifierData>();
+            placed.AddComponent<TransformData>();
+            placed.AddComponent<VisualObjectData>().SetGuid(asset.MetaData.Id);
+            var componentType = AssetTypeUtilities.GetApplyComponentType(asset.MetaData.AssetType);
+            if (componentType == null || componentType == typeof(VisualObjectData))
+                return;
+            switch (placed.AddComponent(componentType))
+            {
+                case ImageScreenData image: image.SetImage(asset.MetaData.Id); break;
+                case ImageCollectionScreenData imageCollection: imageCollection.SetAsset(asset.MetaData.Id); break;
+                case AudioData audio: audio.SetAsset(asset.MetaData.Id); break;
+                case VideoScreenData video: video.SetAsset(asset.MetaData.Id); break;
+                case TextObjectData text: text.SetAsset(asset.MetaData.Id); break;
+            }
+        }
+
+        /// <summary>The reference provider as a scene holds it: its serialized Hopper object is set before it wakes.</summary>
+        public static DeserializationReferenceProvider CreateReferenceProvider(GameObject hopperObject = null)
+        {
+            var providerObject = new GameObject("ReferenceProvider");
+            providerObject.SetActive(false);
+            var provider = providerObject.AddComponent<DeserializationReferenceProvider>();
+            typeof(DeserializationReferenceProvider).GetField("m_HopperReferenceGO", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(provider, hopperObject != null ? hopperObject : providerObject);
+            providerObject.SetActive(true);
+            return provider;
+        }
+
+        private static bool Run(Process process)
+        {
+            process.Start();
+            FrameLoop.RunUntil(process.IsFinished, 300f);
+            return process.Status == Process.ProcessStatus.Finished;
+        }
+
+        private static string TakeOption(List<string> arguments, string name)
+        {
+            int index = arguments.IndexOf(name);
+            if (index < 0 || index + 1 >= arguments.Count)
+                return null;
+            string value = arguments[index + 1];
+            arguments.RemoveRange(index, 2);
+            return value;
+        }
+    }
+}
