@@ -1,6 +1,7 @@
 // Stand-in for the Unity player's scene of Hopper: the objects the player's scene holds, created as the engine
 // would load them (serialized references set before the objects wake).
 using System.Reflection;
+using Daltavio.VRWeb.MultiUser;
 using Scripts.Serialization;
 using UnityEngine;
 using VRWeb;
@@ -39,6 +40,23 @@ namespace Player
             SetSerializedField(providerObject.AddComponent<DeserializationReferenceProvider>(), "m_HopperReferenceGO", hopperObject);
             providerObject.SetActive(true);
             return hopper;
+        }
+
+        /// <summary>MockUsers as the scene would hold them, set to the given entrance server (their own default when host is null).</summary>
+        public static void AddMockUsers(int count, string host, int port)
+        {
+            for (int i = 1; i <= count; i++)
+            {
+                var mockUserObject = new GameObject($"MockUser {i}");
+                mockUserObject.SetActive(false);
+                var mockUser = mockUserObject.AddComponent<MockUser>();
+                if (host != null)
+                {
+                    SetSerializedField(mockUser, "m_EntranceServerIp", host);
+                    SetSerializedField(mockUser, "m_EntranceServerPort", port);
+                }
+                mockUserObject.SetActive(true);
+            }
         }
 
         private static Transform CreateChild(Transform parent, string name, Vector3 localPosition)

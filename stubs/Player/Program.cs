@@ -1,7 +1,9 @@
 // Stand-in for the Unity player running Hopper: it creates the player's scene, opens the world given on the
 // command line as Hopper opens a world link, steps the frame loop in real time for the given seconds, and passes
 // each line typed on standard input to the open popup as the number of the button the user presses.
+// --mock-users N adds N MockUsers to the scene, set to the world's multi-user server.
 using System;
+using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
@@ -14,12 +16,20 @@ namespace Player
     {
         public static int Main(string[] args)
         {
-            if (args.Length < 1)
+            var arguments = new List<string>(args);
+            int mockUsers = 0;
+            int option = arguments.IndexOf("--mock-users");
+            if (option >= 0 && option + 1 < arguments.Count)
             {
-                Console.WriteLine("usage: Player <world.vrml> [seconds]");
+                mockUsers = int.Parse(arguments[option + 1], CultureInfo.InvariantCulture);
+                arguments.RemoveRange(option, 2);
+            }
+            if (arguments.Count < 1)
+            {
+                Console.WriteLine("usage: Player <world.vrml> [seconds] [--mock-users N]");
                 return 1;
             }
-            float seconds = args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : 10f;
+            float seconds = arguments.Count > 1 ? float.Parse(arguments[1], CultureInfo.InvariantCulture) : 10f;
 
             var hopper = PlayerScene.Create();
             var typedLines = new ConcurrentQueue<string>();
@@ -30,7 +40,8 @@ namespace Player
                     typedLines.Enqueue(line);
             }) { IsBackground = true }.Start();
 
-            hopper.ChangeLocation(args[0]);
+            hopper.ChangeLocation(arguments[0]);
+            PlayerScene.AddMockUsers(mockUsers, hopper.MultiUserHost, hopper.MultiUserPort);
             var clock = Stopwatch.StartNew();
             for (int frame = 1; frame * FrameLoop.DeltaTime <= seconds; frame++)
             {

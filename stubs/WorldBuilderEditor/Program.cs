@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Daltavio.Processes;
 using Scripts.Interfaces.References;
@@ -27,21 +28,30 @@ namespace WorldBuilderEditor
 
         public static int Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "--plugins")
+                return PluginsMode.Run(args);
             if (args.Length < 2)
             {
-                Console.WriteLine("usage: WorldBuilderEditor <project folder> <location name> [logic.wbl] [asset files...] [--domain URL]");
+                Console.WriteLine("usage: WorldBuilderEditor <project folder> <location name> [logic.wbl] [asset files...] [--domain URL]" +
+                    " [--sequence image1,image2,...] [--skybox image] [--multiuser host:port]");
                 return 1;
             }
             var arguments = new List<string>(args);
             string domain = TakeOption(arguments, "--domain");
+            string multiUser = TakeOption(arguments, "--multiuser");
+            string sequence = TakeOption(arguments, "--sequence");
+            string skybox = TakeOption(arguments, "--skybox");
             string logicFile = arguments.Count > 2 && arguments[2].EndsWith(".wbl") ? arguments[2] : null;
             var assetFiles = arguments.GetRange(logicFile == null ? 2 : 3, arguments.Count - (logicFile == null ? 2 : 3));
-            return BuildWorld(arguments[0], arguments[1], logicFile, assetFiles, domain) != null ? 0 : 1;
+            return BuildWorld(arguments[0], arguments[1], logicFile, assetFiles, domain, sequence?.Split(',').ToList(), skybox, multiUser) != null ? 0 : 1;
         }
 
-        /// <summary>Builds the world; returns the path of its .vrml, or null when a step failed.</summary>
-        public static string BuildWorld(string projectFolder, string locationName, string logicFile, List<string> assetFiles, string domain = null)
+        /// <summary>Builds the world; returns the path of its .vrml, or null when a step failed. Each asset file is imported
+        /// as the type of its ending; sequenceFiles (images) become one image sequence, skyboxFile the location's skybox.</summary>
+        public static string BuildWorld(string projectFolder, string locationName, string logicFile, List<string> assetFiles, string domain = null,
+            List<string> sequenceFiles = null, string skyboxFile = null, string multiUser = null)
         {
+            StreamingAssets.Install();
             var project = new EditorProject(projectFolder);
             new GameObject("AssetDatabase").AddComponent<AssetDatabase>();
             new GameObject("ObjectManager").AddComponent<ObjectManager>();
@@ -68,12 +78,24 @@ namespace WorldBuilderEditor
                 Console.WriteLine($"Created location: {location.LocationPath}");
             }
 
-            for (int i = 0; i < assetFiles.Count; i++)
+            var imports = assetFiles.ConvertAll(file => new List<string> { file });
+            if (sequenceFiles != null)
+                imports.Add(sequenceFiles);
+            for (int i = 0; i < imports.Count; i++)
             {
-                var asset = ImportAsset(project, referenceProvider, assetsProvider, assetFiles[i]);
+                var assetType = imports[i] == sequenceFiles ? AssetTypes.ImageSequence
+                    : AssetTypeUtilities.GetAssetTypeByFileEnding(Path.GetExtension(imports[i][0]));
+                var asset = ImportAsset(project, referenceProvider, assetsProvider, imports[i], assetType);
                 if (asset == null)
                     return null;
                 PlaceAsset(asset, new Vector3(2f * i, 1f, 3f));
+            }
+            if (skyboxFile != null)
+            {
+                var skybox = ImportAsset(project, referenceProvider, assetsProvider, new List<string> { skyboxFile }, AssetTypes.SkyBox);
+                if (skybox == null)
+                    return null;
+                location.LocationData.SkyboxAssetId = skybox.MetaData.Id.ToString();
             }
 
             if (logicFile != null)
@@ -96,7 +118,14 @@ namespace WorldBuilderEditor
             vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.CREATOR_NAME, Environment.UserName);
             vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.CREATOR_LEGAL_NOTICE_KEY, "");
             vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.CREATOR_COPYRIGHT_KEY, "");
-            vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.MULTIUSER_PROTOCOL, "");
+            string multiUserProtocol = "";
+            if (multiUser != null)
+            {
+                int colon = multiUser.LastIndexOf(':');
+                multiUserProtocol = VrmlGenerator.InsertData(VrmlGenerator.VRML_MULTIUSER_PROTOCOL, VrmlGenerator.MULTIUSER_ADDRESS, multiUser.Substring(0, colon));
+                multiUserProtocol = VrmlGenerator.InsertData(multiUserProtocol, VrmlGenerator.MULTIUSER_PORT, multiUser.Substring(colon + 1));
+            }
+            vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.MULTIUSER_PROTOCOL, multiUserProtocol);
             vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.NAME, locationName);
             vrml = VrmlGenerator.InsertData(vrml, VrmlGenerator.DESCRIPTION, "");
             string vrmlPath = Path.Combine(export.ExportPath, locationName + VrmlGenerator.VRML_FILE_ENDING);
@@ -106,16 +135,16 @@ namespace WorldBuilderEditor
         }
 
         private static Asset ImportAsset(EditorProject project, DeserializationReferenceProvider referenceProvider,
-            LocalAssetsProvider assetsProvider, string filePath)
+            LocalAssetsProvider assetsProvider, List<string> filePaths, AssetTypes assetType)
         {
-            var assetType = AssetTypeUtilities.GetAssetTypeByFileEnding(Path.GetExtension(filePath).TrimStart('.').ToLowerInvariant());
+            string filePath = filePaths[0];
             var metaData = new AssetMetaData();
             metaData.ChangeValues(Guid.NewGuid(), assetType, Path.GetFileNameWithoutExtension(filePath), "", null);
             string assetFilePath = AssetFileHelper.GenerateAssetFilePath(project, ASSET_FOLDER, metaData);
             Directory.CreateDirectory(Path.GetDirectoryName(assetFilePath));
 
             bool done = false, imported = false;
-            AssetImportHandler.ImportAsset(referenceProvider, assetType, assetFilePath, new List<string> { Path.GetFullPath(filePath) }, metaData.Id,
+            AssetImportHandler.ImportAsset(referenceProvider, assetType, assetFilePath, filePaths.ConvertAll(Path.GetFullPath), metaData.Id,
                 id => { done = true; imported = true; },
                 error => { done = true; Debug.LogError(error); });
             FrameLoop.RunUntil(() => done, 120f);
@@ -124,14 +153,37 @@ namespace WorldBuilderEditor
                 Debug.LogError($"Could not import {filePath}");
                 return null;
             }
-            AssetMetaFileHelper.Save(AssetMetaFileHelper.GenerateAssetMetaFilePath(project, ASSET_FOLDER, metaData), metaData);
+            string metaFilePath = AssetMetaFileHelper.GenerateAssetMetaFilePath(project, ASSET_FOLDER, metaData);
+            AssetMetaFileHelper.Save(metaFilePath, metaData);
             Console.WriteLine($"Imported {assetType}: {assetFilePath}");
 
             assetsProvider.Refresh();
             var asset = AssetDatabase.Instance.Search(metaData.Id);
             asset.Load();
             FrameLoop.RunUntil(() => asset.IsLoaded, 60f);
+            asset.MetaData.AddThumbnail(CreateThumbnail(asset, referenceProvider, filePath));
+            AssetMetaFileHelper.Save(metaFilePath, asset.MetaData);
             return asset;
+        }
+
+        /// <summary>The asset's thumbnail as the editor makes it, where its type has one.</summary>
+        private static Thumbnail CreateThumbnail(Asset asset, DeserializationReferenceProvider referenceProvider, string filePath)
+        {
+            switch (asset.GetObject())
+            {
+                case TextureFrame frame:
+                    return ThumbnailCreator.CreateDownSizedThumbnailFromTexture(frame.Texture);
+                case List<TextureFrame> frames when frames.Count > 0:
+                    return ThumbnailCreator.CreateDownSizedThumbnailFromTexture(frames[0].Texture);
+                case Material when asset.MetaData.AssetType == AssetTypes.SkyBox:
+                    return ThumbnailCreator.GenerateThumbnailFromSkyboxTexture(referenceProvider.AssetImporter.ImportImage(filePath)[0].Texture);
+                case Material material:
+                    return ThumbnailCreator.CreateSingleColorThumbnailFromMaterial(material);
+                case string videoPath when asset.MetaData.AssetType == AssetTypes.Video:
+                    return new Thumbnail(Thumbnail.ThumbnailType.VideoFilePath, videoPath);
+                default:
+                    return null;
+            }
         }
 
         private static void PlaceAsset(Asset asset, Vector3 position)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using Daltavio.VRWeb.MultiUser;
 using Scripts.Processes;
 using UnityEngine;
 using WorldBuilder.Hopper;
@@ -19,6 +20,7 @@ namespace VRWeb
 
         private Rig m_Rig;
         private LoadLocationFromZipProcess m_LoadProcess;
+        private NetworkManager m_NetworkManager;
         private (string label, Action action)[] m_PopupButtons;
 
         public IRig Rig => m_Rig;
@@ -47,6 +49,11 @@ namespace VRWeb
             var multiUser = vrml.SelectSingleNode("//protocol[@name='HMUS']");
             MultiUserHost = multiUser?.SelectSingleNode("host")?.InnerText;
             MultiUserPort = int.TryParse(multiUser?.SelectSingleNode("port")?.InnerText, out var port) ? port : 0;
+            if (m_NetworkManager != null)
+                Destroy(m_NetworkManager.gameObject);
+            m_NetworkManager = null;
+            if (multiUser != null)
+                JoinMultiUserServer();
 
             string name = Path.GetFileNameWithoutExtension(Uri.UnescapeDataString(locationPath ?? "world"));
             string cachePath = Path.Combine(Application.temporaryCachePath, "Locations");
@@ -59,6 +66,34 @@ namespace VRWeb
             m_LoadProcess = new LoadLocationFromZipProcess(null, locationPath, Path.Combine(cachePath, name + ".wbz"), extractionPath);
             m_LoadProcess.onFinished += status => Debug.Log($"World {name} loaded: {status}");
             m_LoadProcess.Start();
+        }
+
+        /// <summary>Joins the world's multi-user server (HMUS) and shows the other users.</summary>
+        private void JoinMultiUserServer()
+        {
+            string userId = Guid.NewGuid().ToString();
+            var multiUserObject = new GameObject("MultiUser");
+            multiUserObject.transform.SetParent(m_RigOrigin, false);
+            m_NetworkManager = multiUserObject.AddComponent<NetworkManager>();
+            multiUserObject.AddComponent<RemoteUsers>().Show(m_NetworkManager, userId);
+            Debug.Log($"Joining multi-user server {MultiUserHost}:{MultiUserPort} as {userId}");
+            m_NetworkManager.ConnectToEntranceServer(userId, MultiUserHost, MultiUserPort, "", "");
+        }
+
+        /// <summary>While connected, sends the rig's pose (the manager throttles it); the feet stay at the rig's origin.</summary>
+        private void Update()
+        {
+            if (m_NetworkManager == null || !m_NetworkManager.IsConnected)
+                return;
+            m_NetworkManager.SendUserDataVr(new NetworkManager.AvatarStateVr
+            {
+                Position = m_RigOrigin.position, Rotation = m_RigOrigin.rotation,
+                HeadPosition = m_Head.position, HeadRotation = m_Head.rotation,
+                LeftHandPosition = m_LeftHand.position, LeftHandRotation = m_LeftHand.rotation,
+                RightHandPosition = m_RightHand.position, RightHandRotation = m_RightHand.rotation,
+                LeftFootPosition = m_RigOrigin.position, LeftFootRotation = m_RigOrigin.rotation,
+                RightFootPosition = m_RigOrigin.position, RightFootRotation = m_RigOrigin.rotation
+            });
         }
 
         public void ShowInfoPopup(string title, string message, params (string label, Action action)[] buttons)

@@ -157,6 +157,8 @@ namespace Scripts.Serialization
         public override DataComponentBase ReadJson(JsonReader reader, System.Type objectType, DataComponentBase existingValue,
             bool hasExistingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+                return null;
             var jObject = JObject.Load(reader);
             var componentType = System.Type.GetType((string)jObject["$type"]);
             var component = (DataComponentBase)System.Activator.CreateInstance(componentType);

@@ -158,12 +158,18 @@ namespace WorldBuilder.Core.Components
 
         public void RemoveExposedChildPath(List<int> path)
         {
-            m_ExposedChildPaths.Remove(path);
+            int index = m_ExposedChildPaths.FindIndex(x => x.SequenceEqual(path));
+            if (index >= 0)
+            {
+                m_ExposedChildPaths.RemoveAt(index);
+                m_ExposedChildGuids.RemoveAt(index);
+            }
         }
 
         public void ClearExposedChildPaths()
         {
             m_ExposedChildPaths.Clear();
+            m_ExposedChildGuids.Clear();
         }
 
         public void AddTag(string tag)

@@ -55,7 +55,7 @@ namespace Daltavio.VRWeb.MultiUser
         
         public bool IsConnected => m_IsConnected;
 
-        private void Start()
+        private void Awake()
         {
             InitializeMessageHandlers();
         }

@@ -178,7 +178,9 @@ namespace WorldBuilder.Core.Components
             }
             m_MaterialGuid = materialGuid.ToString();
             var material = GetObjectFromAssetGuid<Material>(m_MaterialGuid);
-            ApplyMaterialRecursively(material, gameObject);
+            hasChangedMaterial = material != null;
+            if (hasChangedMaterial)
+                ApplyMaterialRecursively(material, gameObject);
             return hasChangedMaterial;
         }
         private void SetGravityFromSignal(bool oldValue, bool newValue)

@@ -170,6 +170,7 @@ namespace WorldBuilder.Core.Components
 
         public virtual void ChangeHasShadow(bool value)
         {
+            m_HasShadow = value;
             if (m_MeshRenderer == null) return;
             m_MeshRenderer.shadowCastingMode = value ? UnityEngine.Rendering.ShadowCastingMode.On : UnityEngine.Rendering.ShadowCastingMode.Off;
         }

@@ -41,7 +41,6 @@ namespace WorldBuilder.Core.Components
 
             // Required
             m_XRSlider = AddOrGetComponent<XRSlider>();
-            m_XRSlider.onValueChange.AddListener(OnValueChanged);
             m_XRSlider.SetPositionRange(m_MinPosition, m_MaxPosition);
             m_XRSlider.value = m_Value;
             m_XRSlider.interactionLayers = 268435456;

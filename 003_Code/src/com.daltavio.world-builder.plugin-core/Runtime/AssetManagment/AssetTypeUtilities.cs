@@ -11,6 +11,9 @@ namespace WorldBuilder.AssetManagment
         private static Dictionary<AssetTypes, AssetTypeSettings> m_SettingsByAssetType = new ()
         {
             {AssetTypes.Undefined, AssetTypeSettings.None},
+            {AssetTypes.Empty, AssetTypeSettings.Placable | AssetTypeSettings.DynamicSlot},
+            {AssetTypes.GameObject, AssetTypeSettings.Placable | AssetTypeSettings.Appliable},
+            {AssetTypes.Animation, AssetTypeSettings.Appliable},
             {AssetTypes.Image, AssetTypeSettings.Placable | AssetTypeSettings.Appliable},
             {AssetTypes.ImageSequence, AssetTypeSettings.Placable | AssetTypeSettings.Appliable},
             {AssetTypes.Video, AssetTypeSettings.Placable |  AssetTypeSettings.Appliable},

@@ -40,13 +40,11 @@ namespace WorldBuilder.AssetManagment
                         break;
                     case ".pdf":
                         yield return assetImporter.CreateTempPDFImages(file, result => { HandleResult(fileName, result); });
-                        File.Delete(file);
                         break;
                     case ".ppt":
                     case ".pptx":
                         yield return assetImporter.CreateTempPowerPointImages(file,
                             (result, processOutput) => { HandleResult(fileName, result, processOutput); });
-                            File.Delete(file);
                         break;
                 }
             }

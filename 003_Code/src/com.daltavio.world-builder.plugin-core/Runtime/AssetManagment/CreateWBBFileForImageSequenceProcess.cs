@@ -40,6 +40,7 @@ namespace WorldBuilder.AssetManagment
                     });
                     if (imagePaths == null || imagePaths.Count == 0)
                     {
+                        m_Status = ProcessStatus.Error;
                         yield break;
                     }
                 }
@@ -54,6 +55,7 @@ namespace WorldBuilder.AssetManagment
 
                     if (imagePaths == null || imagePaths.Count == 0)
                     {
+                        m_Status = ProcessStatus.Error;
                         yield break;
                     }
                 }
@@ -64,6 +66,7 @@ namespace WorldBuilder.AssetManagment
                 else
                 {
                     Debug.LogError($" File Ending {extension} not supported. ");
+                    m_Status = ProcessStatus.Error;
                     yield break;
                 }
                 
@@ -72,7 +75,10 @@ namespace WorldBuilder.AssetManagment
                 AssetFileHelper.Create(m_DestinationPath,imagePaths.ToArray());
                 ChangeProgress(0.66f);
                 yield return null;
-                foreach (string path in imagePaths) File.Delete(path);
+                if (imagePaths != m_AssetFilePaths)
+                {
+                    foreach (string path in imagePaths) File.Delete(path);
+                }
             }
             else
             {
@@ -82,6 +88,7 @@ namespace WorldBuilder.AssetManagment
                     if (AssetTypeUtilities.GetAssetTypeByFileEnding(extension) != AssetTypes.Image)
                     {
                         Debug.LogError("All Files selected for import must be image files. One has the wrong file ending " + extension);
+                        m_Status = ProcessStatus.Error;
                         yield break;
                     }
                     imagePaths = m_AssetFilePaths;

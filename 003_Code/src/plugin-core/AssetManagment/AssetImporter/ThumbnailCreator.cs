@@ -51,7 +51,7 @@ namespace WorldBuilder.AssetManagment
             }
             else if (Type == ThumbnailType.VideoFilePath)
             {
-                return System.Text.Encoding.ASCII.GetBytes((string)Data);
+                return System.Text.Encoding.UTF8.GetBytes((string)Data);
             }
             else if (Type == ThumbnailType.Texture)
             {
@@ -121,7 +121,7 @@ namespace WorldBuilder.AssetManagment
             }
             else if (type == ThumbnailType.VideoFilePath)
             {
-                string path = System.Text.Encoding.ASCII.GetString(thumbnailSerialized);
+                string path = System.Text.Encoding.UTF8.GetString(thumbnailSerialized);
                 return new Thumbnail(type, path);
             }
 
@@ -145,30 +145,30 @@ namespace WorldBuilder.AssetManagment
             if (rationAWidthToHeight >= 5.99f) // six view texture
             {
                 startIndexWidth = (texture.width / 6) * 4;
-                endIndexWidth = (texture.width / 6) * 5;
+                endIndexWidth = (texture.width / 6) * 5 - 1;
                 startIndexHeight = 0;
                 endIndexHeight = texture.height - 1;
             }
             else if (1.3233334f <= rationAWidthToHeight && rationAWidthToHeight < 5.99f) // cross texture
             {
                 startIndexWidth = texture.width / 4;
-                endIndexWidth = (texture.width / 4) * 2;
+                endIndexWidth = (texture.width / 4) * 2 - 1;
                 startIndexHeight = texture.height / 3;
-                endIndexHeight = (texture.height / 3) * 2;
+                endIndexHeight = (texture.height / 3) * 2 - 1;
             }
             else if (0.74f <= rationAWidthToHeight && rationAWidthToHeight < 1.3233334f) // vertical cross texture
             {
                 startIndexWidth = texture.width / 3;
-                endIndexWidth = (texture.width / 3) * 2;
+                endIndexWidth = (texture.width / 3) * 2 - 1;
                 startIndexHeight = texture.height / 4;
-                endIndexHeight = (texture.height / 4) * 2;
+                endIndexHeight = (texture.height / 4) * 2 - 1;
             }
             else if (0.15666667f <= rationAWidthToHeight && rationAWidthToHeight < 0.74f) // horizontal lat long texture
             {
                 startIndexWidth = 0;
                 endIndexWidth = texture.width - 1;
                 startIndexHeight = (texture.height / 6) * 4;
-                endIndexHeight = (texture.height / 6) * 5;
+                endIndexHeight = (texture.height / 6) * 5 - 1;
             }
 
             Texture2D cropedTexture = ExtractSectionOfTexture(texture,startIndexHeight,endIndexHeight,startIndexWidth,endIndexWidth);

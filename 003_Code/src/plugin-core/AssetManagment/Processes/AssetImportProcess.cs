@@ -81,6 +81,7 @@ namespace WorldBuilder.AssetManagment.Processes
 			catch (Exception e)
 			{
 				UnityEngine.Debug.LogError("An error occurred while converting file: " + e.Message + "\nPath: " + m_FilePath);
+				m_IsCLConversionRunning = false;
 			}
 		}
 

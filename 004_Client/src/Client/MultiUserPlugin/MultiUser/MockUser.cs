@@ -21,7 +21,7 @@ namespace Daltavio.VRWeb.MultiUser
 
         // Packet structure constants
         private const uint START_MAGIC_NUMBER = 0xDEADBEEF;
-        private const uint END_MAGIC_NUMBER = 0xBEEFC0DE;
+        private const uint END_MAGIC_NUMBER = 0xBEEFD00D;
         #endregion
 
         private string m_UserId;

@@ -23,6 +23,7 @@ namespace WorldBuilder.AssetManagment
     {
         private static Process m_ConvertionProcess;
         private const string POWER_POINT_CONVERTER_FILE_PATH = "PowerPointConverter/PowerPointConverter.exe";
+        private const int PDF_PAGE_DPI = 150;
 
         public IEnumerator ImportAudioFromMemoryStream(MemoryStream ms, Action<AudioClip> callback, string filename)
         {
@@ -41,7 +42,42 @@ namespace WorldBuilder.AssetManagment
 
         public IEnumerator CreateTempPDFImages(string path, Action<List<string>> resultCallback)
         {
-            yield break;
+            // Renders each page of the PDF to a PNG in a temporary folder (as the PowerPoint conversion does) and hands on their paths.
+            string exportPath = Path.Combine(Application.temporaryCachePath, "Temp", Path.GetFileNameWithoutExtension(path));
+            byte[] pdfData;
+            int pageCount;
+            try
+            {
+                Directory.CreateDirectory(exportPath);
+                pdfData = File.ReadAllBytes(path);
+                pageCount = PDFtoImage.Conversion.GetPageCount(pdfData);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("An error occurred while reading the PDF file: " + e.Message + "\nPath: " + path);
+                resultCallback?.Invoke(null);
+                yield break;
+            }
+
+            List<string> result = new List<string>();
+            for (int page = 0; page < pageCount; page++)
+            {
+                string imagePath = Path.Combine(exportPath, $"{Path.GetFileNameWithoutExtension(path)}_{page + 1:D3}.png");
+                try
+                {
+                    PDFtoImage.Conversion.SavePng(imagePath, pdfData, page, options: new PDFtoImage.RenderOptions(Dpi: PDF_PAGE_DPI));
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError($"An error occurred while rendering page {page + 1} of the PDF file: " + e.Message + "\nPath: " + path);
+                    resultCallback?.Invoke(null);
+                    yield break;
+                }
+                result.Add(imagePath);
+                yield return null;
+            }
+
+            resultCallback?.Invoke(result);
         }
 
         public IEnumerator CreateTempPowerPointImages(string path, Action<List<string>, string> resultCallback)
@@ -250,7 +286,7 @@ namespace WorldBuilder.AssetManagment
                     File.WriteAllText(outputFilePath, output);
                     File.AppendAllText(outputFilePath, m_ConvertionProcess.StandardError.ReadToEnd());
 
-                    resultCallback?.Invoke(Directory.GetFiles(exportPath, "*.png").ToList(), output);
+                    resultCallback?.Invoke(Directory.GetFiles(exportPath, "*.png").OrderBy(file => file.Length).ThenBy(file => file).ToList(), output);
                 };
 
                 m_ConvertionProcess.Start();
@@ -258,6 +294,7 @@ namespace WorldBuilder.AssetManagment
             catch (Exception e)
             {
                 Debug.Log("An error occurred while converting the PowerPoint presention: " + e.Message + "\nPath: " + path);
+                resultCallback?.Invoke(null, e.Message);
             }
         }
 

@@ -66,7 +66,6 @@ public class KnobData : ValueInteractableData
 
         // Setup XR Core Componets
         m_XRKnob = this.AddOrGetComponent<XRKnob>();
-        m_XRKnob.onValueChange.AddListener(OnValueChanged);
         m_XRKnob.SetRotationRange(m_MinAngle, m_MaxAngle);
         m_XRKnob.value = m_Value;
         m_XRKnob.interactionLayers = 1 << 28;

@@ -95,7 +95,8 @@ namespace WorldBuilder.Core.Components
 		public override void AfterDeserialization()
 		{
 			// Fetch audio clip object stored in guid and update audio source
-			SetAsset(Guid.Parse(m_AssetGuid));
+			if (!string.IsNullOrEmpty(m_AssetGuid))
+				SetAsset(Guid.Parse(m_AssetGuid));
 
 			// Set connector input methods
 			m_IsPlayingSignalConnector.Setup();

@@ -21,7 +21,7 @@ namespace WorldBuilder.Publishing
             m_Name = name;
             m_ProjectName = project.Name;
             m_ExportTimeStamp = System.DateTime.Now;
-            var dateString = System.DateTime.Now.ToString(DATE_FORMAT_PATTERN);
+            var dateString = m_ExportTimeStamp.ToString(DATE_FORMAT_PATTERN);
             var directoryName = dateString + " " + name;
             m_ExportPath = Path.Combine(project.ExportsPath, directoryName);
             if (!Directory.Exists(m_ExportPath))
@@ -34,7 +34,7 @@ namespace WorldBuilder.Publishing
         {
             m_ExportPath = exportPath;
             DirectoryInfo directoryInfo = new DirectoryInfo(exportPath);
-            m_ProjectName = directoryInfo.Parent.Name;
+            m_ProjectName = directoryInfo.Parent.Parent.Name;
             var dirInfoName = directoryInfo.Name;
             int index = dirInfoName.IndexOf(' ', dirInfoName.IndexOf(' ') + 1);
             if (!DateTime.TryParseExact(dirInfoName.Substring(0, index), DATE_FORMAT_PATTERN, CultureInfo.InvariantCulture, DateTimeStyles.None, out m_ExportTimeStamp))

@@ -1,0 +1,189 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Video;
+using WorldBuilder.AssetManagment;
+using WorldBuilder.Core;
+using WorldBuilder.Core.Components;
+using WorldBuilder.Signals;
+using Xunit;
+
+namespace WorldBuilder.Tests
+{
+    /// <summary>Visibility, light, audio, video, image and text components restored from a saved location and driven by its signals.</summary>
+    public class ComponentScreenTests : EngineTest
+    {
+        [Fact]
+        public void VisibilityAndLightFollowTheirSignals()
+        {
+            var location = new SavedLocation(m_TempFolder);
+            var shown = location.AddSignal(new BoolSignal("Lamp shown", true));
+            var range = location.AddSignal(new IntSignal("Lamp range", true));
+            var intensity = location.AddSignal(new FloatSignal("Lamp intensity", true));
+            var lampObject = location.Place("Lamp");
+            var light = lampObject.AddComponent<LightData>();
+            light.ChangeColor(Color.red);
+            light.ChangeRange(4f);
+            light.ChangeLightType(LightType.Spot);
+            light.ChangeOuterSpotAngle(40f);
+            light.ChangeIsShadowEnabled(false);
+            light.RangeSignalConnector.AddIncoming(range.Id);
+            light.IntensitySignalConnector.AddIncoming(intensity.Id);
+            var visibility = lampObject.AddComponent<VisibilityData>();
+            visibility.IsVisibleSignalConnector.AddIncoming(shown.Id);
+            var hidden = location.Place("Hidden");
+            hidden.AddComponent<VisibilityData>().ChangeVisibility(false);
+
+            var restored = location.Restore();
+
+            Assert.False(restored["Hidden"].activeSelf);
+            var lamp = restored["Lamp"];
+            Assert.True(lamp.activeSelf);
+            var unityLight = lamp.GetComponentInChildren<Light>();
+            Assert.Equal(new object[] { Color.red, 4f, LightType.Spot, 40f, LightShadows.None, 1f },
+                new object[] { unityLight.color, unityLight.range, unityLight.type, unityLight.spotAngle, unityLight.shadows, unityLight.intensity });
+            SavedLocation.Restored(range).ChangeValue(7);
+            SavedLocation.Restored(intensity).ChangeValue(0.25f);
+            Assert.Equal(new[] { 7f, 0.25f }, new[] { unityLight.range, unityLight.intensity });
+            SavedLocation.Restored(shown).ChangeValue(false);
+            Assert.False(lamp.activeSelf);
+            Assert.False(lamp.GetComponent<VisibilityData>().IsVisible);
+            SavedLocation.Restored(shown).ChangeValue(true);
+            Assert.True(lamp.activeSelf);
+        }
+
+        [Fact]
+        public void AudioPlaysStopsAndReportsOnItsSignals()
+        {
+            var location = new SavedLocation(m_TempFolder);
+            var beep = location.AddAsset(AssetTypes.Audio, Wav("beep.wav", 8000, 4000)); // 0.5 s
+            var play = location.AddSignal(new BoolSignal("Play", true));
+            var stop = location.AddSignal(new BoolSignal("Stop", true));
+            var volume = location.AddSignal(new FloatSignal("Volume", true));
+            var isPlaying = location.AddSignal(new BoolSignal("Is playing", true));
+            var audio = location.Place("Speaker").AddComponent<AudioData>();
+            audio.SetAsset(beep);
+            audio.ChangeVolume(0.5f);
+            audio.ChangeIs3DAudio(false);
+            audio.PlaySignalConnector.AddIncoming(play.Id);
+            audio.StopSignalConnector.AddIncoming(stop.Id);
+            audio.VolumeSignalConnector.AddIncoming(volume.Id);
+            audio.IsPlayingSignalConnector.AddOutgoing(isPlaying.Id);
+            var silent = location.Place("Silent").AddComponent<AudioData>(); // no clip chosen yet
+            silent.VolumeSignalConnector.AddIncoming(volume.Id);
+
+            var restored = location.Restore();
+
+            var source = restored["Speaker"].GetComponent<AudioSource>();
+            Assert.Equal(new[] { 0.5f, 0.5f, 0f }, new[] { source.clip.length, source.volume, source.spatialBlend });
+            Assert.False(source.isPlaying);
+            var reported = new List<bool>();
+            SavedLocation.Restored(isPlaying).OnValueChanged += (_, value) => reported.Add(value);
+            int stops = 0;
+            restored["Speaker"].GetComponent<AudioData>().RegisterOnStoppedCallback(() => stops++);
+
+            SavedLocation.Restored(volume).ChangeValue(0.2f);
+            Assert.Equal(new[] { 0.2f, 0.2f }, new[] { source.volume, restored["Silent"].GetComponent<AudioSource>().volume });
+            SavedLocation.Restored(play).ChangeValue(true);
+            FrameLoop.Step();
+            Assert.True(source.isPlaying);
+            SavedLocation.Restored(stop).ChangeValue(true);
+            FrameLoop.Step();
+            Assert.False(source.isPlaying);
+            Assert.Equal(1, stops);
+            SavedLocation.Restored(play).ChangeValue(true);
+            FrameLoop.Run(0.3f);
+            Assert.True(source.isPlaying);
+            FrameLoop.Run(0.3f); // past the clip's end
+            Assert.False(source.isPlaying);
+            Assert.Equal(2, stops);
+            Assert.Equal(new[] { true, false, true, false }, reported);
+        }
+
+        [Fact]
+        public void VideoScreenPlaysItsAssetAndTakesAUrlOnSignals()
+        {
+            var location = new SavedLocation(m_TempFolder);
+            string clipFile = Path.Combine(m_TempFolder, "clip.mp4");
+            File.WriteAllBytes(clipFile, new byte[] { 1, 2, 3 });
+            var clip = location.AddAsset(AssetTypes.Video, clipFile);
+            var play = location.AddSignal(new BoolSignal("Play", true));
+            var pause = location.AddSignal(new BoolSignal("Pause", true));
+            var stop = location.AddSignal(new BoolSignal("Stop", true));
+            var isPlaying = location.AddSignal(new BoolSignal("Is playing", true));
+            var url = location.AddSignal(new StringSignal("Url", true));
+            var playStop = location.AddSignal(new BoolSignal("Play/stop", true));
+            var film = location.Place("Film").AddComponent<VideoScreenData>();
+            film.ChangeVideoSource(VideoScreenData.VideoScreenTypes.Asset);
+            film.SetAsset(clip);
+            film.ChangeWidth(3.2f);
+            film.ChangeHasShadow(false);
+            film.PlaySignalConnector.AddIncoming(play.Id);
+            film.PauseSignalConnector.AddIncoming(pause.Id);
+            film.StopSignalConnector.AddIncoming(stop.Id);
+            film.IsPlayingSignalConnector.AddOutgoing(isPlaying.Id);
+            var web = location.Place("Web").AddComponent<VideoScreenData>();
+            web.SetUrlSignalConnector.AddIncoming(url.Id);
+            web.PlayStopSignalConnector.AddIncoming(playStop.Id);
+
+            var restored = location.Restore();
+
+            var screen = restored["Film"].GetComponent<VideoScreenData>();
+            var player = restored["Film"].GetComponent<VideoPlayer>();
+            Assert.Equal("clip.mp4", Path.GetFileName(player.url));
+            Assert.True(File.Exists(player.url));
+            Assert.Equal(1.8f, screen.Height, 4);
+            Assert.Equal(ShadowCastingMode.Off, restored["Film"].GetComponent<MeshRenderer>().shadowCastingMode);
+            var reported = new List<bool>();
+            SavedLocation.Restored(isPlaying).OnValueChanged += (_, value) => reported.Add(value);
+
+            SavedLocation.Restored(play).ChangeValue(true);
+            FrameLoop.Run(1f);
+            Assert.True(player.isPlaying);
+            SavedLocation.Restored(pause).ChangeValue(true);
+            FrameLoop.Step();
+            Assert.False(player.isPlaying);
+            Assert.InRange(player.time, 0.9, 1.1);
+            SavedLocation.Restored(stop).ChangeValue(true);
+            Assert.Equal(0.0, player.time);
+            SavedLocation.Restored(play).ChangeValue(true);
+            FrameLoop.Run((float)VideoPlayer.StandInLength + 0.5f); // to the clip's end
+            Assert.False(player.isPlaying);
+            Assert.Equal(new[] { true, false, true, false }, reported);
+
+            var webPlayer = restored["Web"].GetComponent<VideoPlayer>();
+            SavedLocation.Restored(url).ChangeValue("https://example.org/talk.mp4");
+            Assert.Equal("https://example.org/talk.mp4", webPlayer.url);
+            SavedLocation.Restored(playStop).ChangeValue(true);
+            FrameLoop.Step();
+            Assert.True(webPlayer.isPlaying);
+            SavedLocation.Restored(playStop).ChangeValue(false);
+            Assert.False(webPlayer.isPlaying);
+        }
+
+        /// <summary>A mono 16-bit PCM WAV of silence.</summary>
+        private string Wav(string name, int frequency, int samples)
+        {
+            string path = Path.Combine(m_TempFolder, name);
+            using (var writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.Write(Encoding.ASCII.GetBytes("RIFF"));
+                writer.Write(36 + samples * 2);
+                writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)1);
+                writer.Write(frequency);
+                writer.Write(frequency * 2);
+                writer.Write((short)2);
+                writer.Write((short)16);
+                writer.Write(Encoding.ASCII.GetBytes("data"));
+                writer.Write(samples * 2);
+                writer.Write(new byte[samples * 2]);
+            }
+            return path;
+        }
+    }
+}
