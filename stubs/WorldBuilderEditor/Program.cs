@@ -201,8 +201,8 @@ namespace WorldBuilderEditor
                 case ImageScreenData image: image.SetImage(asset.MetaData.Id); break;
                 case ImageCollectionScreenData imageCollection: imageCollection.SetAsset(asset.MetaData.Id); break;
                 case AudioData audio: audio.SetAsset(asset.MetaData.Id); break;
-                case VideoScreenData video: video.SetAsset(asset.MetaData.Id); break;
-                case TextObjectData text: text.SetAsset(asset.MetaData.Id); break;
+                case VideoScreenData video: video.ChangeVideoSource(VideoScreenData.VideoScreenTypes.Asset); video.SetAsset(asset.MetaData.Id); break;
+                case TextObjectData text: text.SetAsset(asset.MetaData.Id); text.SetDefaultAssetText(); break;
             }
         }
 

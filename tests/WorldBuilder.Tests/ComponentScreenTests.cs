@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Video;
 using WorldBuilder.AssetManagment;
-using WorldBuilder.Core;
 using WorldBuilder.Core.Components;
 using WorldBuilder.Signals;
 using Xunit;
@@ -161,6 +161,92 @@ namespace WorldBuilder.Tests
             Assert.True(webPlayer.isPlaying);
             SavedLocation.Restored(playStop).ChangeValue(false);
             Assert.False(webPlayer.isPlaying);
+        }
+
+        [Fact]
+        public void ImageScreenShowsItsImageAndImageCollectionStepsOnSignals()
+        {
+            var location = new SavedLocation(m_TempFolder);
+            var picture = location.AddAsset(AssetTypes.Image, TestFiles.Png(m_TempFolder, "picture.png", 4, 2, Color.red));
+            var frames = location.AddAsset(AssetTypes.ImageSequence, TestFiles.Png(m_TempFolder, "a.png", 2, 2, Color.white),
+                TestFiles.Png(m_TempFolder, "b.png", 2, 2, Color.black), TestFiles.Png(m_TempFolder, "c.png", 2, 2, Color.gray));
+            var next = location.AddSignal(new BoolSignal("Next", true));
+            var previous = location.AddSignal(new BoolSignal("Previous", true));
+            var autoPlay = location.AddSignal(new BoolSignal("Auto play", true));
+            var image = location.Place("Picture").AddComponent<ImageScreenData>();
+            image.SetImage(picture);
+            image.ChangeHasShadow(false);
+            var slides = location.Place("Slides").AddComponent<ImageCollectionScreenData>();
+            slides.SetAsset(frames);
+            slides.SetAutoPlay(false);
+            slides.ChangeDisplayInterval(0.5f);
+            slides.NextImageSignalConnector.AddIncoming(next.Id);
+            slides.PreviousImageSignalConnector.AddIncoming(previous.Id);
+            slides.AutoPlaySignalConnector.AddIncoming(autoPlay.Id);
+            location.Place("Empty").AddComponent<ImageCollectionScreenData>().NextImageSignalConnector.AddIncoming(next.Id); // no images chosen yet
+
+            var restored = location.Restore();
+            FrameLoop.Step();
+
+            var pictureRenderer = restored["Picture"].GetComponent<MeshRenderer>();
+            Assert.Equal(new[] { 4, 2 }, new[] { pictureRenderer.material.mainTexture.width, pictureRenderer.material.mainTexture.height });
+            Assert.Equal(ShadowCastingMode.Off, pictureRenderer.shadowCastingMode);
+            var screen = restored["Picture"].GetComponent<ImageScreenData>();
+            Assert.Equal(new[] { 1.6f, 0.8f }, new[] { screen.Width, screen.Height });
+            var slidesRenderer = restored["Slides"].GetComponent<MeshRenderer>();
+            string Shown() => slidesRenderer.material.mainTexture.name;
+            Assert.Equal("a.png", Shown());
+            var shown = new List<string>();
+            foreach (var signal in new[] { next, next, next, previous })
+            {
+                SavedLocation.Restored(signal).ChangeValue(true);
+                shown.Add(Shown());
+            }
+            Assert.Equal(new[] { "b.png", "c.png", "c.png", "b.png" }, shown); // no wrap without auto play
+            SavedLocation.Restored(autoPlay).ChangeValue(true);
+            FrameLoop.Run(0.6f);
+            Assert.Equal("c.png", Shown());
+            FrameLoop.Run(0.5f);
+            Assert.Equal("a.png", Shown()); // looping while playing
+            SavedLocation.Restored(autoPlay).ChangeValue(false);
+            FrameLoop.Run(1.2f);
+            Assert.Equal("a.png", Shown());
+        }
+
+        [Fact]
+        public void TextObjectShowsItsAssetTextAndAStringSignal()
+        {
+            var location = new SavedLocation(m_TempFolder);
+            string textFile = Path.Combine(m_TempFolder, "greetings.txt");
+            File.WriteAllText(textFile, "hello;Hello world\nbye;Goodbye");
+            var greetings = location.AddAsset(AssetTypes.Text, textFile);
+            var caption = location.AddSignal(new StringSignal("Caption", true));
+            var sign = location.Place("Sign").AddComponent<TextObjectData>();
+            sign.SetAsset(greetings);
+            sign.SetUseAsset(true);
+            sign.SetAssetText("bye");
+            sign.ChangeTextColor(Color.yellow);
+            sign.ChangeFontSize(2f);
+            sign.ChangeTextFontStyleBold(true);
+            sign.ChangeAligmentHorizontal(HorizontalAlignmentOptions.Center);
+            sign.SetTextSignalConnector.AddIncoming(caption.Id);
+            var label = location.Place("Label").AddComponent<TextObjectData>();
+            label.SetText("Welcome");
+            label.SetUseAsset(true); // no text asset chosen yet
+            label.SetTextSignalConnector.AddIncoming(caption.Id);
+
+            var restored = location.Restore();
+
+            var signText = restored["Sign"].GetComponentInChildren<TextMeshPro>();
+            var labelText = restored["Label"].GetComponentInChildren<TextMeshPro>();
+            Assert.Equal("Goodbye", signText.text);
+            Assert.Equal("Hello world", restored["Sign"].GetComponent<TextObjectData>().TextData.GetText("hello"));
+            Assert.Equal(new object[] { Color.yellow, 2f, FontStyles.Bold, HorizontalAlignmentOptions.Center },
+                new object[] { signText.color, signText.fontSize, signText.fontStyle, signText.horizontalAlignment });
+            Assert.Equal("Welcome", labelText.text);
+            SavedLocation.Restored(caption).ChangeValue("Door open");
+            Assert.Equal(new[] { "Door open", "Door open" }, new[] { signText.text, labelText.text });
+            Assert.Equal("Door open", restored["Sign"].GetComponent<TextObjectData>().Text);
         }
 
         /// <summary>A mono 16-bit PCM WAV of silence.</summary>

@@ -26,7 +26,8 @@ namespace WorldBuilder.Tests
     /// assets: LocationData.json, location file, asset export list and archive, logic file), clears the engine world,
     /// creates the player's scene (PlayerScene.Create) and runs LoadLocationProcess with the archive's shallow assets
     /// (as the player does after unpacking a world).
-    /// It fails when a data component throws while restored, returns the restored objects by name; <see cref="Restored{T}"/> gives the restored signal of a saved one.
+    /// It fails when a data component throws while restored, and returns the restored objects by name;
+    /// <see cref="Restored{T}"/> gives the restored signal of a saved one.
     /// </summary>
     public class SavedLocation
     {
@@ -119,9 +120,12 @@ namespace WorldBuilder.Tests
 
         private static void Run(Process process)
         {
-            process.Start();
-            Assert.True(FrameLoop.RunUntil(process.IsFinished, 60f), process.Name + " did not finish");
-            Assert.Equal(Process.ProcessStatus.Finished, process.Status);
+            using (var log = new LogCapture())
+            {
+                process.Start();
+                Assert.True(FrameLoop.RunUntil(process.IsFinished, 60f), process.Name + " did not finish");
+                Assert.True(process.Status == Process.ProcessStatus.Finished, process.Name + ": " + string.Join("\n", log.Lines));
+            }
         }
     }
 }

@@ -84,10 +84,13 @@ namespace WorldBuilder.Core.Components
             base.AfterDeserialization();
 
 
-            var imageFrames = GetObjectFromAssetGuid<List<TextureFrame>>(m_AssetGuidAsString);
-            SetImages(imageFrames, 0);
+            if (!string.IsNullOrEmpty(m_AssetGuidAsString))
+            {
+                var imageFrames = GetObjectFromAssetGuid<List<TextureFrame>>(m_AssetGuidAsString);
+                SetImages(imageFrames, 0);
 
-            m_AssetGuid = Guid.Parse(m_AssetGuidAsString);
+                m_AssetGuid = Guid.Parse(m_AssetGuidAsString);
+            }
 
             m_AutoPlaySignalConnector.IncomingBoolActions -= SetAutoPlay;
             m_AutoPlaySignalConnector.IncomingBoolActions += SetAutoPlay;
@@ -105,7 +108,8 @@ namespace WorldBuilder.Core.Components
         public override List<string> GetAssetReferences()
         {
             var references = new List<string>();
-            references.Add(m_AssetGuidAsString);
+            if (!string.IsNullOrEmpty(m_AssetGuidAsString))
+                references.Add(m_AssetGuidAsString);
             return references;
         }
 
@@ -142,6 +146,9 @@ namespace WorldBuilder.Core.Components
 
         public void NextImage()
         {
+            if (m_TextureFrames == null)
+                return;
+
             if (m_AutoPlay && IsLooping)
             {
                 m_Index = (m_Index + 1) % m_TextureFrames.Count;
@@ -238,8 +245,7 @@ namespace WorldBuilder.Core.Components
 
         private void SetAutoPlay(bool oldValue, bool newValue)
         {
-            if (newValue)
-                SetAutoPlay(true);
+            SetAutoPlay(newValue);
         }
     }
 }

@@ -249,6 +249,11 @@ namespace WorldBuilder.Core.Components
             m_TextData.AssignValue(text);
         }
 
+        public override System.Collections.Generic.List<string> GetAssetReferences()
+        {
+            return string.IsNullOrEmpty(m_TextAssetGuid) ? null : new System.Collections.Generic.List<string> { m_TextAssetGuid };
+        }
+
         public void SetUseAsset(bool useAsset)
         {
             m_UseTextAsset = useAsset;
@@ -415,7 +420,7 @@ namespace WorldBuilder.Core.Components
 
             ApplyFontStyle();
 
-            if (UseTextAsset)
+            if (UseTextAsset && !string.IsNullOrEmpty(m_TextAssetGuid))
             {
                 SetAsset(Guid.Parse(m_TextAssetGuid));
                 SetAssetText(m_TextKey);
