@@ -42,13 +42,10 @@ namespace UnityEngine
 
         public static void Log(object message) { Write(Text(message), "", LogType.Log); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write(Text(message), "", LogType.Warning); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Write(Text(message), "", LogType.Error); }
         public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 
         public static void LogException(Exception exception)
         {
@@ -102,17 +99,10 @@ namespace UnityEngine
 
         public static string dataPath { get { return Folder("Data"); } }
         public static string streamingAssetsPath { get { return Folder("Data", "StreamingAssets"); } }
-        public static string persistentDataPath { get { return Folder("PersistentData"); } }
         public static string temporaryCachePath { get { return Folder("TemporaryCache"); } }
 
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isFocused { get { return true; } }
-        public static bool runInBackground { get; set; } = true;
-        public static int targetFrameRate { get; set; } = -1;
         public static string version { get { return "1.0"; } }
-        public static string productName { get { return "World Builder"; } }
-        public static string companyName { get { return "Daltavio"; } }
 
         public static void OpenURL(string url)
         {

@@ -24,10 +24,8 @@ namespace UnityEngine.Networking
         }
 
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
         public const string kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient s_Client = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
@@ -38,16 +36,13 @@ namespace UnityEngine.Networking
             public long Code;
             public string Error;
             public Result Result;
-            public Dictionary<string, string> Headers;
         }
 
         readonly Dictionary<string, string> m_RequestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        Dictionary<string, string> m_ResponseHeaders;
         CancellationTokenSource m_Cancel;
         UnityWebRequestAsyncOperation m_Operation;
         volatile bool m_Aborted;
         volatile float m_DownloadProgress;
-        long m_DownloadedBytes;
         bool m_Sent;
 
         public UnityWebRequest()
@@ -85,18 +80,11 @@ namespace UnityEngine.Networking
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
         public bool disposeCertificateHandlerOnDispose { get; set; } = true;
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool useHttpContinue { get; set; } = true;
-        public bool chunkedTransfer { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isDone { get; private set; }
-        public bool isModifiable => !m_Sent;
         public float downloadProgress => isDone ? 1f : (m_Sent ? m_DownloadProgress : -1f);
-        public float uploadProgress => isDone ? 1f : (m_Sent ? 0f : -1f);
-        public ulong downloadedBytes => (ulong)Interlocked.Read(ref m_DownloadedBytes);
-        public ulong uploadedBytes => isDone && uploadHandler?.data != null ? (ulong)uploadHandler.data.Length : 0UL;
 
         public static UnityWebRequest Get(string uri)
         {
@@ -128,21 +116,6 @@ namespace UnityEngine.Networking
         public void SetRequestHeader(string name, string value)
         {
             m_RequestHeaders[name] = value;
-        }
-
-        public string GetRequestHeader(string name)
-        {
-            return m_RequestHeaders.TryGetValue(name, out string value) ? value : null;
-        }
-
-        public string GetResponseHeader(string name)
-        {
-            return m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out string value) ? value : null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            return m_ResponseHeaders;
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -204,7 +177,6 @@ namespace UnityEngine.Networking
                         return new Outcome { Result = Result.ConnectionError, Error = "Cannot connect to destination host" };
                     }
                     byte[] bytes = await File.ReadAllBytesAsync(localPath, token);
-                    Interlocked.Exchange(ref m_DownloadedBytes, bytes.Length);
                     return new Outcome { Body = bytes, Code = 200, Result = Result.Success };
                 }
 
@@ -233,16 +205,6 @@ namespace UnityEngine.Networking
                     timeoutCancel.CancelAfter(TimeSpan.FromSeconds(timeout));
                 }
                 using HttpResponseMessage response = await s_Client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, timeoutCancel.Token);
-                var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                foreach (var header in response.Headers)
-                {
-                    headers[header.Key] = string.Join(", ", header.Value);
-                }
-                foreach (var header in response.Content.Headers)
-                {
-                    headers[header.Key] = string.Join(", ", header.Value);
-                }
-
                 long? length = response.Content.Headers.ContentLength;
                 var body = new MemoryStream();
                 using (Stream stream = await response.Content.ReadAsStreamAsync(timeoutCancel.Token))
@@ -252,13 +214,12 @@ namespace UnityEngine.Networking
                     while ((read = await stream.ReadAsync(buffer, 0, buffer.Length, timeoutCancel.Token)) > 0)
                     {
                         body.Write(buffer, 0, read);
-                        Interlocked.Exchange(ref m_DownloadedBytes, body.Length);
                         m_DownloadProgress = length > 0 ? (float)body.Length / length.Value : 0.5f;
                     }
                 }
 
                 int code = (int)response.StatusCode;
-                var outcome = new Outcome { Body = body.ToArray(), Code = code, Headers = headers, Result = Result.Success };
+                var outcome = new Outcome { Body = body.ToArray(), Code = code, Result = Result.Success };
                 if (code >= 400)
                 {
                     outcome.Result = Result.ProtocolError;
@@ -298,7 +259,6 @@ namespace UnityEngine.Networking
         void Finish(Outcome outcome)
         {
             responseCode = outcome.Code;
-            m_ResponseHeaders = outcome.Headers;
             result = outcome.Result;
             error = outcome.Error;
             if (downloadHandler != null && outcome.Body != null)
@@ -413,7 +373,6 @@ namespace UnityEngine.Networking
         }
 
         public bool append { get; }
-        public bool removeFileOnAbort { get; set; }
 
         protected override byte[] GetData()
         {
@@ -448,8 +407,6 @@ namespace UnityEngine.Networking
         }
 
         public AudioClip audioClip { get; private set; }
-        public bool streamAudio { get; set; }
-        public bool compressed { get; set; }
 
         public static AudioClip GetContent(UnityWebRequest www)
         {
@@ -502,7 +459,6 @@ namespace UnityEngine
         public string error => m_Request.error;
         public byte[] bytes => m_Request.downloadHandler.data;
         public string text => m_Request.downloadHandler.text;
-        public Dictionary<string, string> responseHeaders => m_Request.GetResponseHeaders() ?? new Dictionary<string, string>();
 
         public AudioClip GetAudioClip()
         {

@@ -246,18 +246,6 @@ namespace UnityEngine
             return (int[])m_SubMeshes[submesh].Clone();
         }
 
-        public int[] GetTriangles(int submesh)
-        {
-            CheckSubMesh(submesh);
-            return m_Topologies[submesh] == MeshTopology.Triangles ? (int[])m_SubMeshes[submesh].Clone() : new int[0];
-        }
-
-        public MeshTopology GetTopology(int submesh)
-        {
-            CheckSubMesh(submesh);
-            return m_Topologies[submesh];
-        }
-
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds = true)
         {
             if (submesh >= m_SubMeshes.Count)
@@ -287,22 +275,6 @@ namespace UnityEngine
             SetIndices(triangles?.ToArray(), MeshTopology.Triangles, submesh, calculateBounds);
         }
 
-        public void SetVertices(List<Vector3> inVertices)
-        {
-            vertices = inVertices?.ToArray();
-        }
-
-        public void GetVertices(List<Vector3> result)
-        {
-            result.Clear();
-            result.AddRange(m_Vertices);
-        }
-
-        public void SetNormals(List<Vector3> inNormals)
-        {
-            normals = inNormals?.ToArray();
-        }
-
         public void SetUVs(int channel, List<Vector2> uvs)
         {
             SetUVs(channel, uvs?.ToArray());
@@ -318,11 +290,6 @@ namespace UnityEngine
             {
                 uv2 = uvs;
             }
-        }
-
-        public void SetColors(List<Color> inColors)
-        {
-            colors = inColors?.ToArray();
         }
 
         public void Clear()
@@ -345,14 +312,6 @@ namespace UnityEngine
             m_Bounds = new Bounds();
         }
 
-        public void MarkDynamic()
-        {
-        }
-
-        public void UploadMeshData(bool markNoLongerReadable)
-        {
-        }
-
         public void RecalculateBounds()
         {
             if (m_Vertices.Length == 0)
@@ -370,60 +329,6 @@ namespace UnityEngine
             var bounds = new Bounds();
             bounds.SetMinMax(min, max);
             m_Bounds = bounds;
-        }
-
-        // Per-vertex normals from the area-weighted normals of the triangles that use each vertex.
-        public void RecalculateNormals()
-        {
-            var result = new Vector3[m_Vertices.Length];
-            ForEachTriangle((a, b, c) =>
-            {
-                Vector3 n = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-                result[a] += n;
-                result[b] += n;
-                result[c] += n;
-            });
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = result[i].normalized;
-            }
-            m_Normals = result;
-        }
-
-        public void RecalculateTangents()
-        {
-            if (m_Uv.Length != m_Vertices.Length || m_Normals.Length != m_Vertices.Length)
-            {
-                return;
-            }
-            var tan = new Vector3[m_Vertices.Length];
-            var bitan = new Vector3[m_Vertices.Length];
-            ForEachTriangle((a, b, c) =>
-            {
-                Vector3 e1 = m_Vertices[b] - m_Vertices[a];
-                Vector3 e2 = m_Vertices[c] - m_Vertices[a];
-                Vector2 d1 = m_Uv[b] - m_Uv[a];
-                Vector2 d2 = m_Uv[c] - m_Uv[a];
-                float det = d1.x * d2.y - d2.x * d1.y;
-                float r = Math.Abs(det) < 1e-12f ? 0f : 1f / det;
-                Vector3 t = (e1 * d2.y - e2 * d1.y) * r;
-                Vector3 s = (e2 * d1.x - e1 * d2.x) * r;
-                tan[a] += t;
-                tan[b] += t;
-                tan[c] += t;
-                bitan[a] += s;
-                bitan[b] += s;
-                bitan[c] += s;
-            });
-            var result = new Vector4[m_Vertices.Length];
-            for (int i = 0; i < result.Length; i++)
-            {
-                Vector3 n = m_Normals[i];
-                Vector3 t = (tan[i] - n * Vector3.Dot(n, tan[i])).normalized;
-                float w = Vector3.Dot(Vector3.Cross(n, t), bitan[i]) < 0f ? -1f : 1f;
-                result[i] = new Vector4(t.x, t.y, t.z, w);
-            }
-            m_Tangents = result;
         }
 
         internal void ForEachTriangle(Action<int, int, int> action)

@@ -64,7 +64,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isVisible => false;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
 
@@ -131,11 +130,6 @@ namespace UnityEngine
             return false;
         }
 
-        public Bounds localBounds
-        {
-            get { return TryGetLocalBounds(out Bounds local) ? local : new Bounds(); }
-        }
-
         public Bounds bounds
         {
             get
@@ -163,8 +157,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
 
         protected override bool TryGetLocalBounds(out Bounds local)
         {
@@ -181,7 +173,6 @@ namespace UnityEngine
 
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
 
@@ -281,21 +272,15 @@ namespace UnityEngine
         public float spotAngle { get; set; } = 30f;
         public float innerSpotAngle { get; set; } = 21.80208f;
         public LightShadows shadows { get; set; } = LightShadows.None;
-        public float shadowStrength { get; set; } = 1f;
-        public float bounceIntensity { get; set; } = 1f;
     }
 
     public sealed class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
     }
 
     public static class RenderSettings
     {
         public static Material skybox { get; set; }
         public static Light sun { get; set; }
-        public static Color ambientLight { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
     }
 }

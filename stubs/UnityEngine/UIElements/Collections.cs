@@ -7,10 +7,7 @@ using System.Linq;
 namespace UnityEngine.UIElements
 {
     public enum ScrollViewMode { Vertical, Horizontal, VerticalAndHorizontal }
-    public enum ScrollerVisibility { Auto, AlwaysVisible, Hidden }
     public enum SelectionType { None, Single, Multiple }
-    public enum CollectionVirtualizationMethod { FixedHeight, DynamicHeight }
-    public enum AlternatingRowBackground { None, ContentOnly, All }
 
     public class ScrollView : VisualElement
     {
@@ -33,22 +30,6 @@ namespace UnityEngine.UIElements
         public ScrollViewMode mode { get; set; }
         public VisualElement contentViewport { get; private set; }
         public override VisualElement contentContainer { get { return m_Content; } }
-        public Vector2 scrollOffset { get; set; }
-        public ScrollerVisibility horizontalScrollerVisibility { get; set; }
-        public ScrollerVisibility verticalScrollerVisibility { get; set; }
-        public float horizontalPageSize { get; set; } = -1f;
-        public float verticalPageSize { get; set; } = -1f;
-        public float mouseWheelScrollSize { get; set; } = 18f;
-        public float scrollDecelerationRate { get; set; } = 0.135f;
-        public float elasticity { get; set; } = 0.1f;
-
-        public void ScrollTo(VisualElement child)
-        {
-            if (child == null || !m_Content.Contains(child))
-            {
-                throw new ArgumentException("Cannot scroll to a VisualElement that's not a child of the ScrollView content-container.");
-            }
-        }
     }
 
     // Rows are made for every item (no virtualization): makeItem (default: a Label), then bindItem(row, index).
@@ -76,9 +57,6 @@ namespace UnityEngine.UIElements
         public event Action<IEnumerable<object>> selectionChanged;
         public event Action<IEnumerable<int>> selectedIndicesChanged;
         public event Action<IEnumerable<object>> itemsChosen;
-        public event Action<IEnumerable<object>> onSelectionChange { add { selectionChanged += value; } remove { selectionChanged -= value; } }
-        public event Action<IEnumerable<int>> onSelectedIndicesChange { add { selectedIndicesChanged += value; } remove { selectedIndicesChanged -= value; } }
-        public event Action<IEnumerable<object>> onItemsChosen { add { itemsChosen += value; } remove { itemsChosen -= value; } }
 
         public IList itemsSource { get { return m_ItemsSource; } set { m_ItemsSource = value; RefreshItems(); } }
         public Func<VisualElement> makeItem { get { return m_MakeItem; } set { m_MakeItem = value; Rebuild(); } }
@@ -86,24 +64,12 @@ namespace UnityEngine.UIElements
         public Action<VisualElement, int> unbindItem { get; set; }
         public Action<VisualElement> destroyItem { get; set; }
         public float fixedItemHeight { get; set; } = 22f;
-        public CollectionVirtualizationMethod virtualizationMethod { get; set; }
         public SelectionType selectionType { get; set; } = SelectionType.Single;
-        public bool showBorder { get; set; }
-        public bool reorderable { get; set; }
-        public bool horizontalScrollingEnabled { get; set; }
-        public AlternatingRowBackground showAlternatingRowBackgrounds { get; set; }
 
         internal virtual int ItemCount { get { return m_ItemsSource?.Count ?? 0; } }
         internal virtual object ItemAt(int index) { return m_ItemsSource[index]; }
 
-        public int selectedIndex
-        {
-            get { return m_Selection.Count == 0 ? -1 : m_Selection[0]; }
-            set { SetSelection(value); }
-        }
-
         public IEnumerable<int> selectedIndices { get { return m_Selection.ToArray(); } }
-        public object selectedItem { get { return m_Selection.Count == 0 ? null : ItemAt(m_Selection[0]); } }
         public IEnumerable<object> selectedItems { get { return m_Selection.Select(i => ItemAt(i)).ToArray(); } }
 
         public void SetSelection(int index)
@@ -165,18 +131,6 @@ namespace UnityEngine.UIElements
             {
                 selectedIndicesChanged?.Invoke(selectedIndices);
                 selectionChanged?.Invoke(selectedItems);
-            }
-        }
-
-        public void ScrollToItem(int index) { }
-        public VisualElement GetRootElementForIndex(int index) { return index >= 0 && index < m_Rows.Count ? m_Rows[index] : null; }
-
-        public void RefreshItem(int index)
-        {
-            if (index >= 0 && index < m_Rows.Count)
-            {
-                unbindItem?.Invoke(m_Rows[index], index);
-                Bind(m_Rows[index], index);
             }
         }
 
@@ -268,13 +222,6 @@ namespace UnityEngine.UIElements
             this.bindItem = bindItem;
             this.itemsSource = itemsSource;
         }
-
-        public bool showFoldoutHeader { get; set; }
-        public string headerTitle { get; set; }
-        public bool showAddRemoveFooter { get; set; }
-        public bool showBoundCollectionSize { get; set; } = true;
-        public event Action<IEnumerable<int>> itemsAdded;
-        public event Action<IEnumerable<int>> itemsRemoved;
     }
 
     public readonly struct TreeViewItemData<T>
@@ -291,7 +238,6 @@ namespace UnityEngine.UIElements
         public int id { get; }
         public T data { get; }
         public IEnumerable<TreeViewItemData<T>> children { get { return m_Children ?? new List<TreeViewItemData<T>>(); } }
-        public bool hasChildren { get { return m_Children != null && m_Children.Count > 0; } }
     }
 
     // Rows are the visible items: the root items, and the children of expanded items (depth first).
@@ -375,67 +321,10 @@ namespace UnityEngine.UIElements
 
         public T GetItemDataForIndex<T>(int index) { return (T)m_Visible[index].Data; }
         public T GetItemDataForId<T>(int id) { return (T)m_ById[id].Data; }
-        public int GetIdForIndex(int index) { return index >= 0 && index < m_Visible.Count ? m_Visible[index].Id : -1; }
         public int GetIndexForId(int id) { return m_Visible.FindIndex(n => n.Id == id); }
-        public int GetParentIdForIndex(int index) { Node p = m_Visible[index].Parent; return p != null ? p.Id : -1; }
-        public IEnumerable<int> GetChildrenIdsForIndex(int index) { return m_Visible[index].Children.Select(c => c.Id).ToArray(); }
-        public IEnumerable<int> GetRootIds() { return m_Roots.Select(r => r.Id).ToArray(); }
-        public int GetTreeCount() { return m_ById.Count; }
-        public bool IsExpanded(int id) { return m_ById.TryGetValue(id, out Node n) && n.Expanded; }
-
-        public void ExpandItem(int id, bool expandAllChildren = false)
-        {
-            if (m_ById.TryGetValue(id, out Node node))
-            {
-                SetExpanded(node, true, expandAllChildren);
-                RefreshVisible();
-            }
-        }
-
-        public void CollapseItem(int id, bool collapseAllChildren = false)
-        {
-            if (m_ById.TryGetValue(id, out Node node))
-            {
-                SetExpanded(node, false, collapseAllChildren);
-                RefreshVisible();
-            }
-        }
-
-        public void ExpandAll()
-        {
-            foreach (Node n in m_ById.Values)
-            {
-                n.Expanded = true;
-            }
-            RefreshVisible();
-        }
-
-        public void CollapseAll()
-        {
-            foreach (Node n in m_ById.Values)
-            {
-                n.Expanded = false;
-            }
-            RefreshVisible();
-        }
-
-        private static void SetExpanded(Node node, bool expanded, bool recursive)
-        {
-            node.Expanded = expanded;
-            if (recursive)
-            {
-                foreach (Node child in node.Children)
-                {
-                    SetExpanded(child, expanded, true);
-                }
-            }
-        }
 
         public void SetSelectionById(int id) { SetSelectionById(new[] { id }); }
         public void SetSelectionById(IEnumerable<int> ids) { SetSelection(IndicesForIds(ids, true)); }
-        public void SetSelectionByIdWithoutNotify(IEnumerable<int> ids) { SetSelectionWithoutNotify(IndicesForIds(ids, true)); }
-        public void AddToSelectionById(int id) { int[] i = IndicesForIds(new[] { id }, true); if (i.Length > 0) { AddToSelection(i[0]); } }
-        public void RemoveFromSelectionById(int id) { int i = GetIndexForId(id); if (i >= 0) { RemoveFromSelection(i); } }
 
         // Selecting an id expands its parents so that it has a row.
         private int[] IndicesForIds(IEnumerable<int> ids, bool reveal)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: UIElements controls (Label, Button, fields, sliders, Foldout, ...). Plain elements keeping their state; nothing is drawn. Not Unity's code; only what World Builder calls.
+// Stand-in for Unity's engine: UIElements controls (Label, Button, fields, sliders, ...). Plain elements keeping their state; nothing is drawn. Not Unity's code; only what World Builder calls.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,8 +17,6 @@ namespace UnityEngine.UIElements
         private string m_Text = string.Empty;
         public TextElement() { AddToClassList("unity-text-element"); }
         public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
-        public bool enableRichText { get; set; } = true;
-        public bool displayTooltipWhenElided { get; set; } = true;
     }
 
     public class Label : TextElement
@@ -83,8 +81,6 @@ namespace UnityEngine.UIElements
                 }
             }
         }
-
-        public Background iconImage { get; set; }
     }
 
     public class Image : VisualElement
@@ -93,13 +89,7 @@ namespace UnityEngine.UIElements
         public Texture image { get; set; }
         public Sprite sprite { get; set; }
         public ScaleMode scaleMode { get; set; } = ScaleMode.ScaleToFit;
-        public Color tintColor { get; set; } = new Color(1f, 1f, 1f, 1f);
         public Rect uv { get; set; } = new Rect(0f, 0f, 1f, 1f);
-    }
-
-    public class Box : VisualElement
-    {
-        public Box() { AddToClassList("unity-box"); }
     }
 
     public class TemplateContainer : BindableElement
@@ -107,33 +97,6 @@ namespace UnityEngine.UIElements
         public TemplateContainer() : this(null) { }
         public TemplateContainer(string templateId) { this.templateId = templateId; }
         public string templateId { get; private set; }
-    }
-
-    public class GroupBox : BindableElement
-    {
-        private readonly Label m_Title = new Label();
-        public GroupBox() : this(null) { }
-        public GroupBox(string text)
-        {
-            AddToClassList("unity-group-box");
-            this.text = text;
-        }
-        public string text
-        {
-            get { return m_Title.text; }
-            set
-            {
-                m_Title.text = value;
-                if (string.IsNullOrEmpty(value))
-                {
-                    m_Title.RemoveFromHierarchy();
-                }
-                else if (m_Title.parent != this)
-                {
-                    hierarchy.Insert(0, m_Title);
-                }
-            }
-        }
     }
 
     // Value changes through 'value' send a ChangeEvent<T> to the field (and its parents); SetValueWithoutNotify does not.
@@ -156,7 +119,6 @@ namespace UnityEngine.UIElements
         }
 
         public Label labelElement { get; private set; }
-        public bool showMixedValue { get; set; }
 
         public string label
         {
@@ -213,18 +175,9 @@ namespace UnityEngine.UIElements
         }
 
         public virtual string text { get { return ValueToString(value); } }
-        public bool isReadOnly { get; set; }
         public int maxLength { get; set; }
         public bool isPasswordField { get; set; }
         public char maskChar { get; set; }
-        public bool isDelayed { get; set; }
-        public bool selectAllOnFocus { get; set; } = true;
-        public bool selectAllOnMouseUp { get; set; } = true;
-        public int cursorIndex { get; set; }
-        public int selectIndex { get; set; }
-        public void SelectAll() { cursorIndex = 0; selectIndex = text.Length; }
-        public void SelectNone() { selectIndex = cursorIndex; }
-        public void SelectRange(int cursorIndex, int selectionIndex) { this.cursorIndex = cursorIndex; selectIndex = selectionIndex; }
         protected virtual string ValueToString(TValueType value) { return value == null ? string.Empty : Convert.ToString(value, CultureInfo.InvariantCulture); }
     }
 
@@ -250,7 +203,6 @@ namespace UnityEngine.UIElements
     public abstract class TextValueField<TValueType> : TextInputBaseField<TValueType>
     {
         protected TextValueField(string label, int maxLength) : base(label, maxLength, '*') { }
-        public string formatString { get; set; }
     }
 
     public class IntegerField : TextValueField<int>
@@ -260,29 +212,11 @@ namespace UnityEngine.UIElements
         public IntegerField(string label, int maxLength = 1000) : base(label, maxLength) { AddToClassList("unity-integer-field"); }
     }
 
-    public class LongField : TextValueField<long>
-    {
-        public LongField() : this(null) { }
-        public LongField(string label, int maxLength = 1000) : base(label, maxLength) { AddToClassList("unity-long-field"); }
-    }
-
     public class FloatField : TextValueField<float>
     {
         public FloatField() : this(null) { }
         public FloatField(int maxLength) : this(null, maxLength) { }
         public FloatField(string label, int maxLength = 1000) : base(label, maxLength) { AddToClassList("unity-float-field"); }
-    }
-
-    public class DoubleField : TextValueField<double>
-    {
-        public DoubleField() : this(null) { }
-        public DoubleField(string label, int maxLength = 1000) : base(label, maxLength) { AddToClassList("unity-double-field"); }
-    }
-
-    public class Vector2Field : BaseField<Vector2>
-    {
-        public Vector2Field() : this(null) { }
-        public Vector2Field(string label) : base(label, new VisualElement()) { AddToClassList("unity-vector2-field"); }
     }
 
     public class Vector3Field : BaseField<Vector3>
@@ -325,107 +259,6 @@ namespace UnityEngine.UIElements
     {
         public Toggle() : this(null) { }
         public Toggle(string label) : base(label) { AddToClassList("unity-toggle"); }
-    }
-
-    // A ClickEvent sent to the radio button selects it and unselects the other radio buttons of its group.
-    public class RadioButton : BaseBoolField
-    {
-        public RadioButton() : this(null) { }
-        public RadioButton(string label) : base(label) { AddToClassList("unity-radio-button"); }
-
-        protected override void ToggleValue()
-        {
-            if (!value)
-            {
-                value = true;
-            }
-        }
-
-        public override void SetValueWithoutNotify(bool newValue)
-        {
-            base.SetValueWithoutNotify(newValue);
-            if (newValue)
-            {
-                VisualElement group = (VisualElement)GetFirstAncestorOfType<RadioButtonGroup>() ?? GetFirstAncestorOfType<GroupBox>() ?? parent;
-                if (group != null)
-                {
-                    foreach (RadioButton other in group.Query<RadioButton>().ToList())
-                    {
-                        if (other != this && other.value)
-                        {
-                            other.value = false;
-                        }
-                    }
-                }
-            }
-        }
-    }
-
-    public class RadioButtonGroup : BaseField<int>
-    {
-        private readonly VisualElement m_Container = new VisualElement();
-        private readonly List<RadioButton> m_Buttons = new List<RadioButton>();
-        private List<string> m_Choices = new List<string>();
-
-        public RadioButtonGroup() : this(null) { }
-
-        public RadioButtonGroup(string label, List<string> radioButtonChoices = null) : base(label, null)
-        {
-            AddToClassList("unity-radio-button-group");
-            hierarchy.Add(m_Container);
-            SetValueWithoutNotify(-1);
-            choices = radioButtonChoices;
-        }
-
-        public IEnumerable<string> choices
-        {
-            get { return m_Choices; }
-            set
-            {
-                m_Choices = value != null ? new List<string>(value) : new List<string>();
-                m_Container.Clear();
-                m_Buttons.Clear();
-                for (int i = 0; i < m_Choices.Count; i++)
-                {
-                    RadioButton button = new RadioButton(m_Choices[i]);
-                    int index = i;
-                    button.RegisterValueChangedCallback(e =>
-                    {
-                        e.StopPropagation();
-                        if (e.newValue)
-                        {
-                            this.value = index;
-                        }
-                    });
-                    m_Buttons.Add(button);
-                    m_Container.Add(button);
-                }
-                UpdateButtons();
-            }
-        }
-
-        public override VisualElement contentContainer { get { return m_Container; } }
-
-        public override void SetValueWithoutNotify(int newValue)
-        {
-            base.SetValueWithoutNotify(newValue);
-            UpdateButtons();
-        }
-
-        private void UpdateButtons()
-        {
-            if (m_Buttons == null)
-            {
-                return;
-            }
-            for (int i = 0; i < m_Buttons.Count; i++)
-            {
-                if (m_Buttons[i].value != (i == value))
-                {
-                    m_Buttons[i].SetValueWithoutNotify(i == value);
-                }
-            }
-        }
     }
 
     public class DropdownField : BaseField<string>
@@ -493,29 +326,6 @@ namespace UnityEngine.UIElements
         }
     }
 
-    public class EnumField : BaseField<Enum>
-    {
-        public EnumField() : this(null, null) { }
-        public EnumField(Enum defaultValue) : this(null, defaultValue) { }
-        public EnumField(string label, Enum defaultValue = null) : base(label, new VisualElement())
-        {
-            AddToClassList("unity-enum-field");
-            if (defaultValue != null)
-            {
-                Init(defaultValue);
-            }
-        }
-
-        public Type type { get; private set; }
-        public string text { get { return value?.ToString(); } }
-
-        public void Init(Enum defaultValue)
-        {
-            type = defaultValue?.GetType();
-            SetValueWithoutNotify(defaultValue);
-        }
-    }
-
     // Values are clamped to [lowValue, highValue].
     public abstract class BaseSlider<TValueType> : BaseField<TValueType> where TValueType : IComparable<TValueType>
     {
@@ -536,7 +346,6 @@ namespace UnityEngine.UIElements
         public TValueType range { get { return Subtract(m_High, m_Low); } }
         public virtual float pageSize { get; set; }
         public SliderDirection direction { get; set; }
-        public bool inverted { get; set; }
         public bool showInputField { get; set; }
         public bool fill { get; set; }
 
@@ -560,140 +369,5 @@ namespace UnityEngine.UIElements
         public Slider(string label, float start = 0f, float end = 10f, SliderDirection direction = SliderDirection.Horizontal, float pageSize = 0f)
             : base(label, start, end, direction, pageSize) { AddToClassList("unity-slider"); }
         protected override float Subtract(float a, float b) { return a - b; }
-    }
-
-    public class SliderInt : BaseSlider<int>
-    {
-        public SliderInt() : this(null) { }
-        public SliderInt(int start, int end, SliderDirection direction = SliderDirection.Horizontal, float pageSize = 0f) : this(null, start, end, direction, pageSize) { }
-        public SliderInt(string label, int start = 0, int end = 10, SliderDirection direction = SliderDirection.Horizontal, float pageSize = 0f)
-            : base(label, start, end, direction, pageSize) { AddToClassList("unity-slider-int"); }
-        protected override int Subtract(int a, int b) { return a - b; }
-    }
-
-    // value is (minValue, maxValue), kept inside [lowLimit, highLimit].
-    public class MinMaxSlider : BaseField<Vector2>
-    {
-        private float m_LowLimit;
-        private float m_HighLimit;
-
-        public MinMaxSlider() : this(null) { }
-        public MinMaxSlider(float minValue, float maxValue, float minLimit, float maxLimit) : this(null, minValue, maxValue, minLimit, maxLimit) { }
-        public MinMaxSlider(string label, float minValue = 0f, float maxValue = 10f, float minLimit = float.MinValue, float maxLimit = float.MaxValue) : base(label, new VisualElement())
-        {
-            AddToClassList("unity-min-max-slider");
-            m_LowLimit = minLimit;
-            m_HighLimit = maxLimit;
-            SetValueWithoutNotify(new Vector2(minValue, maxValue));
-        }
-
-        public float minValue { get { return value.x; } set { this.value = new Vector2(value, this.value.y); } }
-        public float maxValue { get { return value.y; } set { this.value = new Vector2(this.value.x, value); } }
-        public float range { get { return Math.Abs(highLimit - lowLimit); } }
-        public float lowLimit { get { return m_LowLimit; } set { m_LowLimit = value; SetValueWithoutNotify(rawValue); } }
-        public float highLimit { get { return m_HighLimit; } set { m_HighLimit = value; SetValueWithoutNotify(rawValue); } }
-
-        private Vector2 Clamp(Vector2 v)
-        {
-            float lo = Math.Min(m_LowLimit, m_HighLimit);
-            float hi = Math.Max(m_LowLimit, m_HighLimit);
-            float x = Math.Clamp(v.x, lo, hi);
-            float y = Math.Clamp(v.y, x, hi);
-            return new Vector2(x, y);
-        }
-
-        public override Vector2 value { get { return base.value; } set { base.value = Clamp(value); } }
-        public override void SetValueWithoutNotify(Vector2 newValue) { base.SetValueWithoutNotify(Clamp(newValue)); }
-    }
-
-    public class ProgressBar : BindableElement, INotifyValueChanged<float>
-    {
-        private float m_Value;
-
-        public ProgressBar()
-        {
-            AddToClassList("unity-progress-bar");
-            highValue = 100f;
-        }
-
-        public string title { get; set; }
-        public float lowValue { get; set; }
-        public float highValue { get; set; }
-
-        public virtual float value
-        {
-            get { return m_Value; }
-            set
-            {
-                if (m_Value == value)
-                {
-                    return;
-                }
-                float previous = m_Value;
-                SetValueWithoutNotify(value);
-                using (ChangeEvent<float> evt = ChangeEvent<float>.GetPooled(previous, m_Value))
-                {
-                    evt.target = this;
-                    SendEvent(evt);
-                }
-            }
-        }
-
-        public void SetValueWithoutNotify(float newValue) { m_Value = newValue; }
-    }
-
-    // The header toggle flips 'value'; the content container is hidden (display none) while folded.
-    public class Foldout : BindableElement, INotifyValueChanged<bool>
-    {
-        private readonly Toggle m_Toggle = new Toggle();
-        private readonly VisualElement m_Container = new VisualElement();
-
-        public Foldout()
-        {
-            AddToClassList("unity-foldout");
-            m_Toggle.AddToClassList("unity-foldout__toggle");
-            m_Container.name = "unity-content";
-            m_Container.AddToClassList("unity-foldout__content");
-            hierarchy.Add(m_Toggle);
-            hierarchy.Add(m_Container);
-            m_Toggle.SetValueWithoutNotify(true);
-            m_Toggle.RegisterValueChangedCallback(e =>
-            {
-                e.StopPropagation();
-                value = e.newValue;
-            });
-        }
-
-        public Toggle toggle { get { return m_Toggle; } }
-        public override VisualElement contentContainer { get { return m_Container; } }
-        public string text { get { return m_Toggle.text; } set { m_Toggle.text = value; } }
-
-        public bool value
-        {
-            get { return m_Toggle.value; }
-            set
-            {
-                bool previous = m_Toggle.value;
-                if (previous == value && m_Container.style.display.value == (value ? DisplayStyle.Flex : DisplayStyle.None))
-                {
-                    return;
-                }
-                SetValueWithoutNotify(value);
-                if (previous != value)
-                {
-                    using (ChangeEvent<bool> evt = ChangeEvent<bool>.GetPooled(previous, value))
-                    {
-                        evt.target = this;
-                        SendEvent(evt);
-                    }
-                }
-            }
-        }
-
-        public void SetValueWithoutNotify(bool newValue)
-        {
-            m_Toggle.SetValueWithoutNotify(newValue);
-            m_Container.style.display = newValue ? DisplayStyle.Flex : DisplayStyle.None;
-        }
     }
 }

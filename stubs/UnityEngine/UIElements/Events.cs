@@ -40,21 +40,18 @@ namespace UnityEngine.UIElements
         public bool tricklesDown { get; protected set; }
         public bool isPropagationStopped { get; private set; }
         public bool isImmediatePropagationStopped { get; private set; }
-        public bool isDefaultPrevented { get; private set; }
         public bool dispatch { get; internal set; }
-        // Stand-in: pointer, mouse, click and key events are not delivered to disabled elements.
+        // Stand-in: pointer, mouse and click events are not delivered to disabled elements.
         internal virtual bool skipDisabledElements { get { return false; } }
 
         public void StopPropagation() { isPropagationStopped = true; }
         public void StopImmediatePropagation() { isPropagationStopped = true; isImmediatePropagationStopped = true; }
-        public void PreventDefault() { isDefaultPrevented = true; }
         public virtual void Dispose() { }
     }
 
     public abstract class EventBase<T> : EventBase where T : EventBase<T>, new()
     {
         private static readonly long s_TypeId = RegisterTypeId();
-        public static long TypeId() { return s_TypeId; }
         public override long eventTypeId { get { return s_TypeId; } }
         public static T GetPooled() { return new T(); }
     }
@@ -142,11 +139,6 @@ namespace UnityEngine.UIElements
     public class PointerDownEvent : PointerEventBase<PointerDownEvent> { }
     public class PointerUpEvent : PointerEventBase<PointerUpEvent> { }
     public class PointerMoveEvent : PointerEventBase<PointerMoveEvent> { }
-    public class PointerCancelEvent : PointerEventBase<PointerCancelEvent> { }
-    public class PointerOverEvent : PointerEventBase<PointerOverEvent> { }
-    public class PointerOutEvent : PointerEventBase<PointerOutEvent> { }
-    public class PointerEnterEvent : PointerEventBase<PointerEnterEvent> { public PointerEnterEvent() { bubbles = false; tricklesDown = false; } }
-    public class PointerLeaveEvent : PointerEventBase<PointerLeaveEvent> { public PointerLeaveEvent() { bubbles = false; tricklesDown = false; } }
     public class ClickEvent : PointerEventBase<ClickEvent> { }
 
     public interface IMouseEvent
@@ -182,62 +174,8 @@ namespace UnityEngine.UIElements
         public bool actionKey { get { return ctrlKey || commandKey; } }
     }
 
-    public class MouseDownEvent : MouseEventBase<MouseDownEvent> { }
     public class MouseUpEvent : MouseEventBase<MouseUpEvent> { }
-    public class MouseMoveEvent : MouseEventBase<MouseMoveEvent> { }
-    public class MouseOverEvent : MouseEventBase<MouseOverEvent> { }
-    public class MouseOutEvent : MouseEventBase<MouseOutEvent> { }
-    public class MouseEnterEvent : MouseEventBase<MouseEnterEvent> { public MouseEnterEvent() { bubbles = false; tricklesDown = false; } }
-    public class MouseLeaveEvent : MouseEventBase<MouseLeaveEvent> { public MouseLeaveEvent() { bubbles = false; tricklesDown = false; } }
     public class ContextClickEvent : MouseEventBase<ContextClickEvent> { }
-    public class WheelEvent : MouseEventBase<WheelEvent> { public Vector3 delta { get; set; } }
-
-    public abstract class KeyboardEventBase<T> : EventBase<T> where T : KeyboardEventBase<T>, new()
-    {
-        internal override bool skipDisabledElements { get { return true; } }
-        public EventModifiers modifiers { get; set; }
-        public char character { get; set; }
-        public KeyCode keyCode { get; set; }
-        public bool shiftKey { get { return (modifiers & EventModifiers.Shift) != 0; } }
-        public bool ctrlKey { get { return (modifiers & EventModifiers.Control) != 0; } }
-        public bool commandKey { get { return (modifiers & EventModifiers.Command) != 0; } }
-        public bool altKey { get { return (modifiers & EventModifiers.Alt) != 0; } }
-        public bool actionKey { get { return ctrlKey || commandKey; } }
-        public static T GetPooled(char c, KeyCode keyCode, EventModifiers modifiers)
-        {
-            T e = GetPooled();
-            e.character = c;
-            e.keyCode = keyCode;
-            e.modifiers = modifiers;
-            return e;
-        }
-    }
-
-    public class KeyDownEvent : KeyboardEventBase<KeyDownEvent> { }
-    public class KeyUpEvent : KeyboardEventBase<KeyUpEvent> { }
-
-    public abstract class FocusEventBase<T> : EventBase<T> where T : FocusEventBase<T>, new()
-    {
-        public Focusable relatedTarget { get; set; }
-        public static T GetPooled(IEventHandler target, Focusable relatedTarget)
-        {
-            T e = GetPooled();
-            e.target = target;
-            e.relatedTarget = relatedTarget;
-            return e;
-        }
-    }
-
-    public class FocusInEvent : FocusEventBase<FocusInEvent> { }
-    public class FocusOutEvent : FocusEventBase<FocusOutEvent> { }
-    public class FocusEvent : FocusEventBase<FocusEvent> { public FocusEvent() { bubbles = false; } }
-    public class BlurEvent : FocusEventBase<BlurEvent> { public BlurEvent() { bubbles = false; } }
-
-    public class InputEvent : EventBase<InputEvent>
-    {
-        public string previousData { get; set; }
-        public string newData { get; set; }
-    }
 
     public abstract class PanelChangedEventBase<T> : EventBase<T> where T : PanelChangedEventBase<T>, new()
     {
@@ -496,11 +434,8 @@ namespace UnityEngine.UIElements
                     Run(evt, path[i], PropagationPhase.BubbleUp);
                 }
             }
-            if (!evt.isDefaultPrevented)
-            {
-                Run(evt, target, PropagationPhase.DefaultActionAtTarget);
-                Run(evt, target, PropagationPhase.DefaultAction);
-            }
+            Run(evt, target, PropagationPhase.DefaultActionAtTarget);
+            Run(evt, target, PropagationPhase.DefaultAction);
             evt.currentTarget = null;
             evt.propagationPhase = PropagationPhase.None;
             evt.dispatch = false;

@@ -21,57 +21,7 @@ namespace UnityEngine.UIElements
         }
 
         public virtual bool focusable { get; set; }
-        public int tabIndex { get; set; }
-        public bool delegatesFocus { get; set; }
-        public virtual bool canGrabFocus { get { return focusable; } }
         public abstract FocusController focusController { get; }
-
-        public virtual void Focus()
-        {
-            if (!canGrabFocus)
-            {
-                return;
-            }
-            FocusController controller = focusController;
-            Focusable previous = controller?.focusedElement;
-            if (previous == this)
-            {
-                return;
-            }
-            if (previous != null)
-            {
-                previous.SendFocusEvents(false, this);
-            }
-            if (controller != null)
-            {
-                controller.focusedElement = this;
-            }
-            SendFocusEvents(true, previous);
-        }
-
-        public virtual void Blur()
-        {
-            FocusController controller = focusController;
-            if (controller != null && controller.focusedElement == this)
-            {
-                controller.focusedElement = null;
-            }
-            SendFocusEvents(false, null);
-        }
-
-        private void SendFocusEvents(bool gained, Focusable related)
-        {
-            if (gained)
-            {
-                SendEvent(FocusInEvent.GetPooled(this, related));
-                SendEvent(FocusEvent.GetPooled(this, related));
-            }
-            else
-            {
-                SendEvent(FocusOutEvent.GetPooled(this, related));
-                SendEvent(BlurEvent.GetPooled(this, related));
-            }
-        }
     }
 
     public class VisualElement : Focusable, ITransform
@@ -161,7 +111,6 @@ namespace UnityEngine.UIElements
         private VisualElement m_Parent;
         private IPanel m_Panel;
         private VisualElementScheduler m_Scheduler;
-        private VisualElementStyleSheetSet m_StyleSheets;
         private string m_Name;
 
         public VisualElement()
@@ -185,7 +134,6 @@ namespace UnityEngine.UIElements
         public Hierarchy hierarchy { get { return new Hierarchy(this); } }
         public VisualElement parent { get { return m_Parent; } }
         public virtual VisualElement contentContainer { get { return this; } }
-        public IPanel panel { get { return m_Panel; } }
         public override FocusController focusController { get { return m_Panel?.focusController; } }
 
         public void Add(VisualElement child)
@@ -293,44 +241,6 @@ namespace UnityEngine.UIElements
             return this as T ?? GetFirstAncestorOfType<T>();
         }
 
-        public void BringToFront()
-        {
-            if (m_Parent != null)
-            {
-                m_Parent.m_Children.Remove(this);
-                m_Parent.m_Children.Add(this);
-            }
-        }
-
-        public void SendToBack()
-        {
-            if (m_Parent != null)
-            {
-                m_Parent.m_Children.Remove(this);
-                m_Parent.m_Children.Insert(0, this);
-            }
-        }
-
-        public void PlaceBehind(VisualElement sibling)
-        {
-            if (m_Parent == null || sibling == null || sibling.m_Parent != m_Parent)
-            {
-                throw new ArgumentException("VisualElements are not siblings");
-            }
-            m_Parent.m_Children.Remove(this);
-            m_Parent.m_Children.Insert(m_Parent.m_Children.IndexOf(sibling), this);
-        }
-
-        public void PlaceInFront(VisualElement sibling)
-        {
-            if (m_Parent == null || sibling == null || sibling.m_Parent != m_Parent)
-            {
-                throw new ArgumentException("VisualElements are not siblings");
-            }
-            m_Parent.m_Children.Remove(this);
-            m_Parent.m_Children.Insert(m_Parent.m_Children.IndexOf(sibling) + 1, this);
-        }
-
         // Panel attachment: AttachToPanelEvent then GeometryChangedEvent on attach, DetachFromPanelEvent on detach, for the whole subtree.
         internal void SetPanel(IPanel newPanel)
         {
@@ -382,10 +292,7 @@ namespace UnityEngine.UIElements
         }
 
         public void RemoveFromClassList(string className) { m_ClassList.Remove(className); }
-        public void ClearClassList() { m_ClassList.Clear(); }
         public bool ClassListContains(string cls) { return m_ClassList.Contains(cls); }
-        public void ToggleInClassList(string className) { EnableInClassList(className, !ClassListContains(className)); }
-        public IEnumerable<string> GetClasses() { return m_ClassList.ToArray(); }
 
         public void EnableInClassList(string className, bool enable)
         {
@@ -403,18 +310,6 @@ namespace UnityEngine.UIElements
         public IStyle style { get { return m_Style; } }
         public IResolvedStyle resolvedStyle { get { return m_Resolved; } }
         public ICustomStyle customStyle { get { return m_CustomStyle; } }
-
-        public VisualElementStyleSheetSet styleSheets
-        {
-            get
-            {
-                if (m_StyleSheets == null)
-                {
-                    m_StyleSheets = new VisualElementStyleSheetSet();
-                }
-                return m_StyleSheets;
-            }
-        }
 
         // Stand-in, not Unity's: sets a custom USS property (e.g. "--main-color") on this element; descendants inherit it.
         // Sends CustomStyleResolvedEvent to this element and its descendants.
@@ -458,30 +353,6 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public Rect contentRect { get { Rect l = layout; return new Rect(0f, 0f, l.width, l.height); } }
-        public Rect localBound { get { return layout; } }
-
-        public Rect worldBound
-        {
-            get
-            {
-                Rect l = layout;
-                float x = l.x + m_Position.x;
-                float y = l.y + m_Position.y;
-                for (VisualElement e = m_Parent; e != null; e = e.m_Parent)
-                {
-                    Rect pl = e.layout;
-                    x += pl.x + e.m_Position.x;
-                    y += pl.y + e.m_Position.y;
-                }
-                return new Rect(x, y, l.width, l.height);
-            }
-        }
-
-        public Vector2 WorldToLocal(Vector2 p) { Rect w = worldBound; return new Vector2(p.x - w.x, p.y - w.y); }
-        public Vector2 LocalToWorld(Vector2 p) { Rect w = worldBound; return new Vector2(p.x + w.x, p.y + w.y); }
-        public bool ContainsPoint(Vector2 localPoint) { Rect l = layout; return localPoint.x >= 0f && localPoint.y >= 0f && localPoint.x <= l.width && localPoint.y <= l.height; }
-
         // ---- transform ----
         private Vector3 m_Position;
         private Quaternion m_Rotation;
@@ -495,7 +366,6 @@ namespace UnityEngine.UIElements
         // enabledSelf has a setter here (get-only in Unity) because World Builder assigns it.
         public bool enabledSelf { get; set; }
         public bool enabledInHierarchy { get { return enabledSelf && (m_Parent == null || m_Parent.enabledInHierarchy); } }
-        public void SetEnabled(bool value) { enabledSelf = value; }
 
         public bool visible
         {
@@ -506,9 +376,6 @@ namespace UnityEngine.UIElements
         public PickingMode pickingMode { get; set; }
         public string tooltip { get; set; }
         public object userData { get; set; }
-        public string viewDataKey { get; set; }
-
-        public void MarkDirtyRepaint() { }
 
         // ---- scheduling ----
         public IVisualElementScheduler schedule
@@ -533,35 +400,19 @@ namespace UnityEngine.UIElements
                 s_PointerCaptures.Remove(pointerId);
             }
         }
-        internal static VisualElement GetCapture(int pointerId) { return s_PointerCaptures.TryGetValue(pointerId, out VisualElement e) ? e : null; }
 
         public override string ToString() { return GetType().Name + " " + m_Name; }
-    }
-
-    public sealed class VisualElementStyleSheetSet
-    {
-        private readonly List<StyleSheet> m_Sheets = new List<StyleSheet>();
-        public int count { get { return m_Sheets.Count; } }
-        public StyleSheet this[int index] { get { return m_Sheets[index]; } }
-        public void Add(StyleSheet styleSheet) { if (styleSheet != null && !m_Sheets.Contains(styleSheet)) { m_Sheets.Add(styleSheet); } }
-        public bool Remove(StyleSheet styleSheet) { return m_Sheets.Remove(styleSheet); }
-        public bool Contains(StyleSheet styleSheet) { return m_Sheets.Contains(styleSheet); }
-        public void Clear() { m_Sheets.Clear(); }
     }
 
     public static class PointerCaptureHelper
     {
         public static bool HasPointerCapture(this IEventHandler handler, int pointerId) { return VisualElement.HasCapture(pointerId, handler as VisualElement); }
         public static void CapturePointer(this IEventHandler handler, int pointerId) { if (handler is VisualElement e) { VisualElement.SetCapture(pointerId, e); } }
-        public static void ReleasePointer(this IEventHandler handler, int pointerId) { VisualElement.ReleaseCapture(pointerId, handler as VisualElement); }
     }
 
     public static class MouseCaptureController
     {
         private const int MousePointerId = 0;
-        public static bool IsMouseCaptured() { return VisualElement.GetCapture(MousePointerId) != null; }
-        public static bool HasMouseCapture(this IEventHandler handler) { return VisualElement.HasCapture(MousePointerId, handler as VisualElement); }
-        public static void CaptureMouse(this IEventHandler handler) { if (handler is VisualElement e) { VisualElement.SetCapture(MousePointerId, e); } }
         public static void ReleaseMouse(this IEventHandler handler) { VisualElement.ReleaseCapture(MousePointerId, handler as VisualElement); }
     }
 
@@ -569,13 +420,5 @@ namespace UnityEngine.UIElements
     {
         public static void AddManipulator(this VisualElement ele, IManipulator manipulator) { if (manipulator != null) { manipulator.target = ele; } }
         public static void RemoveManipulator(this VisualElement ele, IManipulator manipulator) { if (manipulator != null && manipulator.target == ele) { manipulator.target = null; } }
-        public static void StretchToParentSize(this VisualElement elem)
-        {
-            elem.style.position = Position.Absolute;
-            elem.style.left = 0f;
-            elem.style.top = 0f;
-            elem.style.right = 0f;
-            elem.style.bottom = 0f;
-        }
     }
 }
