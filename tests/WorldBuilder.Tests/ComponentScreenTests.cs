@@ -58,7 +58,7 @@ namespace WorldBuilder.Tests
         public void AudioPlaysStopsAndReportsOnItsSignals()
         {
             var location = new SavedLocation(m_TempFolder);
-            var beep = location.AddAsset(AssetTypes.Audio, Wav("beep.wav", 8000, 4000)); // 0.5 s
+            var beep = location.AddAsset(AssetTypes.Audio, TestFiles.Wav(m_TempFolder, "beep.wav", 4000, 8000)); // 0.5 s
             var play = location.AddSignal(new BoolSignal("Play", true));
             var stop = location.AddSignal(new BoolSignal("Stop", true));
             var volume = location.AddSignal(new FloatSignal("Volume", true));
@@ -247,29 +247,6 @@ namespace WorldBuilder.Tests
             SavedLocation.Restored(caption).ChangeValue("Door open");
             Assert.Equal(new[] { "Door open", "Door open" }, new[] { signText.text, labelText.text });
             Assert.Equal("Door open", restored["Sign"].GetComponent<TextObjectData>().Text);
-        }
-
-        /// <summary>A mono 16-bit PCM WAV of silence.</summary>
-        private string Wav(string name, int frequency, int samples)
-        {
-            string path = Path.Combine(m_TempFolder, name);
-            using (var writer = new BinaryWriter(File.Create(path)))
-            {
-                writer.Write(Encoding.ASCII.GetBytes("RIFF"));
-                writer.Write(36 + samples * 2);
-                writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-                writer.Write(16);
-                writer.Write((short)1);
-                writer.Write((short)1);
-                writer.Write(frequency);
-                writer.Write(frequency * 2);
-                writer.Write((short)2);
-                writer.Write((short)16);
-                writer.Write(Encoding.ASCII.GetBytes("data"));
-                writer.Write(samples * 2);
-                writer.Write(new byte[samples * 2]);
-            }
-            return path;
         }
     }
 }

@@ -67,8 +67,7 @@ namespace WorldBuilder.Tests
         public void EachAssetTypeOfTheArchiveLoadsIntoItsObject()
         {
             var settings = JsonSerializationHelper.CreateJsonSerializerSettings();
-            string wav = Path.Combine(m_TempFolder, "beep.wav");
-            File.WriteAllBytes(wav, Wav(8000, 4000));
+            string wav = TestFiles.Wav(m_TempFolder, "beep.wav", 4000, 8000);
             string text = Path.Combine(m_TempFolder, "note.txt");
             File.WriteAllText(text, "hello world");
             string video = Path.Combine(m_TempFolder, "clip.mp4");
@@ -225,29 +224,6 @@ namespace WorldBuilder.Tests
             string path = Path.Combine(m_TempFolder, Path.GetFileNameWithoutExtension(name) + ".wbb");
             AssetFileHelper.CreateWithBinary(path, data, name);
             return path;
-        }
-
-        /// <summary>A mono 16-bit PCM WAV of silence.</summary>
-        private static byte[] Wav(int frequency, int samples)
-        {
-            var stream = new MemoryStream();
-            using (var writer = new BinaryWriter(stream))
-            {
-                writer.Write(Encoding.ASCII.GetBytes("RIFF"));
-                writer.Write(36 + samples * 2);
-                writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-                writer.Write(16);
-                writer.Write((short)1);
-                writer.Write((short)1);
-                writer.Write(frequency);
-                writer.Write(frequency * 2);
-                writer.Write((short)2);
-                writer.Write((short)16);
-                writer.Write(Encoding.ASCII.GetBytes("data"));
-                writer.Write(samples * 2);
-                writer.Write(new byte[samples * 2]);
-            }
-            return stream.ToArray();
         }
 
         /// <summary>A Debug node logging the value, run after the flow output of the node given.</summary>
