@@ -21,7 +21,6 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, double>> s_PendingDestroy = new List<KeyValuePair<Object, double>>();
         static readonly ConcurrentQueue<Action> s_Posted = new ConcurrentQueue<Action>();
         internal static double s_Time;
-        internal static double s_LevelLoadTime;
         internal static bool s_InEndOfFrame;
 
         public static int FrameCount { get; private set; }
@@ -136,7 +135,6 @@ namespace UnityEngine
             }
             FrameCount = 0;
             s_Time = 0;
-            s_LevelLoadTime = 0;
             SceneManagement.SceneManager.ResetScenes();
         }
     }
@@ -231,12 +229,7 @@ namespace UnityEngine
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
 
         public static float deltaTime { get { return FrameLoop.DeltaTime; } }
-        public static float unscaledDeltaTime { get { return FrameLoop.DeltaTime; } }
-        public static float fixedDeltaTime { get; set; } = FrameLoop.DeltaTime;
         public static float time { get { return (float)FrameLoop.s_Time; } }
-        public static float unscaledTime { get { return (float)FrameLoop.s_Time; } }
-        public static float timeSinceLevelLoad { get { return (float)(FrameLoop.s_Time - FrameLoop.s_LevelLoadTime); } }
-        public static int frameCount { get { return FrameLoop.FrameCount; } }
         public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
     }
 }

@@ -67,19 +67,6 @@ namespace UnityEngine
             return obj;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json))
-            {
-                return;
-            }
-            if (objectToOverwrite == null)
-            {
-                throw new ArgumentNullException(nameof(objectToOverwrite));
-            }
-            Read(json, root => ReadObject(root, objectToOverwrite, objectToOverwrite.GetType(), 0));
-        }
-
         static void Read(string json, Action<JsonElement> read)
         {
             JsonDocument doc;

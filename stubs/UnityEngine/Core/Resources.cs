@@ -33,7 +33,6 @@ namespace UnityEngine
         }
 
         public byte[] bytes { get { return m_Bytes; } }
-        public long dataSize { get { return m_Bytes.Length; } }
 
         public override string ToString()
         {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
@@ -26,10 +25,7 @@ namespace UnityEngine.SceneManagement
 
         public int handle { get { return m_Handle; } }
         public string name { get { return Data?.name; } }
-        public string path { get { return Data == null ? "" : "Assets/Scenes/" + Data.name + ".unity"; } }
-        public int buildIndex { get { return Data?.buildIndex ?? -1; } }
         public bool isLoaded { get { return Data != null && Data.isLoaded; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
 
         public bool IsValid()
         {
@@ -40,12 +36,6 @@ namespace UnityEngine.SceneManagement
         {
             int h = m_Handle;
             return GameObject.s_All.Where(go => !go.m_Destroyed && go.m_SceneHandle == h && go.transform.parent == null).ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            rootGameObjects.AddRange(GetRootGameObjects());
         }
 
         public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
@@ -61,30 +51,24 @@ namespace UnityEngine.SceneManagement
         {
             public int handle;
             public string name;
-            public int buildIndex;
             public bool isLoaded;
         }
 
         static readonly List<SceneData> s_Scenes = new List<SceneData>();
-        static readonly List<string> s_BuildNames = new List<string> { "Main" };
         static SceneData s_Active;
         static SceneData s_DontDestroy;
         static int s_NextHandle;
-
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         static SceneManager()
         {
             ResetScenes();
         }
 
-        // Back to a single empty active scene "Main" (build index 0).
+        // Back to a single empty active scene "Main".
         internal static void ResetScenes()
         {
             s_Scenes.Clear();
-            s_DontDestroy = new SceneData { handle = ++s_NextHandle, name = "DontDestroyOnLoad", buildIndex = -1, isLoaded = true };
+            s_DontDestroy = new SceneData { handle = ++s_NextHandle, name = "DontDestroyOnLoad", isLoaded = true };
             s_Active = NewScene("Main");
         }
 
@@ -99,21 +83,10 @@ namespace UnityEngine.SceneManagement
         static SceneData NewScene(string name)
         {
             name = Path.GetFileNameWithoutExtension(name);
-            if (!s_BuildNames.Contains(name))
-            {
-                s_BuildNames.Add(name);
-            }
-            var data = new SceneData { handle = ++s_NextHandle, name = name, buildIndex = s_BuildNames.IndexOf(name), isLoaded = true };
+            var data = new SceneData { handle = ++s_NextHandle, name = name, isLoaded = true };
             s_Scenes.Add(data);
             return data;
         }
-
-        public static int sceneCount { get { return s_Scenes.Count; } }
-        public static int loadedSceneCount { get { return s_Scenes.Count; } }
-        public static int sceneCountInBuildSettings { get { return s_BuildNames.Count; } }
-
-        public static Scene GetActiveScene() { return new Scene(s_Active.handle); }
-        public static Scene GetSceneAt(int index) { return new Scene(s_Scenes[index].handle); }
 
         public static Scene GetSceneByName(string name)
         {
@@ -129,32 +102,8 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError("SceneManager.SetActiveScene failed; the scene is not loaded and therefore cannot be set active.");
                 return false;
             }
-            Scene previous = GetActiveScene();
             s_Active = d;
-            if (previous != scene)
-            {
-                activeSceneChanged?.Invoke(previous, scene);
-            }
             return true;
-        }
-
-        public static Scene CreateScene(string sceneName)
-        {
-            if (s_Scenes.Any(s => s.name == sceneName))
-            {
-                throw new ArgumentException("A scene named '" + sceneName + "' is already loaded.");
-            }
-            return new Scene(NewScene(sceneName).handle);
-        }
-
-        static string NameOf(int buildIndex)
-        {
-            if (buildIndex < 0 || buildIndex >= s_BuildNames.Count)
-            {
-                Debug.LogError("Scene with build index " + buildIndex + " couldn't be loaded because it has not been added to the build settings.");
-                return null;
-            }
-            return s_BuildNames[buildIndex];
         }
 
         static void DoLoad(string sceneName, LoadSceneMode mode)
@@ -168,9 +117,7 @@ namespace UnityEngine.SceneManagement
                 {
                     Unload(s);
                 }
-                FrameLoop.s_LevelLoadTime = FrameLoop.s_Time;
             }
-            sceneLoaded?.Invoke(new Scene(data.handle), mode);
         }
 
         static void Unload(SceneData d)
@@ -186,20 +133,9 @@ namespace UnityEngine.SceneManagement
             {
                 s_Active = s_Scenes[0];
             }
-            sceneUnloaded?.Invoke(scene);
         }
 
-        public static void LoadScene(string sceneName) { DoLoad(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { DoLoad(sceneName, mode); }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            string n = NameOf(sceneBuildIndex);
-            if (n != null)
-            {
-                DoLoad(n, mode);
-            }
-        }
 
         // Completes on the next frame (or later while allowSceneActivation is false, progress then stays at 0.9).
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
@@ -219,12 +155,6 @@ namespace UnityEngine.SceneManagement
             };
             FrameLoop.Post(tick);
             return op;
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            string n = NameOf(sceneBuildIndex);
-            return n == null ? null : LoadSceneAsync(n, mode);
         }
 
         public static AsyncOperation UnloadSceneAsync(Scene scene)
@@ -249,17 +179,6 @@ namespace UnityEngine.SceneManagement
                 op.Complete();
             });
             return op;
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            return UnloadSceneAsync(GetSceneByName(sceneName));
-        }
-
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
-        {
-            SceneData d = s_Scenes.Find(s => s.buildIndex == sceneBuildIndex);
-            return UnloadSceneAsync(new Scene(d?.handle ?? 0));
         }
     }
 }

@@ -79,7 +79,6 @@ namespace GLTFast
         public bool LoadingDone { get; private set; }
         public bool LoadingError { get; private set; }
         public int SceneCount => m_Root?.LogicalScenes.Count ?? 0;
-        public int? DefaultSceneIndex => m_Root?.DefaultScene?.LogicalIndex;
 
         public Task<bool> LoadGltfBinary(byte[] bytes, Uri uri = null)
         {
@@ -104,12 +103,6 @@ namespace GLTFast
                     return false;
                 }
             });
-        }
-
-        public Task<bool> InstantiateMainSceneAsync(Transform parent)
-        {
-            int? index = DefaultSceneIndex ?? (SceneCount > 0 ? 0 : (int?)null);
-            return index.HasValue ? InstantiateSceneAsync(parent, index.Value) : Task.FromResult(false);
         }
 
         // Runs on the calling (main) thread, since it creates engine objects; the returned task is already complete.

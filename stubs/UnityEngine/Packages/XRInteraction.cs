@@ -34,16 +34,6 @@ namespace UnityEngine.XR.Interaction.Toolkit
 
     public class SelectExitEventArgs : BaseInteractionEventArgs
     {
-        public bool isCanceled { get; set; }
-    }
-
-    public class HoverEnterEventArgs : BaseInteractionEventArgs
-    {
-    }
-
-    public class HoverExitEventArgs : BaseInteractionEventArgs
-    {
-        public bool isCanceled { get; set; }
     }
 
     public sealed class SelectEnterEvent : UnityEvent<SelectEnterEventArgs>
@@ -51,14 +41,6 @@ namespace UnityEngine.XR.Interaction.Toolkit
     }
 
     public sealed class SelectExitEvent : UnityEvent<SelectExitEventArgs>
-    {
-    }
-
-    public sealed class HoverEnterEvent : UnityEvent<HoverEnterEventArgs>
-    {
-    }
-
-    public sealed class HoverExitEvent : UnityEvent<HoverExitEventArgs>
     {
     }
 }
@@ -71,10 +53,6 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactors
     }
 
     public interface IXRSelectInteractor : IXRInteractor
-    {
-    }
-
-    public interface IXRHoverInteractor : IXRInteractor
     {
     }
 }
@@ -91,33 +69,21 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactables
         bool isSelected { get; }
     }
 
-    public interface IXRHoverInteractable : IXRInteractable
-    {
-        bool isHovered { get; }
-    }
-
-    public abstract class XRBaseInteractable : MonoBehaviour, IXRSelectInteractable, IXRHoverInteractable
+    public abstract class XRBaseInteractable : MonoBehaviour, IXRSelectInteractable
     {
         readonly List<IXRSelectInteractor> m_InteractorsSelecting = new List<IXRSelectInteractor>();
-        readonly List<IXRHoverInteractor> m_InteractorsHovering = new List<IXRHoverInteractor>();
 
         public InteractionLayerMask interactionLayers { get; set; } = -1;
         public List<Collider> colliders { get; } = new List<Collider>();
         public SelectEnterEvent selectEntered { get; set; } = new SelectEnterEvent();
         public SelectExitEvent selectExited { get; set; } = new SelectExitEvent();
-        public HoverEnterEvent hoverEntered { get; set; } = new HoverEnterEvent();
-        public HoverExitEvent hoverExited { get; set; } = new HoverExitEvent();
-        public List<IXRSelectInteractor> interactorsSelecting => m_InteractorsSelecting;
-        public List<IXRHoverInteractor> interactorsHovering => m_InteractorsHovering;
         public bool isSelected => m_InteractorsSelecting.Count > 0;
-        public bool isHovered => m_InteractorsHovering.Count > 0;
 
         // Stand-in (not Unity's): an interactor grabs this interactable, as the XR engine would report it.
         public void StandInSelectEnter(IXRSelectInteractor interactor = null)
         {
             m_InteractorsSelecting.Add(interactor);
             var args = new SelectEnterEventArgs { interactorObject = interactor, interactableObject = this };
-            OnSelectEntered(args);
             selectEntered?.Invoke(args);
         }
 
@@ -126,46 +92,12 @@ namespace UnityEngine.XR.Interaction.Toolkit.Interactables
         {
             m_InteractorsSelecting.Remove(interactor);
             var args = new SelectExitEventArgs { interactorObject = interactor, interactableObject = this };
-            OnSelectExited(args);
             selectExited?.Invoke(args);
-        }
-
-        // Stand-in (not Unity's): an interactor starts hovering this interactable.
-        public void StandInHoverEnter(IXRHoverInteractor interactor = null)
-        {
-            m_InteractorsHovering.Add(interactor);
-            hoverEntered?.Invoke(new HoverEnterEventArgs { interactorObject = interactor, interactableObject = this });
-        }
-
-        // Stand-in (not Unity's): the interactor stops hovering this interactable.
-        public void StandInHoverExit(IXRHoverInteractor interactor = null)
-        {
-            m_InteractorsHovering.Remove(interactor);
-            hoverExited?.Invoke(new HoverExitEventArgs { interactorObject = interactor, interactableObject = this });
-        }
-
-        protected virtual void OnSelectEntered(SelectEnterEventArgs args)
-        {
-        }
-
-        protected virtual void OnSelectExited(SelectExitEventArgs args)
-        {
         }
     }
 
     public class XRGrabInteractable : XRBaseInteractable
     {
-        public enum MovementType
-        {
-            VelocityTracking,
-            Kinematic,
-            Instantaneous,
-        }
-
-        public MovementType movementType { get; set; } = MovementType.Instantaneous;
-        public bool trackPosition { get; set; } = true;
-        public bool trackRotation { get; set; } = true;
-        public bool throwOnDetach { get; set; } = true;
         public bool useDynamicAttach { get; set; }
         public bool matchAttachPosition { get; set; } = true;
         public bool matchAttachRotation { get; set; } = true;
@@ -188,10 +120,5 @@ namespace UnityEngine.XR.Interaction.Toolkit.Locomotion.Teleportation
 
     public class TeleportationArea : BaseTeleportationInteractable
     {
-    }
-
-    public class TeleportationAnchor : BaseTeleportationInteractable
-    {
-        public Transform teleportAnchorTransform { get; set; }
     }
 }

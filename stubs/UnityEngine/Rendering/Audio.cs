@@ -7,26 +7,15 @@ namespace UnityEngine
     public enum AudioType
     {
         UNKNOWN = 0,
-        ACC = 1,
-        AIFF = 2,
-        IT = 10,
-        MOD = 12,
         MPEG = 13,
         OGGVORBIS = 14,
-        S3M = 17,
         WAV = 20,
-        XM = 21,
-        XMA = 22,
-        VAG = 23,
-        AUDIOQUEUE = 24,
     }
 
     public enum AudioDataLoadState
     {
-        Unloaded = 0,
         Loading = 1,
         Loaded = 2,
-        Failed = 3,
     }
 
     public sealed class AudioClip : Object
@@ -42,7 +31,6 @@ namespace UnityEngine
         public int frequency { get; private set; }
         public float length => frequency > 0 ? samples / (float)frequency : 0f;
         public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public bool preloadAudioData => true;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -74,30 +62,6 @@ namespace UnityEngine
             }
             return true;
         }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null || offsetSamples < 0 || offsetSamples >= samples)
-            {
-                return false;
-            }
-            long start = (long)offsetSamples * channels;
-            for (long i = 0; i < data.Length; i++)
-            {
-                data[i] = m_Data[(start + i) % m_Data.Length];
-            }
-            return true;
-        }
-
-        public bool LoadAudioData()
-        {
-            return true;
-        }
-
-        public bool UnloadAudioData()
-        {
-            return true;
-        }
     }
 
     public sealed class AudioSource : Behaviour
@@ -108,14 +72,11 @@ namespace UnityEngine
         private bool m_Paused;
 
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public float dopplerLevel { get; set; } = 1f;
         public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
 
         public AudioClip clip
         {
@@ -144,12 +105,6 @@ namespace UnityEngine
                     m_Time = Math.Max(0f, Math.Min(m_Clip.length, value));
                 }
             }
-        }
-
-        public int timeSamples
-        {
-            get { return m_Clip != null ? (int)(m_Time * m_Clip.frequency) : 0; }
-            set { time = m_Clip != null ? value / (float)m_Clip.frequency : 0f; }
         }
 
         public void Play()
@@ -203,7 +158,7 @@ namespace UnityEngine
                 return;
             }
             float length = m_Clip.length;
-            m_Time += Time.deltaTime * Math.Abs(pitch);
+            m_Time += Time.deltaTime;
             if (m_Time >= length)
             {
                 if (loop && length > 0f)

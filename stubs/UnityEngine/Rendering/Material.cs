@@ -8,59 +8,26 @@ namespace UnityEngine.Rendering
     {
         Off = 0,
         On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3,
     }
 
     public enum RenderQueue
     {
         Background = 1000,
         Geometry = 2000,
-        AlphaTest = 2450,
-        GeometryLast = 2500,
         Transparent = 3000,
-        Overlay = 4000,
     }
 
     public enum BlendMode
     {
         Zero = 0,
         One = 1,
-        DstColor = 2,
-        SrcColor = 3,
-        OneMinusDstColor = 4,
         SrcAlpha = 5,
-        OneMinusSrcColor = 6,
-        DstAlpha = 7,
-        OneMinusDstAlpha = 8,
-        SrcAlphaSaturate = 9,
         OneMinusSrcAlpha = 10,
-    }
-
-    public enum CompareFunction
-    {
-        Disabled = 0,
-        Never = 1,
-        Less = 2,
-        Equal = 3,
-        LessEqual = 4,
-        Greater = 5,
-        NotEqual = 6,
-        GreaterEqual = 7,
-        Always = 8,
-    }
-
-    public enum CullMode
-    {
-        Off = 0,
-        Front = 1,
-        Back = 2,
     }
 
     public enum IndexFormat
     {
         UInt16 = 0,
-        UInt32 = 1,
     }
 }
 
@@ -360,19 +327,6 @@ namespace UnityEngine
             set { SetTextureOffset(MainTextureName, value); }
         }
 
-        public string[] shaderKeywords
-        {
-            get { return new List<string>(m_Keywords).ToArray(); }
-            set
-            {
-                m_Keywords.Clear();
-                if (value != null)
-                {
-                    m_Keywords.UnionWith(value);
-                }
-            }
-        }
-
         private object ShaderDefault(int id)
         {
             string property = Shader.IDToName(id);
@@ -466,26 +420,6 @@ namespace UnityEngine
             return ShaderDefault(nameID) is Color c ? c : new Color(0f, 0f, 0f, 0f);
         }
 
-        public void SetVector(string name, Vector4 value)
-        {
-            SetColor(name, value);
-        }
-
-        public void SetVector(int nameID, Vector4 value)
-        {
-            SetColor(nameID, value);
-        }
-
-        public Vector4 GetVector(string name)
-        {
-            return GetColor(name);
-        }
-
-        public Vector4 GetVector(int nameID)
-        {
-            return GetColor(nameID);
-        }
-
         public void SetTexture(string name, Texture value)
         {
             SetTexture(Shader.PropertyToID(name), value);
@@ -545,11 +479,6 @@ namespace UnityEngine
         public void DisableKeyword(string keyword)
         {
             m_Keywords.Remove(keyword);
-        }
-
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return m_Keywords.Contains(keyword);
         }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         None = 0,
         Interpolate = 1,
-        Extrapolate = 2,
     }
 
     public enum CollisionDetectionMode
@@ -16,31 +15,18 @@ namespace UnityEngine
         Discrete = 0,
         Continuous = 1,
         ContinuousDynamic = 2,
-        ContinuousSpeculative = 3,
     }
 
     [Flags]
     public enum RigidbodyConstraints
     {
         None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126,
     }
 
     public sealed class Rigidbody : Component
     {
         private Vector3 m_Velocity;
 
-        public float mass { get; set; } = 1f;
-        public float linearDamping { get; set; }
-        public float angularDamping { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool detectCollisions { get; set; } = true;
@@ -54,19 +40,12 @@ namespace UnityEngine
             get { return m_Velocity; }
             set { m_Velocity = value; }
         }
-
-        public Vector3 velocity
-        {
-            get { return m_Velocity; }
-            set { m_Velocity = value; }
-        }
     }
 
     // A Behaviour here (Component in Unity) so that Awake runs: like Unity, a new collider fits itself to the object's mesh.
     public class Collider : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 

@@ -48,9 +48,7 @@ namespace TMPro
         public Color color { get; set; } = Color.white;
         public float fontSize { get; set; } = 36f;
         public float fontSizeMin { get; set; } = 18f;
-        public float fontSizeMax { get; set; } = 72f;
         public bool enableAutoSizing { get; set; }
-        public bool enableWordWrapping { get; set; } = true;
         public FontStyles fontStyle { get; set; } = FontStyles.Normal;
         public HorizontalAlignmentOptions horizontalAlignment { get; set; } = HorizontalAlignmentOptions.Left;
         public VerticalAlignmentOptions verticalAlignment { get; set; } = VerticalAlignmentOptions.Top;

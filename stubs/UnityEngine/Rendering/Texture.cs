@@ -67,7 +67,6 @@ namespace UnityEngine
         public virtual int height => 0;
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
         public virtual bool isReadable => true;
     }
 
@@ -322,16 +321,6 @@ namespace UnityEngine
             }
         }
 
-        public Color32[] GetAll32()
-        {
-            var result = new Color32[Length];
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = Get32(i);
-            }
-            return result;
-        }
-
         public static int MipCount(int width, int height)
         {
             int size = Math.Max(width, height);
@@ -450,11 +439,6 @@ namespace UnityEngine
             return m_Store.GetBlock(x, y, blockWidth, blockHeight);
         }
 
-        public Color32[] GetPixels32()
-        {
-            return m_Store.GetAll32();
-        }
-
         public void SetPixels(Color[] colors)
         {
             SetPixels(colors, 0);
@@ -472,18 +456,6 @@ namespace UnityEngine
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             m_Store.SetBlock(x, y, blockWidth, blockHeight, colors);
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length < m_Store.Length)
-            {
-                throw new ArgumentException("Array size must be at least width*height");
-            }
-            for (int i = 0; i < m_Store.Length; i++)
-            {
-                m_Store.Set32(i, colors[i]);
-            }
         }
 
         public void Apply()

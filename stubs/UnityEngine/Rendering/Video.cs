@@ -14,7 +14,6 @@ namespace UnityEngine.Video
 
     public sealed class VideoClip : Object
     {
-        public string originalPath { get; internal set; }
         public uint width { get; internal set; } = 1920;
         public uint height { get; internal set; } = 1080;
         public double frameRate { get; internal set; } = 30.0;
@@ -51,7 +50,6 @@ namespace UnityEngine.Video
         public VideoSource source { get; set; } = VideoSource.VideoClip;
         public bool playOnAwake { get; set; } = true;
         public bool isLooping { get; set; }
-        public bool skipOnDrop { get; set; } = true;
         public float playbackSpeed { get; set; } = 1f;
 
         public string url
@@ -86,9 +84,7 @@ namespace UnityEngine.Video
             }
         }
 
-        public bool isPrepared => m_Prepared;
         public bool isPlaying => m_PlayRequested;
-        public bool isPaused => m_Prepared && !m_PlayRequested;
         public uint width => m_Prepared ? m_Width : 0u;
         public uint height => m_Prepared ? m_Height : 0u;
         public float frameRate => m_Prepared ? m_FrameRate : 0f;

@@ -283,7 +283,6 @@ namespace UnityEngine.UIElements
         }
 
         public T Last() { List<T> all = ToList(); return all.Count > 0 ? all[all.Count - 1] : null; }
-        public T AtIndex(int index) { List<T> all = ToList(); return index >= 0 && index < all.Count ? all[index] : null; }
         public void ForEach(Action<T> funcCall) { foreach (T e in ToList()) { funcCall(e); } }
         public List<T2> ForEach<T2>(Func<T, T2> result) { List<T2> list = new List<T2>(); foreach (T e in ToList()) { list.Add(result(e)); } return list; }
         public UQueryBuilder<T> Build() { return this; }
