@@ -21,11 +21,9 @@ namespace Daltavio.Processes
         }
 
         public event Action<ProcessStatus> onFinished;
-        public event Action<float> onProgressChanged;
 
         protected ProcessStatus m_Status = ProcessStatus.Waiting;
         private readonly string m_Name;
-        private readonly Process m_ParentProcess;
         private float m_Progress;
 
         public ProcessStatus Status => m_Status;
@@ -39,7 +37,6 @@ namespace Daltavio.Processes
         public Process(string name, Process parentProcess = null)
         {
             m_Name = name;
-            m_ParentProcess = parentProcess;
         }
 
         public void Start()
@@ -64,7 +61,6 @@ namespace Daltavio.Processes
         protected void ChangeProgress(float progress)
         {
             m_Progress = progress;
-            onProgressChanged?.Invoke(progress);
         }
 
         // Runs ProcessFunc with its nested enumerators, so that an exception ends the process with an error.
