@@ -13,6 +13,10 @@ namespace Player
 {
     public static class PlayerScene
     {
+        /// <summary>The rig's body, on the player layer that trigger zones test for, and the index finger of its right hand.</summary>
+        public static Collider Body { get; private set; }
+        public static Collider Finger { get; private set; }
+
         public static HopperReference Create()
         {
             new GameObject("SignalsManager").AddComponent<SignalsManager>();
@@ -25,6 +29,10 @@ namespace Player
             var head = CreateChild(rig, "Head", new Vector3(0f, 1.7f, 0f));
             var leftHand = CreateChild(rig, "LeftHand", new Vector3(-0.3f, 1.2f, 0.3f));
             var rightHand = CreateChild(rig, "RightHand", new Vector3(0.3f, 1.2f, 0.3f));
+            Body = CreateChild(rig, "Body", new Vector3(0f, 0.9f, 0f)).gameObject.AddComponent<CapsuleCollider>();
+            Body.gameObject.layer = DataComponentBase.PLAYER_LAYER;
+            Finger = CreateChild(rightHand, "Finger", Vector3.zero).gameObject.AddComponent<SphereCollider>();
+            Finger.gameObject.layer = DataComponentBase.HAND_LAYER;
 
             var hopperObject = new GameObject("Hopper");
             hopperObject.SetActive(false);

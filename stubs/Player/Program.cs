@@ -1,7 +1,8 @@
 // Stand-in for the Unity player running Hopper: it creates the player's scene, opens the world given on the
-// command line as Hopper opens a world link, steps the frame loop in real time for the given seconds, and passes
-// each line typed on standard input to the open popup as the number of the button the user presses.
-// --mock-users N adds N MockUsers to the scene, set to the world's multi-user server.
+// command line as Hopper opens a world link, steps the frame loop in real time for the given seconds, prints the
+// screen once the world has loaded, passes each line typed on standard input on as the user's action (PlayerInput),
+// and quits as the engine quits an application. --mock-users N adds N MockUsers to the scene, set to the world's
+// multi-user server.
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
@@ -43,18 +44,22 @@ namespace Player
             hopper.ChangeLocation(arguments[0]);
             PlayerScene.AddMockUsers(mockUsers, hopper.MultiUserHost, hopper.MultiUserPort);
             var clock = Stopwatch.StartNew();
+            Scripts.Processes.LoadLocationFromZipProcess shownWorld = null;
             for (int frame = 1; frame * FrameLoop.DeltaTime <= seconds; frame++)
             {
                 FrameLoop.Step();
-                while (typedLines.TryDequeue(out var line))
+                if (hopper.LoadProcess != shownWorld && hopper.LoadProcess.IsFinished())
                 {
-                    if (!int.TryParse(line.Trim(), out int button) || !hopper.PressPopupButton(button))
-                        UnityEngine.Debug.LogWarning($"No popup button {line.Trim()}");
+                    shownWorld = hopper.LoadProcess;
+                    PlayerScreen.Print();
                 }
+                while (typedLines.TryDequeue(out var line))
+                    PlayerInput.Handle(hopper, line);
                 int wait = (int)(frame * FrameLoop.DeltaTime * 1000 - clock.ElapsedMilliseconds);
                 if (wait > 0)
                     Thread.Sleep(wait);
             }
+            FrameLoop.Quit();
             return 0;
         }
     }

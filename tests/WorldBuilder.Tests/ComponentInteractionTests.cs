@@ -159,8 +159,17 @@ namespace WorldBuilder.Tests
             visual.ChangeFlyBackTime(0.2f);
             visual.OnGrabSignalConnector.AddOutgoing(grabbed.Id);
             visual.HasGravitySignalConnector.AddIncoming(gravity.Id);
+            var posterStart = new Vector3(0f, 2f, 2f);
+            var screen = location.Place("Poster", posterStart).AddComponent<ImageScreenData>(); // a grabbable image screen
+            screen.SetImage(location.AddAsset(AssetTypes.Image, TestFiles.Png(m_TempFolder, "poster.png", 4, 2, Color.red)));
+            screen.ChangeScreenDataType(ScreenDataTypes.Grabbable);
+            screen.SetFlyBack(true);
+            screen.ChangeFlyBackDelay(0.1f);
+            screen.ChangeFlyBackTime(0.2f);
+            screen.OnGrabSignalConnector.AddOutgoing(grabbed.Id);
 
-            var ball = location.Restore()["Ball"];
+            var restored = location.Restore();
+            var ball = restored["Ball"];
 
             var restoredVisual = ball.GetComponent<VisualObjectData>();
             var part = ball.transform.Find("A").GetComponent<MeshRenderer>();
@@ -192,6 +201,14 @@ namespace WorldBuilder.Tests
             FrameLoop.Step();
             Assert.False(body.isKinematic);
             Assert.All(ball.GetComponentsInChildren<Collider>(), collider => Assert.True(collider.enabled));
+
+            var poster = restored["Poster"];
+            poster.GetComponent<XRGrabInteractable>().StandInSelectEnter();
+            Assert.Same(poster.GetComponent<ObjectIdentifierData>(), grabs.Last());
+            poster.transform.position = dropped;
+            poster.GetComponent<XRGrabInteractable>().StandInSelectExit();
+            Assert.Null(grabs.Last());
+            Assert.True(FrameLoop.RunUntil(() => poster.transform.position == posterStart, 1f));
         }
 
         [Fact]

@@ -40,7 +40,7 @@ namespace VRWeb
             {
                 vrml.Load(vrmlFilePath);
             }
-            catch (Exception e) when (e is IOException || e is XmlException || e is UnauthorizedAccessException)
+            catch (Exception e) when (e is IOException || e is XmlException || e is UnauthorizedAccessException || e is ArgumentException)
             {
                 Debug.LogError($"Cannot open world {vrmlFilePath}: {e.Message}");
                 return;

@@ -116,6 +116,19 @@ namespace UnityEngine
             return condition();
         }
 
+        // The application quits: OnApplicationQuit on every active behaviour, then every object is disabled and destroyed.
+        public static void Quit()
+        {
+            foreach (Behaviour b in s_Behaviours.ToArray())
+            {
+                if (!b.m_Destroyed && b.isActiveAndEnabled)
+                {
+                    Lifecycle.Call(b, Lifecycle.OnApplicationQuit);
+                }
+            }
+            Reset();
+        }
+
         // Destroys every object (running OnDisable/OnDestroy), drops coroutines and posted work, restarts time and the scenes.
         public static void Reset()
         {
@@ -142,7 +155,7 @@ namespace UnityEngine
     // Calls the Unity messages (Awake, Start, Update...) found by reflection, at any access level, logging exceptions as Unity does.
     internal static class Lifecycle
     {
-        public const string Awake = "Awake", OnEnable = "OnEnable", Start = "Start", Update = "Update", LateUpdate = "LateUpdate", OnDisable = "OnDisable", OnDestroy = "OnDestroy";
+        public const string Awake = "Awake", OnEnable = "OnEnable", Start = "Start", Update = "Update", LateUpdate = "LateUpdate", OnDisable = "OnDisable", OnDestroy = "OnDestroy", OnApplicationQuit = "OnApplicationQuit";
         static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
 
         static MethodInfo Find(Type type, string name)

@@ -269,6 +269,8 @@ namespace WorldBuilder.Core.Components
                 interactable.matchAttachRotation = true;
                 interactable.snapToColliderVolume = true;
                 interactable.reinitializeDynamicAttachEverySingleGrab = true;
+                interactable.selectEntered.AddListener(evt => OnSelectEntered());
+                interactable.selectExited.AddListener(evt => OnSelectExited());
                 int childCount = transform.childCount;
                 for (int i = 0; i < childCount; i++)
                     transform.GetChild(i).gameObject.layer = 28;
