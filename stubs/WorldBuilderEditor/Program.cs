@@ -1,12 +1,14 @@
 // Stand-in for the World Builder editor application. It does the editor's part for the editor-side library,
-// in its plainest form: create (or open) a location, import asset files, place one object per asset,
-// then save, pack and describe the world (.wbz + .vrml) in a new Export folder of the project.
+// in its plainest form: create (or open) a location, import asset files (or take built-in assets by name), place one
+// object per asset, then save, pack and describe the world (.wbz + .vrml) in a new Export folder of the project.
+// What the editor's own checks refuse (the location name, each import request) is refused before the location is touched.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Daltavio.Processes;
+using DaltavioWorldBuilderPlugins.AssetManagment;
 using Scripts.Interfaces.References;
 using Scripts.Processes;
 using Scripts.Serialization;
@@ -16,6 +18,8 @@ using WorldBuilder.AssetManagment;
 using WorldBuilder.Core;
 using WorldBuilder.Core.Components;
 using WorldBuilder.Core.Vrml;
+using WorldBuilder.Misc;
+using WorldBuilder.Plugins;
 using WorldBuilder.Publishing;
 using WorldBuilder.Signals;
 
@@ -47,10 +51,16 @@ namespace WorldBuilderEditor
         }
 
         /// <summary>Builds the world; returns the path of its .vrml, or null when a step failed. Each asset file is imported
-        /// as the type of its ending; sequenceFiles (images) become one image sequence, skyboxFile the location's skybox.</summary>
+        /// as the type of its ending, a built-in asset's name (Cube, Sphere) places that asset; sequenceFiles (images) become
+        /// one image sequence, skyboxFile the location's skybox.</summary>
         public static string BuildWorld(string projectFolder, string locationName, string logicFile, List<string> assetFiles, string domain = null,
             List<string> sequenceFiles = null, string skyboxFile = null, string multiUser = null)
         {
+            if (!Validator.IsNotNullAndEmpty(locationName) || !Validator.IsValidFolderName(locationName))
+            {
+                Debug.LogError($"Not a valid location name: '{locationName}'");
+                return null;
+            }
             StreamingAssets.Install();
             var project = new EditorProject(projectFolder);
             new GameObject("AssetDatabase").AddComponent<AssetDatabase>();
@@ -59,6 +69,25 @@ namespace WorldBuilderEditor
             var referenceProvider = CreateReferenceProvider();
             var assetsProvider = new LocalAssetsProvider(project, referenceProvider);
             assetsProvider.Refresh();
+            var builtInAssetsProvider = new BuiltInAssetsProvider(referenceProvider);
+            builtInAssetsProvider.Refresh();
+
+            var imports = assetFiles.ConvertAll(file => new List<string> { file });
+            if (sequenceFiles != null)
+                imports.Add(sequenceFiles);
+            var placedAssets = new List<object>(); // a built-in Asset or the AssetImportData of a file to import
+            foreach (var files in imports)
+            {
+                var builtInAsset = File.Exists(files[0]) ? null : AssetDatabase.Instance.Search(new List<AssetTypes> { AssetTypes.GameObject }, files[0],
+                    new List<IAssetsProvider> { builtInAssetsProvider }).FirstOrDefault(asset => asset.MetaData.Name == files[0]);
+                placedAssets.Add((object)builtInAsset ?? CreateImportRequest(files, files == sequenceFiles ? AssetTypes.ImageSequence
+                    : AssetTypeUtilities.GetAssetTypeByFileEnding(Path.GetExtension(files[0]))));
+                if (placedAssets[placedAssets.Count - 1] == null)
+                    return null;
+            }
+            var skyboxRequest = skyboxFile != null ? CreateImportRequest(new List<string> { skyboxFile }, AssetTypes.SkyBox) : null;
+            if (skyboxFile != null && skyboxRequest == null)
+                return null;
 
             var location = new Location(project.Path, locationName);
             if (Directory.Exists(location.LocationPath))
@@ -78,21 +107,16 @@ namespace WorldBuilderEditor
                 Console.WriteLine($"Created location: {location.LocationPath}");
             }
 
-            var imports = assetFiles.ConvertAll(file => new List<string> { file });
-            if (sequenceFiles != null)
-                imports.Add(sequenceFiles);
-            for (int i = 0; i < imports.Count; i++)
+            for (int i = 0; i < placedAssets.Count; i++)
             {
-                var assetType = imports[i] == sequenceFiles ? AssetTypes.ImageSequence
-                    : AssetTypeUtilities.GetAssetTypeByFileEnding(Path.GetExtension(imports[i][0]));
-                var asset = ImportAsset(project, referenceProvider, assetsProvider, imports[i], assetType);
+                var asset = placedAssets[i] as Asset ?? ImportAsset(project, referenceProvider, assetsProvider, (AssetImportData)placedAssets[i]);
                 if (asset == null)
                     return null;
                 PlaceAsset(asset, new Vector3(2f * i, 1f, 3f));
             }
-            if (skyboxFile != null)
+            if (skyboxRequest != null)
             {
-                var skybox = ImportAsset(project, referenceProvider, assetsProvider, new List<string> { skyboxFile }, AssetTypes.SkyBox);
+                var skybox = ImportAsset(project, referenceProvider, assetsProvider, skyboxRequest);
                 if (skybox == null)
                     return null;
                 location.LocationData.SkyboxAssetId = skybox.MetaData.Id.ToString();
@@ -134,17 +158,38 @@ namespace WorldBuilderEditor
             return vrmlPath;
         }
 
-        private static Asset ImportAsset(EditorProject project, DeserializationReferenceProvider referenceProvider,
-            LocalAssetsProvider assetsProvider, List<string> filePaths, AssetTypes assetType)
+        /// <summary>The import request as the editor builds it, or null (with the reason) where the editor refuses it.</summary>
+        private static AssetImportData CreateImportRequest(List<string> filePaths, AssetTypes assetType)
         {
-            string filePath = filePaths[0];
+            if (assetType == AssetTypes.Undefined)
+            {
+                Debug.LogError($"Not an importable file: {filePaths[0]}");
+                return null;
+            }
             var metaData = new AssetMetaData();
-            metaData.ChangeValues(Guid.NewGuid(), assetType, Path.GetFileNameWithoutExtension(filePath), "", null);
-            string assetFilePath = AssetFileHelper.GenerateAssetFilePath(project, ASSET_FOLDER, metaData);
+            metaData.ChangeValues(Guid.NewGuid(), assetType, Path.GetFileNameWithoutExtension(filePaths[0]), "", null);
+            try
+            {
+                return new AssetImportData(ASSET_FOLDER, metaData, filePaths.ConvertAll(Path.GetFullPath).ToArray(), null);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError($"Cannot import {filePaths[0]}: {e.Message}");
+                return null;
+            }
+        }
+
+        private static Asset ImportAsset(EditorProject project, DeserializationReferenceProvider referenceProvider,
+            LocalAssetsProvider assetsProvider, AssetImportData request)
+        {
+            string filePath = request.FilePaths[0];
+            var metaData = request.MetaData[0];
+            var assetType = metaData.AssetType;
+            string assetFilePath = AssetFileHelper.GenerateAssetFilePath(project, request.AssetFolderName, metaData);
             Directory.CreateDirectory(Path.GetDirectoryName(assetFilePath));
 
             bool done = false, imported = false;
-            AssetImportHandler.ImportAsset(referenceProvider, assetType, assetFilePath, filePaths.ConvertAll(Path.GetFullPath), metaData.Id,
+            AssetImportHandler.ImportAsset(referenceProvider, assetType, assetFilePath, request.FilePaths.ToList(), metaData.Id,
                 id => { done = true; imported = true; },
                 error => { done = true; Debug.LogError(error); });
             FrameLoop.RunUntil(() => done, 120f);
@@ -153,7 +198,7 @@ namespace WorldBuilderEditor
                 Debug.LogError($"Could not import {filePath}");
                 return null;
             }
-            string metaFilePath = AssetMetaFileHelper.GenerateAssetMetaFilePath(project, ASSET_FOLDER, metaData);
+            string metaFilePath = AssetMetaFileHelper.GenerateAssetMetaFilePath(project, request.AssetFolderName, metaData);
             AssetMetaFileHelper.Save(metaFilePath, metaData);
             Console.WriteLine($"Imported {assetType}: {assetFilePath}");
 

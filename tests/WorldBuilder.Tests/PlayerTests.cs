@@ -175,22 +175,31 @@ namespace WorldBuilder.Tests
         {
             string project = Path.Combine(m_TempFolder, "Project");
             string firstEntities = LocationJson(WorldBuilderEditor.Program.BuildWorld(project, "Hall", null,
-                new List<string> { TestFiles.Png(m_TempFolder, "picture.png", 4, 2, Color.red), TestFiles.Glb(m_TempFolder, "triangle.glb") }));
+                new List<string> { TestFiles.Png(m_TempFolder, "picture.png", 4, 2, Color.red), TestFiles.Glb(m_TempFolder, "triangle.glb"), "Cube" }));
             FrameLoop.Reset();
 
-            string entities = LocationJson(WorldBuilderEditor.Program.BuildWorld(project, "Hall", null, new List<string>()));
+            string vrml = WorldBuilderEditor.Program.BuildWorld(project, "Hall", null, new List<string>());
+            string entities = LocationJson(vrml);
 
             Assert.Equal(firstEntities, entities);
-            var loaded = JsonConvert.DeserializeObject<List<ExportEntity>>(entities, JsonSerializationHelper.CreateJsonSerializerSettings());
-            Assert.Equal(new[] { "picture", "triangle" }, loaded.Select(entity => entity.GetEntityIdentifier()));
+            var settings = JsonSerializationHelper.CreateJsonSerializerSettings();
+            var loaded = JsonConvert.DeserializeObject<List<ExportEntity>>(entities, settings);
+            Assert.Equal(new[] { "picture", "triangle", "Cube" }, loaded.Select(entity => entity.GetEntityIdentifier()));
             Assert.Equal(new[] { "ObjectIdentifierData", "TransformData", "VisualObjectData", "ImageScreenData" },
                 loaded[0].GetDataComponents().Select(component => component.GetType().Name));
+            var exportList = JsonConvert.DeserializeObject<AssetExportList>(LocationJson(vrml, "AssetExportList.json"), settings);
+            Assert.Equal(3, exportList.Assets.Count); // the built-in Cube is listed, not archived
+            Assert.Null(exportList.Assets.Single(asset => asset.Guid == CUBE_GUID).AssetFilename);
+            FrameLoop.Reset();
+
+            Play(PlayerScene.Create(), vrml);
+            Assert.Equal(24, Placed("Cube").GetComponent<MeshFilter>().sharedMesh.vertexCount);
         }
 
-        private static string LocationJson(string vrml)
+        private static string LocationJson(string vrml, string entry = "Location.json")
         {
             using (var archive = ZipFile.OpenRead(Path.ChangeExtension(vrml, ".wbz")))
-            using (var reader = new StreamReader(archive.GetEntry("Location.json").Open()))
+            using (var reader = new StreamReader(archive.GetEntry(entry).Open()))
                 return reader.ReadToEnd();
         }
 
