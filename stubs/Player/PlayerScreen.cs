@@ -51,8 +51,9 @@ namespace Player
                         facts.Add(Page(collection));
                     break;
                 case null when located.GetComponent<VisualObjectData>() != null:
-                    var meshes = OwnParts<MeshFilter>(located).Where(filter => filter.sharedMesh != null);
-                    facts.Add($"mesh {meshes.Sum(filter => filter.sharedMesh.vertexCount)} vertices");
+                    var meshes = OwnParts<MeshFilter>(located).Where(filter => filter.sharedMesh != null).ToList();
+                    if (meshes.Count > 0)
+                        facts.Add($"mesh {meshes.Sum(filter => filter.sharedMesh.vertexCount)} vertices");
                     var material = OwnParts<Renderer>(located).FirstOrDefault(renderer => renderer.sharedMaterial != null)?.sharedMaterial;
                     if (material != null)
                         facts.Add($"colour {material.color.ToString(NUMBER, CultureInfo.InvariantCulture)}");

@@ -266,6 +266,8 @@ namespace WorldBuilder.Tests
                 (AssetTypes.Model3d, "Triangle", new[] { TestFiles.Glb(m_TempFolder, "triangle.glb") }),
                 (AssetTypes.SkyBox, "Sky", new[] { TestFiles.Hdr(m_TempFolder, "sky.hdr", 32, 16, new Color(0.5f, 0.5f, 1f)) }),
                 (AssetTypes.Video, "Clip", new[] { Write("clip.mp4", new byte[] { 1, 2, 3 }) }),
+                (AssetTypes.Audio, "Song", new[] { Path.Combine(AppContext.BaseDirectory, "Resources", "song.mp3") }), // 0.5 s, stereo, 16 kHz
+                (AssetTypes.Audio, "Hum", new[] { Path.Combine(AppContext.BaseDirectory, "Resources", "hum.ogg") }), // 0.75 s, mono, 22.05 kHz
             };
             var ids = new List<Guid>();
             foreach (var source in sources)
@@ -303,6 +305,12 @@ namespace WorldBuilder.Tests
             Assert.IsType<GltfImport>(assets[4].GetObject());
             Assert.IsType<Cubemap>(Assert.IsType<Material>(assets[5].GetObject()).GetTexture("_Tex"));
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Assert.IsType<string>(assets[6].GetObject())));
+            var song = Assert.IsType<AudioClip>(assets[7].GetObject());
+            Assert.Equal(new[] { 2, 16000 }, new[] { song.channels, song.frequency });
+            Assert.InRange(song.length, 0.5f, 0.6f); // the encoder adds its delay and padding
+            var hum = Assert.IsType<AudioClip>(assets[8].GetObject());
+            Assert.Equal(new[] { 1, 22050 }, new[] { hum.channels, hum.frequency });
+            Assert.Equal(0.75f, hum.length, 3);
         }
 
         // ---- helpers ----

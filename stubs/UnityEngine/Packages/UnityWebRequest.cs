@@ -490,17 +490,39 @@ namespace UnityEngine
         }
     }
 
-    // Stand-in helper (not Unity's): decodes RIFF/WAVE PCM (8/16/24/32-bit integer, 32-bit float) into an AudioClip.
+    // Stand-in helper (not Unity's): decodes RIFF/WAVE PCM (8/16/24/32-bit integer, 32-bit float) into an AudioClip, and hands
+    // MPEG audio on to NLayer and Ogg Vorbis to NVorbis (an UNKNOWN type is told by the data's first bytes).
     internal static class AudioDecoding
     {
         internal static AudioClip Decode(byte[] bytes, AudioType audioType, string name, out string error)
         {
+            if (audioType == AudioType.UNKNOWN && bytes.Length >= 4)
+            {
+                audioType = Encoding.ASCII.GetString(bytes, 0, 4) == "OggS" ? AudioType.OGGVORBIS
+                    : Encoding.ASCII.GetString(bytes, 0, 3) == "ID3" || (bytes[0] == 0xFF && (bytes[1] & 0xE0) == 0xE0) ? AudioType.MPEG : audioType;
+            }
+            try
+            {
+                if (audioType == AudioType.MPEG)
+                {
+                    using (var mpeg = new NLayer.MpegFile(new MemoryStream(bytes)))
+                        return ReadAll(name, mpeg.Channels, mpeg.SampleRate, mpeg.ReadSamples, out error);
+                }
+                if (audioType == AudioType.OGGVORBIS)
+                {
+                    using (var vorbis = new NVorbis.VorbisReader(new MemoryStream(bytes), true))
+                        return ReadAll(name, vorbis.Channels, vorbis.SampleRate, vorbis.ReadSamples, out error);
+                }
+            }
+            catch (Exception)
+            {
+                error = "Unsupported or invalid " + audioType + " data";
+                return null;
+            }
             bool isWav = bytes.Length >= 12 && Encoding.ASCII.GetString(bytes, 0, 4) == "RIFF" && Encoding.ASCII.GetString(bytes, 8, 4) == "WAVE";
             if (!isWav)
             {
-                error = audioType == AudioType.WAV || audioType == AudioType.UNKNOWN
-                    ? "Unable to determine the audio type or the data is not valid WAV"
-                    : "Decoding " + audioType + " audio is not supported by this stand-in";
+                error = "Unable to determine the audio type or the data is not valid WAV";
                 return null;
             }
 
@@ -556,6 +578,26 @@ namespace UnityEngine
 
             AudioClip clip = AudioClip.Create(name, samples.Length / channels, channels, frequency, false);
             clip.SetData(samples, 0);
+            error = null;
+            return clip;
+        }
+
+        // Reads all interleaved samples of a decoder (its read call fills a buffer and returns the count, 0 at the end).
+        static AudioClip ReadAll(string name, int channels, int frequency, Func<float[], int, int, int> read, out string error)
+        {
+            var samples = new List<float>();
+            var buffer = new float[4096 * Math.Max(1, channels)];
+            for (int count; (count = read(buffer, 0, buffer.Length)) > 0;)
+            {
+                samples.AddRange(new ArraySegment<float>(buffer, 0, count));
+            }
+            if (channels <= 0 || frequency <= 0 || samples.Count < channels)
+            {
+                error = "Unsupported or invalid audio data";
+                return null;
+            }
+            AudioClip clip = AudioClip.Create(name, samples.Count / channels, channels, frequency, false);
+            clip.SetData(samples.GetRange(0, samples.Count - samples.Count % channels).ToArray(), 0);
             error = null;
             return clip;
         }
