@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using GLTFast;
 using Newtonsoft.Json;
 using UnityEngine;
 using WorldBuilder.AssetManagment;
@@ -92,10 +93,13 @@ namespace WorldBuilder.Tests
             var wheel = MakeObject("Wheel");
             wheel.transform.position = new Vector3(1, 0, 0);
             var sign = MakeObject("Sign", typeof(TextObjectData));
-            var chair = AddAsset("Chair", AssetTypes.Model3d, null);
+            var chairModel = new GltfImport();
+            Assert.True(chairModel.LoadGltfBinary(File.ReadAllBytes(TestFiles.Glb(m_TempFolder, "chair.glb"))).Result);
+            var chair = AddAsset("Chair", AssetTypes.Model3d, chairModel);
 
             // Start -> set crate (position, rotation, scale, hidden) -> rotate wheel about itself, then about the origin
-            // -> display text on the sign -> colour the crate red -> spawn a chair under the crate -> log "Is Identical".
+            // -> display text on the sign -> colour the crate red -> a wheel setter handed the sign moves the sign
+            // -> spawn a chair at (5, 0, 5) under the crate -> log "Is Identical".
             var setCrate = ObjectNode(crate, NodeBase.VarMode.setter);
             LogicFile.Connect(m_Logic.Add<StartNode>(), 0, setCrate, 0);
             LogicFile.Connect(Literal<Vector3Node>(o => ((Vector3Output)o).Vector3Value = new Vector3(1, 2, 3)), 0, setCrate, 2);
@@ -128,8 +132,14 @@ namespace WorldBuilder.Tests
             LogicFile.Connect(getCrate, 1, paint, 1);
             LogicFile.Connect(Literal<ColorNode>(o => ((ColorOutput)o).GetColorValue = Color.red), 0, paint, 2);
 
+            var setSign = ObjectNode(wheel, NodeBase.VarMode.setter);
+            LogicFile.Connect(paint, 0, setSign, 0);
+            LogicFile.Connect(ObjectNode(sign), 1, setSign, 1);
+            LogicFile.Connect(Literal<Vector3Node>(o => ((Vector3Output)o).Vector3Value = new Vector3(0, 4, 0)), 0, setSign, 2);
+
             var spawn = m_Logic.Add<SpawnObjectNode>(chair.MetaData.Id.ToString());
-            LogicFile.Connect(paint, 0, spawn, 0);
+            LogicFile.Connect(setSign, 0, spawn, 0);
+            LogicFile.Connect(Literal<Vector3Node>(o => ((Vector3Output)o).Vector3Value = new Vector3(5, 0, 5)), 0, spawn, 1);
             LogicFile.Connect(getCrate, 1, spawn, 3);
 
             var same = m_Logic.Add<CompareObjectsNode>();
@@ -161,6 +171,10 @@ namespace WorldBuilder.Tests
                 Assert.True(Vector3.Distance(new Vector3(0, 0, -1), wheel.transform.position) < 1e-4f);
 
                 Assert.Equal("Welcome", sign.GetComponent<TextObjectData>().Text);
+                Assert.Equal(new Vector3(0, 4, 0), sign.transform.position);
+                var spawned = crate.transform.Find("Chair");
+                Assert.True(Vector3.Distance(new Vector3(5, 0, 5), spawned.position) < 1e-4f);
+                Assert.Equal(3, spawned.GetComponentsInChildren<MeshFilter>(true).Single().sharedMesh.vertexCount);
                 Assert.Equal(Color.red, crate.GetComponent<VisualObjectData>().Renderer.material.color);
             }
         }

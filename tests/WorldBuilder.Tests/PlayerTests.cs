@@ -125,9 +125,9 @@ namespace WorldBuilder.Tests
         [Fact]
         public void PlayerNodesReadTheRigTeleportAnswerAPopupKeepParamsAndChangeLocation()
         {
-            // The next world logs the parameter "score" when it starts.
+            // The next world logs the parameter "score" when it starts, then "missing", which has only its default.
             var next = LogicWith(WorldBuilderEditor.Program.CreateReferenceProvider());
-            Log(next, next.Add<StartNode>(), Param(next, "score"), valueOutput: 1);
+            Log(next, Log(next, next.Add<StartNode>(), Param(next, "score"), valueOutput: 1), Param(next, "missing", "dflt"), valueOutput: 1);
             string nextVrml = WorldBuilderEditor.Program.BuildWorld(Path.Combine(m_TempFolder, "Project"), "Next",
                 next.Save(Path.Combine(m_TempFolder, "next.wbl")), new List<string>());
             FrameLoop.Reset();
@@ -166,6 +166,7 @@ namespace WorldBuilder.Tests
                 Assert.True(FrameLoop.RunUntil(hopper.LoadProcess.IsFinished, 60f));
                 Assert.Equal(Daltavio.Processes.Process.ProcessStatus.Finished, hopper.LoadProcess.Status);
                 Assert.Contains("42", log.Lines);
+                Assert.Contains("dflt", log.Lines);
                 Assert.DoesNotContain("ok", log.Lines);
             }
         }
@@ -253,9 +254,9 @@ namespace WorldBuilder.Tests
             return logic;
         }
 
-        private static NodeBase Param(LogicFile logic, string key)
+        private static NodeBase Param(LogicFile logic, string key, string defaultValue = "")
         {
-            return logic.Add<ParamsNode>(JsonConvert.SerializeObject(new { Key = key, DefaultValue = "" }));
+            return logic.Add<ParamsNode>(JsonConvert.SerializeObject(new { Key = key, DefaultValue = defaultValue }));
         }
 
         private static NodeBase Literal(LogicFile logic, string text)

@@ -262,6 +262,7 @@ namespace WorldBuilder.Nodes
 
                     ObjectIdentifierData outData = ObjectManager.Instance.GetObjectIdentifierData(m_GameObjectId);
                     Title = outData.name;
+                    go = outData.gameObject;
                 }
 
                 if (m_PositionInput.HasValidConnection())

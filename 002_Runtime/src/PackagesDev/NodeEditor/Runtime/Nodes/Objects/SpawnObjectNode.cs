@@ -4,6 +4,8 @@ using Worldbuilder.Nodes.FileIO;
 using UnityEngine;
 using WorldBuilder.Core.Components;
 using WorldBuilder.AssetManagment;
+using GLTFast;
+using Object = UnityEngine.Object;
 
 namespace WorldBuilder.Nodes
 {
@@ -78,18 +80,30 @@ namespace WorldBuilder.Nodes
             var asset = AssetDatabase.Instance.Search(Guid.Parse(m_AssetGuidString));
             GameObject parentObject = null;
 
+            var spawnedObject = asset.GetObject() is GameObject go ? Object.Instantiate(go) : new GameObject();
+            if (asset.GetObject() is GltfImport gltfImport)
+            {
+                for (int sceneIndex = 0; sceneIndex < gltfImport.SceneCount; sceneIndex++)
+                    gltfImport.InstantiateSceneAsync(spawnedObject.transform, sceneIndex);
+                Model3DHelper.AdjustInstantiatedGltfImport(spawnedObject);
+            }
+            spawnedObject.name = asset.MetaData.Name;
+            spawnedObject.SetActive(true);
 
             if (m_ParentInput.HasValidConnection())
             {
                 parentObject = ObjectManager.Instance.GetObjectIdentifierData(m_ParentInput.GetGameObjectId())?.gameObject;
+                spawnedObject.transform.SetParent(parentObject?.transform, false);
             }
             if (m_PositionInput.HasValidConnection())
             {
                 var position = m_PositionInput.GetVector3();
+                spawnedObject.transform.position = position;
             }
             if (m_RotationInput.HasValidConnection())
             {
                 var rotation = m_RotationInput.GetVector3();
+                spawnedObject.transform.eulerAngles = rotation;
             }
 
             Debug.Log("Spawn Object: " + asset.MetaData.Name + " | Parent: " + (parentObject == null ? "null" : parentObject?.name));

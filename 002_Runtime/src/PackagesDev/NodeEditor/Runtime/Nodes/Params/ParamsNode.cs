@@ -86,7 +86,7 @@ namespace WorldBuilder.Nodes
             }
             else
             {
-                return "";
+                return m_DefaultString;
             }
         }
         
