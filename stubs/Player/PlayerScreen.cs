@@ -27,7 +27,7 @@ namespace Player
             Console.WriteLine(sky == null ? "Sky: none" : $"Sky: {sky.shader.name} {Size(sky.GetTexture("_Tex") ?? sky.mainTexture)}");
             var sun = Object.FindAnyObjectByType<SunComponent>()?.GetComponent<Light>();
             if (sun != null)
-                Console.WriteLine($"Sun: intensity {Number(sun.intensity)}, colour {sun.color.ToString(NUMBER, CultureInfo.InvariantCulture)}, rotation {Vector(sun.transform.eulerAngles)}");
+                Console.WriteLine($"Sun: intensity {Number(sun.intensity)}, colour {Colour(sun.color)}, rotation {Vector(sun.transform.eulerAngles)}");
             foreach (var located in ObjectManager.Instance?.Objects ?? new List<ObjectIdentifierData>())
                 Console.WriteLine(Describe(located));
         }
@@ -56,7 +56,7 @@ namespace Player
                         facts.Add($"mesh {meshes.Sum(filter => filter.sharedMesh.vertexCount)} vertices");
                     var material = OwnParts<Renderer>(located).FirstOrDefault(renderer => renderer.sharedMaterial != null)?.sharedMaterial;
                     if (material != null)
-                        facts.Add($"colour {material.color.ToString(NUMBER, CultureInfo.InvariantCulture)}");
+                        facts.Add($"colour {Colour(material.color)}");
                     break;
             }
             var audio = located.GetComponent<AudioData>() != null ? located.GetComponent<AudioSource>() : null;
@@ -68,7 +68,7 @@ namespace Player
             var bottom = located.GetComponent<ButtonData>() != null
                 ? located.GetComponentsInChildren<SpriteRenderer>(true).FirstOrDefault(renderer => renderer.name == "BottomRenderer") : null;
             if (bottom?.sprite != null)
-                facts.Add($"button colour {(bottom.sprite.texture.GetPixel(0, 0) * bottom.color).ToString(NUMBER, CultureInfo.InvariantCulture)}");
+                facts.Add($"button colour {Colour(bottom.sprite.texture.GetPixel(0, 0) * bottom.color)}");
             var slider = located.GetComponent<XRSlider>();
             if (slider != null)
                 facts.Add($"slider {Number(slider.value)}");
@@ -97,5 +97,7 @@ namespace Player
         private static string Number(float value) => value.ToString(NUMBER, CultureInfo.InvariantCulture);
 
         private static string Vector(Vector3 value) => value.ToString(NUMBER, CultureInfo.InvariantCulture);
+
+        private static string Colour(Color value) => value.ToString(NUMBER, CultureInfo.InvariantCulture);
     }
 }

@@ -80,10 +80,11 @@ namespace WorldBuilderEditor
             {
                 var builtInAsset = File.Exists(files[0]) ? null : AssetDatabase.Instance.Search(new List<AssetTypes> { AssetTypes.GameObject }, files[0],
                     new List<IAssetsProvider> { builtInAssetsProvider }).FirstOrDefault(asset => asset.MetaData.Name == files[0]);
-                placedAssets.Add((object)builtInAsset ?? CreateImportRequest(files, files == sequenceFiles ? AssetTypes.ImageSequence
-                    : AssetTypeUtilities.GetAssetTypeByFileEnding(Path.GetExtension(files[0]))));
-                if (placedAssets[placedAssets.Count - 1] == null)
+                var placed = (object)builtInAsset ?? CreateImportRequest(files, files == sequenceFiles ? AssetTypes.ImageSequence
+                    : AssetTypeUtilities.GetAssetTypeByFileEnding(Path.GetExtension(files[0])));
+                if (placed == null)
                     return null;
+                placedAssets.Add(placed);
             }
             var skyboxRequest = skyboxFile != null ? CreateImportRequest(new List<string> { skyboxFile }, AssetTypes.SkyBox) : null;
             if (skyboxFile != null && skyboxRequest == null)
