@@ -197,6 +197,27 @@ namespace WorldBuilder.Tests
             Assert.Equal(24, Placed("Cube").GetComponent<MeshFilter>().sharedMesh.vertexCount);
         }
 
+        [Fact]
+        public void WorldWhoseLocationFailsToLoadEndsWithAnError()
+        {
+            var logic = new LogicFile();
+            logic.Add<StartNode>();
+            string vrml = WorldBuilderEditor.Program.BuildWorld(Path.Combine(m_TempFolder, "Project"), "Hall",
+                logic.Save(Path.Combine(m_TempFolder, "logic.wbl")), new List<string>());
+            FrameLoop.Reset();
+            using (var archive = ZipFile.Open(Path.ChangeExtension(vrml, ".wbz"), ZipArchiveMode.Update))
+            using (var writer = new StreamWriter(archive.GetEntry("Hall.wbl").Open()))
+                writer.Write("not a logic file");
+
+            var hopper = PlayerScene.Create();
+            using (new LogCapture())
+            {
+                hopper.ChangeLocation(vrml);
+                Assert.True(FrameLoop.RunUntil(hopper.LoadProcess.IsFinished, 60f));
+            }
+            Assert.Equal(Daltavio.Processes.Process.ProcessStatus.Error, hopper.LoadProcess.Status);
+        }
+
         private static string LocationJson(string vrml, string entry = "Location.json")
         {
             using (var archive = ZipFile.OpenRead(Path.ChangeExtension(vrml, ".wbz")))

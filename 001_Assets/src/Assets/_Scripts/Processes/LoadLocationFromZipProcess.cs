@@ -79,6 +79,7 @@ namespace Scripts.Processes
                     !TryCombineInExtractionPath(locationData.LocationLogicFile, out var logicFilePath))
                 {
                     Debug.LogError("Location data references a file outside the extraction folder.");
+                    m_Status = ProcessStatus.Error;
                     yield break;
                 }
 
@@ -102,6 +103,8 @@ namespace Scripts.Processes
                     yield return null;
                 }
 
+                if (loadLocationProcess.Status == ProcessStatus.Error)
+                    m_Status = ProcessStatus.Error;
                 ChangeProgress(1f);
             }
 
