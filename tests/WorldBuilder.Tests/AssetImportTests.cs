@@ -138,10 +138,18 @@ namespace WorldBuilder.Tests
 
             // Where the converter is missing, the import ends with an error.
             string root = Path.GetDirectoryName(Application.dataPath);
+            string converter = Path.Combine(Application.streamingAssetsPath, "PowerPointConverter", "PowerPointConverter.exe");
             Application.SetRoot(Path.Combine(m_TempFolder, "WithoutConverter"));
             try
             {
                 Assert.Equal("Failed to load image sequence", Import(AssetTypes.ImageSequence, NewMetaData(AssetTypes.ImageSequence, "slides"), pptx));
+
+                // A converter that prints much while it works is read as it runs, and its slides are taken.
+                string verbose = Path.Combine(Application.streamingAssetsPath, "PowerPointConverter", "PowerPointConverter.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(verbose));
+                File.WriteAllText(verbose, $"#!/bin/sh\nseq 100000\nexec '{converter}' \"$1\" \"$2\"\n");
+                File.SetUnixFileMode(verbose, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+                Assert.Equal(new[] { "Slide1.png", "Slide2.png" }, Entries(ImportedWbb(AssetTypes.ImageSequence, pptx)));
             }
             finally
             {
@@ -268,6 +276,8 @@ namespace WorldBuilder.Tests
                 (AssetTypes.Video, "Clip", new[] { Write("clip.mp4", new byte[] { 1, 2, 3 }) }),
                 (AssetTypes.Audio, "Song", new[] { Path.Combine(AppContext.BaseDirectory, "Resources", "song.mp3") }), // 0.5 s, stereo, 16 kHz
                 (AssetTypes.Audio, "Hum", new[] { Path.Combine(AppContext.BaseDirectory, "Resources", "hum.ogg") }), // 0.75 s, mono, 22.05 kHz
+                (AssetTypes.Audio, "Beep", new[] { TestFiles.Wav(m_TempFolder, "beep.wav", 4000) }), // loads beside Tone
+                (AssetTypes.Model3d, "Broken", new[] { Write("broken.glb", Encoding.ASCII.GetBytes("glTF but no model")) }),
             };
             var ids = new List<Guid>();
             foreach (var source in sources)
@@ -311,6 +321,8 @@ namespace WorldBuilder.Tests
             var hum = Assert.IsType<AudioClip>(assets[8].GetObject());
             Assert.Equal(new[] { 1, 22050 }, new[] { hum.channels, hum.frequency });
             Assert.Equal(0.75f, hum.length, 3);
+            Assert.Equal(4000, Assert.IsType<AudioClip>(assets[9].GetObject()).samples);
+            Assert.Null(assets[10].GetObject()); // a model that fails to load gives no object
         }
 
         // ---- helpers ----

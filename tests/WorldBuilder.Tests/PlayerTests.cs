@@ -178,6 +178,9 @@ namespace WorldBuilder.Tests
             string firstEntities = LocationJson(WorldBuilderEditor.Program.BuildWorld(project, "Hall", null,
                 new List<string> { TestFiles.Png(m_TempFolder, "picture.png", 4, 2, Color.red), TestFiles.Glb(m_TempFolder, "triangle.glb"), "Cube" }));
             FrameLoop.Reset();
+            // A skybox that is no longer in the project leaves the location without one.
+            string locationDataFile = Path.Combine(project, "Locations", "Hall", "LocationData.json");
+            File.WriteAllText(locationDataFile, File.ReadAllText(locationDataFile).Replace("\"SkyboxAssetId\": null", $"\"SkyboxAssetId\": \"{System.Guid.NewGuid()}\""));
 
             string vrml = WorldBuilderEditor.Program.BuildWorld(project, "Hall", null, new List<string>());
             string entities = LocationJson(vrml);

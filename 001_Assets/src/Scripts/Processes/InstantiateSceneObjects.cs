@@ -67,17 +67,17 @@ namespace Scripts.Processes
 
                 if (m_UseShallowAssets)
                 {
-                    if(!string.IsNullOrEmpty(locationData.SkyboxAssetId)) RenderSettings.skybox = m_LoadAssetArchiveProcess.LoadedAssets[locationData.SkyboxAssetId].Object as Material;
+                    if(!string.IsNullOrEmpty(locationData.SkyboxAssetId)) RenderSettings.skybox = m_LoadAssetArchiveProcess.LoadedAssets.GetValueOrDefault(locationData.SkyboxAssetId)?.Object as Material;
                 }
                 else
                 {
                     var skybox = AssetDatabase.Instance.Search(System.Guid.Parse(locationData.SkyboxAssetId));
-                    if (!skybox.IsLoaded)
+                    if (skybox != null && !skybox.IsLoaded)
                     {
                         skybox.Load();
                         yield return new WaitUntil(() => skybox.IsLoaded);
                     }
-                    RenderSettings.skybox = skybox.GetObject() as Material;
+                    RenderSettings.skybox = skybox?.GetObject() as Material;
                 }
             }
 

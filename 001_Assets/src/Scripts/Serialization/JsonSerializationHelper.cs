@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using System.Linq;
 using System.Runtime.Serialization;
 using Unity.Mathematics;
@@ -161,6 +162,8 @@ namespace Scripts.Serialization
                 return null;
             var jObject = JObject.Load(reader);
             var componentType = System.Type.GetType((string)jObject["$type"]);
+            if (!typeof(DataComponentBase).IsAssignableFrom(componentType))
+                throw new JsonSerializationException($"Not a data component type: {jObject["$type"]}");
             var component = (DataComponentBase)System.Activator.CreateInstance(componentType);
 
             // Populate only fields with the JsonProperty attribute
@@ -269,6 +272,17 @@ namespace Scripts.Serialization
         }
     }
 
+    // The type names in project and location files name types of World Builder itself, and only those are made.
+    public class WorldBuilderSerializationBinder : DefaultSerializationBinder
+    {
+        public override System.Type BindToType(string assemblyName, string typeName)
+        {
+            if (assemblyName != typeof(DataComponentBase).Assembly.GetName().Name)
+                throw new JsonSerializationException($"Not a World Builder type: {typeName}, {assemblyName}");
+            return base.BindToType(assemblyName, typeName);
+        }
+    }
+
     public static class JsonSerializationHelper
     {
         public static JsonSerializerSettings CreateJsonSerializerSettings()
@@ -278,6 +292,7 @@ namespace Scripts.Serialization
                 TypeNameHandling = TypeNameHandling.Auto,
                 ObjectCreationHandling = ObjectCreationHandling.Auto,
                 ContractResolver = new JsonPropertyOnlyContractResolver(),
+                SerializationBinder = new WorldBuilderSerializationBinder(),
                 Formatting = Formatting.Indented
             };
             settings.Converters.Add(new Float3Converter());

@@ -43,6 +43,7 @@ namespace Scripts.Processes
             if (!System.IO.File.Exists(m_AssetExportListPath) || !System.IO.File.Exists(m_AssetArchivePath))
             {
                 Debug.LogError("Asset export list or asset archive file not found.");
+                m_Status = ProcessStatus.Error;
                 yield break;
             }
 

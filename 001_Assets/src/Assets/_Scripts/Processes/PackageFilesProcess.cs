@@ -26,7 +26,7 @@ namespace Scripts.Processes
             }
 
             var outputDirectory = Path.GetDirectoryName(m_OutputZipPath);
-            if (!Directory.Exists(outputDirectory))
+            if (!string.IsNullOrEmpty(outputDirectory) && !Directory.Exists(outputDirectory))
             {
                 Directory.CreateDirectory(outputDirectory);
             }
@@ -40,7 +40,7 @@ namespace Scripts.Processes
                 foreach (var filePath in Directory.GetFiles(m_SourceFolderPath, "*", SearchOption.AllDirectories))
                 {
                     // Adjust the entry name to avoid including the folder structure from root
-                    var entryName = filePath.Substring(m_SourceFolderPath.Length + 1);
+                    var entryName = Path.GetRelativePath(m_SourceFolderPath, filePath);
                     archive.CreateEntryFromFile(filePath, entryName);
 
                     processedFiles++;

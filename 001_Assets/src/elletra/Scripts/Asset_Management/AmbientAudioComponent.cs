@@ -27,20 +27,20 @@ public class AmbientAudioComponent : MonoBehaviour
             return;
         }
         
-        Guid guid = Guid.Parse(ambientAudioData.AssetGuidString);
+        Guid.TryParse(ambientAudioData.AssetGuidString, out Guid guid);
         Asset asset = AssetDatabase.Instance.Search(guid);
         
         m_AudioSource.Stop();
         m_AudioSource.loop = true;
         m_AudioSource.volume = ambientAudioData.Volume;
         
-        if (ambientAudioData.AssetGuidString == Guid.Empty.ToString())
+        if (guid == Guid.Empty)
         {
             m_AudioSource.clip = null;
         }
         else
         {
-            m_AudioSource.clip = asset.GetObject() as AudioClip;
+            m_AudioSource.clip = asset?.GetObject() as AudioClip;
         }
 
         if (m_IsPlaying)

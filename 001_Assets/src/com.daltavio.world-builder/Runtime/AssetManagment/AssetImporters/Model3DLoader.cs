@@ -17,11 +17,11 @@ namespace WorldBuilder.AssetManagment.AssetLoader
             {
                 data = reader.ReadBytes((int)stream.Length);
             }
-            Task loadTask = gltf.LoadGltfBinary(data);
+            Task<bool> loadTask = gltf.LoadGltfBinary(data);
 
             yield return new WaitUntil(() => { return loadTask.IsCompleted; });
 
-            onLoaded?.Invoke(gltf);
+            onLoaded?.Invoke(loadTask.Status == TaskStatus.RanToCompletion && loadTask.Result ? gltf : null);
         }
     }
 

@@ -11,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Video;
@@ -21,7 +22,6 @@ namespace WorldBuilder.AssetManagment
 {
     public class AssetImport : IAssetImporter
     {
-        private static Process m_ConvertionProcess;
         private const string POWER_POINT_CONVERTER_FILE_PATH = "PowerPointConverter/PowerPointConverter.exe";
         private const int PDF_PAGE_DPI = 150;
 
@@ -175,17 +175,17 @@ namespace WorldBuilder.AssetManagment
             AudioType type;
             if (filename.ToLower().EndsWith(".wav"))
             {
-                tempFilePath = Path.Combine(Application.temporaryCachePath, "tempaudio.wav");
+                tempFilePath = Path.Combine(Application.temporaryCachePath, "tempaudio" + Guid.NewGuid() + ".wav");
                 type = AudioType.WAV;
             }
             else if (filename.ToLower().EndsWith(".mp3"))
             {
-                tempFilePath = Path.Combine(Application.temporaryCachePath, "tempaudio.mp3");
+                tempFilePath = Path.Combine(Application.temporaryCachePath, "tempaudio" + Guid.NewGuid() + ".mp3");
                 type = AudioType.MPEG;
             }
             else if (filename.ToLower().EndsWith(".ogg"))
             {
-                tempFilePath = Path.Combine(Application.temporaryCachePath, "tempaudio.ogg");
+                tempFilePath = Path.Combine(Application.temporaryCachePath, "tempaudio" + Guid.NewGuid() + ".ogg");
                 type = AudioType.OGGVORBIS;
             }
             else
@@ -247,9 +247,9 @@ namespace WorldBuilder.AssetManagment
 
             CreateTempPowerPointImagesExternal(path, (list, output) =>
             {
-                isRunning = false;
                 result = list;
                 processOutput = output;
+                isRunning = false;
             });
 
             yield return new WaitWhile(() => { return isRunning; });
@@ -276,20 +276,26 @@ namespace WorldBuilder.AssetManagment
                 processStartInfo.CreateNoWindow = true;
                 processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-                m_ConvertionProcess = new Process();
-                m_ConvertionProcess.StartInfo = processStartInfo;
-                m_ConvertionProcess.EnableRaisingEvents = true;
+                Process convertionProcess = new Process();
+                convertionProcess.StartInfo = processStartInfo;
                 string outputFilePath = Path.Combine(exportPath, "process_output.txt");
-                m_ConvertionProcess.Exited += (obj, args) =>
+                Task<string> outputReading = null;
+                Task<string> errorReading = null;
+                convertionProcess.Exited += (obj, args) =>
                 {
-                    string output = m_ConvertionProcess.StandardOutput.ReadToEnd();
+                    string output = outputReading.Result;
                     File.WriteAllText(outputFilePath, output);
-                    File.AppendAllText(outputFilePath, m_ConvertionProcess.StandardError.ReadToEnd());
+                    File.AppendAllText(outputFilePath, errorReading.Result);
+                    convertionProcess.Dispose();
 
                     resultCallback?.Invoke(Directory.GetFiles(exportPath, "*.png").OrderBy(file => file.Length).ThenBy(file => file).ToList(), output);
                 };
 
-                m_ConvertionProcess.Start();
+                convertionProcess.Start();
+                // Both pipes are read while the converter runs, so that it never waits on a full pipe; its exit is watched once they are.
+                outputReading = convertionProcess.StandardOutput.ReadToEndAsync();
+                errorReading = convertionProcess.StandardError.ReadToEndAsync();
+                convertionProcess.EnableRaisingEvents = true;
             }
             catch (Exception e)
             {
