@@ -82,6 +82,11 @@ namespace WorldBuilder.Tests
                 label.ChangeValue("bye");
                 Assert.Equal("bye", Logged(log).Last());
                 Assert.Equal("hello", Output<StringOutput>(runner, labelEvent, 1).StringValue);
+
+                // A deleted event node no longer runs its flow.
+                runner.LocationNodeTree.FindNode(labelEvent.NodeInstanceGuid).DestroyNode();
+                label.ChangeValue("again");
+                Assert.Equal("bye", Logged(log).Last());
             }
         }
 
@@ -98,7 +103,8 @@ namespace WorldBuilder.Tests
             var chair = AddAsset("Chair", AssetTypes.Model3d, chairModel);
 
             // Start -> set crate (position, rotation, scale, hidden) -> rotate wheel about itself, then about the origin
-            // -> display text on the sign -> colour the crate red -> a wheel setter handed the sign moves the sign
+            // -> display text on the sign -> colour the crate red, and the wheel, which has nothing to colour
+            // -> a wheel setter handed the sign moves the sign (which has no visibility to set)
             // -> spawn a chair at (5, 0, 5) under the crate -> log "Is Identical".
             var setCrate = ObjectNode(crate, NodeBase.VarMode.setter);
             LogicFile.Connect(m_Logic.Add<StartNode>(), 0, setCrate, 0);
@@ -132,10 +138,15 @@ namespace WorldBuilder.Tests
             LogicFile.Connect(getCrate, 1, paint, 1);
             LogicFile.Connect(Literal<ColorNode>(o => ((ColorOutput)o).GetColorValue = Color.red), 0, paint, 2);
 
+            var paintWheel = m_Logic.Add<MaterialPropertiesNode>();
+            LogicFile.Connect(paint, 0, paintWheel, 0);
+            LogicFile.Connect(ObjectNode(wheel), 1, paintWheel, 1);
+
             var setSign = ObjectNode(wheel, NodeBase.VarMode.setter);
-            LogicFile.Connect(paint, 0, setSign, 0);
+            LogicFile.Connect(paintWheel, 0, setSign, 0);
             LogicFile.Connect(ObjectNode(sign), 1, setSign, 1);
             LogicFile.Connect(Literal<Vector3Node>(o => ((Vector3Output)o).Vector3Value = new Vector3(0, 4, 0)), 0, setSign, 2);
+            LogicFile.Connect(Literal<BoolNode>(o => ((BoolOutput)o).BoolValue = false), 0, setSign, 7);
 
             var spawn = m_Logic.Add<SpawnObjectNode>(chair.MetaData.Id.ToString());
             LogicFile.Connect(setSign, 0, spawn, 0);
@@ -172,6 +183,7 @@ namespace WorldBuilder.Tests
 
                 Assert.Equal("Welcome", sign.GetComponent<TextObjectData>().Text);
                 Assert.Equal(new Vector3(0, 4, 0), sign.transform.position);
+                Assert.Equal(new Vector3(0, 4, 0), Output<Vector3Output>(runner, setSign, 2).Vector3Value); // the setter's outputs follow the object handed in
                 var spawned = crate.transform.Find("Chair");
                 Assert.True(Vector3.Distance(new Vector3(5, 0, 5), spawned.position) < 1e-4f);
                 Assert.Equal(3, spawned.GetComponentsInChildren<MeshFilter>(true).Single().sharedMesh.vertexCount);

@@ -72,10 +72,14 @@ namespace WorldBuilder.Tests
             LogicFile.Connect(delay, 1, tasks, 0);
             LogicFile.Connect(Log(timer, tasks, 1, 1), 0, Node<CompleteTaskNode>(null, null, tasks), 0);
             LogicFile.Connect(Log(Text("task two"), tasks, 2), 0, Node<CompleteTaskNode>("{\"NextIsChecked\":false,\"SelectedIndex\":0}", null, tasks), 0);
+            // A branch with no branches yet, saved in a group, stays in its group.
+            var emptyBranch = m_Logic.Add<BranchOnTextNode>();
+            emptyBranch.GroupGuid = Guid.NewGuid();
 
             using (var log = new LogCapture())
             {
-                var logged = Run(log);
+                var logged = Run(log, out var runner);
+                Assert.Equal(emptyBranch.GroupGuid, runner.LocationNodeTree.FindNode(emptyBranch.NodeInstanceGuid).GroupGuid);
                 Assert.Equal(new[] { "branch b", "if false" }, logged());
                 FrameLoop.Run(4 * Time.deltaTime); // 0.08 s: the delay has not run out
                 Assert.Equal(2, logged().Count);

@@ -312,9 +312,9 @@ namespace WorldBuilder.Nodes
                     {
                         output.InputReference = NodeTree.INVALID_GUID;
                     }
-            
-                    NodeTree.Inputs.Remove(input.InputGuid);
                 }
+
+                NodeTree.Inputs.Remove(input.InputGuid);
             }
         }
 
@@ -329,9 +329,9 @@ namespace WorldBuilder.Nodes
                     {
                         input.OutputReference = NodeTree.INVALID_GUID;
                     }
-                   
-                    NodeTree.Outputs.Remove(output.OutputGuid);
                 }
+
+                NodeTree.Outputs.Remove(output.OutputGuid);
             }
         }
         

@@ -79,6 +79,14 @@ namespace WorldBuilder.Nodes
             return m_IsValid;
         }
 
+        public override void DestroyNode()
+        {
+            BoolSignal sig = SignalsManager.Instance.GetValueByGuid(m_VarGuid) as BoolSignal;
+            if (sig != null)
+                sig.OnValueChanged -= OnValueChanged; // a deleted node no longer listens
+            base.DestroyNode();
+        }
+
         void OnValueChanged(bool oldValue, bool newValue)
         {
             m_OldValue = oldValue;

@@ -408,6 +408,7 @@ namespace UnityEngine.UIElements
     {
         public static bool HasPointerCapture(this IEventHandler handler, int pointerId) { return VisualElement.HasCapture(pointerId, handler as VisualElement); }
         public static void CapturePointer(this IEventHandler handler, int pointerId) { if (handler is VisualElement e) { VisualElement.SetCapture(pointerId, e); } }
+        public static void ReleasePointer(this IEventHandler handler, int pointerId) { VisualElement.ReleaseCapture(pointerId, handler as VisualElement); }
     }
 
     public static class MouseCaptureController

@@ -83,6 +83,16 @@ namespace WorldBuilder.Nodes
             return m_IsValid;
         }
 
+        public override void DestroyNode()
+        {
+            var floatSignal = SignalsManager.Instance.GetValueByGuid( m_VarGuid ) as FloatSignal;
+            if( floatSignal != null )
+            {
+                floatSignal.OnValueChanged -= OnValueChanged; // a deleted node no longer listens
+            }
+            base.DestroyNode();
+        }
+
         public void RunAction()
         {
             base.Run();

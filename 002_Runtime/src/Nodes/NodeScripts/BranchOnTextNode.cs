@@ -73,12 +73,12 @@ namespace WorldBuilder.Nodes
                 Outputs.Add(output);
             }
 
+            GroupGuid = nodeFileEntry.GroupGuid;
             if (nodeFileEntry.ExtraDataStringId == NodeTree.INVALID_GUID)
                 return;
 
             var jsonString = nodeFile.StringList[nodeFileEntry.ExtraDataStringId];
             m_BranchList = JsonConvert.DeserializeObject<List<BranchEntry>>(jsonString);
-            GroupGuid = nodeFileEntry.GroupGuid;
         }
 
         private int BranchNameToIndex(string name)
@@ -117,6 +117,7 @@ namespace WorldBuilder.Nodes
         {
             if (!m_KeyInput.HasValidConnection())
             {
+                Run();
                 return;
             }
             else

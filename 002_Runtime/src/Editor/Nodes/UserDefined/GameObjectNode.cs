@@ -122,9 +122,9 @@ namespace WorldBuilder.Nodes
                 m_IsValid = false;
             }
 
-            GameObject go = (objectIdentifierData != null) ? objectIdentifierData.gameObject : null;
-            Transform trans = (go != null) ? go.transform : null;
-            VisibilityData visibilityData = (go != null) ? go.GetComponent<VisibilityData>() : null;
+            // The outputs read the node's object as it is when they are read: a setter's object input can switch it.
+            Transform trans() => ObjectManager.Instance.GetObjectIdentifierData(m_GameObjectId)?.transform;
+            VisibilityData visibilityData() => ObjectManager.Instance.GetObjectIdentifierData(m_GameObjectId)?.GetComponent<VisibilityData>();
 
             if (objectIdentifierData != null)
                 Title = objectIdentifierData.Name;
@@ -135,22 +135,22 @@ namespace WorldBuilder.Nodes
             m_GameObjectOutput = new GameObjectOutput(NodeTree, nodeInstanceGuid, goOutId, () => m_GameObjectId, "Object");
             m_GameObjectOutput.InputReference = goOutRef;
 
-            m_PositionOutput = new Vector3Output(NodeTree, nodeInstanceGuid, posOutId, () => (trans != null) ? trans.position : default, false, "Vector 3");
+            m_PositionOutput = new Vector3Output(NodeTree, nodeInstanceGuid, posOutId, () => trans() is Transform t ? t.position : default, false, "Vector 3");
             m_PositionOutput.InputReference = posOutRef;
 
-            m_RotationOutput = new Vector4Output(NodeTree, nodeInstanceGuid, rotOutId, () => (trans != null) ? new Vector4(trans.rotation.x, trans.rotation.y, trans.rotation.z, trans.rotation.w) : default, false, "Vector 4");
+            m_RotationOutput = new Vector4Output(NodeTree, nodeInstanceGuid, rotOutId, () => trans() is Transform t ? new Vector4(t.rotation.x, t.rotation.y, t.rotation.z, t.rotation.w) : default, false, "Vector 4");
             m_RotationOutput.InputReference = rotOutRef;
 
-            m_ScaleOutput = new Vector3Output(NodeTree, nodeInstanceGuid, scaleOutId, () => (trans != null) ? trans.localScale : default, false, "Vector 3");
+            m_ScaleOutput = new Vector3Output(NodeTree, nodeInstanceGuid, scaleOutId, () => trans() is Transform t ? t.localScale : default, false, "Vector 3");
             m_ScaleOutput.InputReference = scaleOutRef;
 
-            m_LocalPositionOutput = new Vector3Output(NodeTree, nodeInstanceGuid, localPosId, () => (trans != null) ? trans.localPosition : default, false, "Vector 3");
+            m_LocalPositionOutput = new Vector3Output(NodeTree, nodeInstanceGuid, localPosId, () => trans() is Transform t ? t.localPosition : default, false, "Vector 3");
             m_LocalPositionOutput.InputReference = localPosRef;
 
-            m_LocalRotationOutput = new Vector4Output(NodeTree, nodeInstanceGuid, localRotId, () => (trans != null) ? new Vector4(trans.localRotation.x, trans.localRotation.y, trans.localRotation.z, trans.localRotation.w) : default, false, "Vector 4");
+            m_LocalRotationOutput = new Vector4Output(NodeTree, nodeInstanceGuid, localRotId, () => trans() is Transform t ? new Vector4(t.localRotation.x, t.localRotation.y, t.localRotation.z, t.localRotation.w) : default, false, "Vector 4");
             m_LocalRotationOutput.InputReference = localRotRef;
 
-            m_VisiblityOutput = new BoolOutput(NodeTree, nodeInstanceGuid, visibilityId, () => visibilityData != null && visibilityData.IsVisible, false, "Boolean");
+            m_VisiblityOutput = new BoolOutput(NodeTree, nodeInstanceGuid, visibilityId, () => visibilityData() is VisibilityData v && v.IsVisible, false, "Boolean");
             m_VisiblityOutput.InputReference = visibilityRef;
 
             m_GameObjectOutput.DisplayName = "scene object";
@@ -251,7 +251,7 @@ namespace WorldBuilder.Nodes
         public void RunAction()
         {
             ObjectIdentifierData objectIdentifierData = ObjectManager.Instance.GetObjectIdentifierData(m_GameObjectId);
-            GameObject go = objectIdentifierData.gameObject;
+            GameObject go = (objectIdentifierData != null) ? objectIdentifierData.gameObject : null;
 
             if (IsSetter)
             {
@@ -261,8 +261,17 @@ namespace WorldBuilder.Nodes
                     m_GameObjectId = gameObjectOutput.GameObjectValue;
 
                     ObjectIdentifierData outData = ObjectManager.Instance.GetObjectIdentifierData(m_GameObjectId);
-                    Title = outData.name;
-                    go = outData.gameObject;
+                    if (outData != null)
+                    {
+                        Title = outData.name;
+                        go = outData.gameObject;
+                    }
+                }
+
+                if (go == null)
+                {
+                    Run();
+                    return;
                 }
 
                 if (m_PositionInput.HasValidConnection())
@@ -298,13 +307,17 @@ namespace WorldBuilder.Nodes
                 if (m_VisibilityInput.HasValidConnection())
                 {
                     BoolOutput boolOutput = (NodeTree.FindOutput(m_VisibilityInput.OutputReference) as BoolOutput);
-                    go.GetComponent<VisibilityData>().ChangeVisibility(boolOutput.BoolValue);
+                    VisibilityData visibilityData = go.GetComponent<VisibilityData>();
+                    if (visibilityData != null)
+                        visibilityData.ChangeVisibility(boolOutput.BoolValue);
                 }
 
                 if (m_SetFlyBackInput.HasValidConnection())
                 {
                     BoolOutput boolOutput = (NodeTree.FindOutput(m_SetFlyBackInput.OutputReference) as BoolOutput);
-                    go.GetComponent<VisualObjectData>().SetFlyBack(boolOutput.BoolValue);
+                    VisualObjectData visualObjectData = go.GetComponent<VisualObjectData>();
+                    if (visualObjectData != null)
+                        visualObjectData.SetFlyBack(boolOutput.BoolValue);
                 }
             }
 

@@ -94,6 +94,16 @@ namespace WorldBuilder.Nodes
             return m_IsValid;
         }
 
+        public override void DestroyNode()
+        {
+            IntSignal intSignal = SignalsManager.Instance.GetValueByGuid(m_VarGuid) as IntSignal;
+            if (intSignal != null)
+            {
+                intSignal.OnValueChanged -= OnValueChanged; // a deleted node no longer listens
+            }
+            base.DestroyNode();
+        }
+
         public void RunAction()
         {
             Run();

@@ -130,8 +130,9 @@ namespace WorldBuilder.Nodes
                         nodeTree.AddNode(node);
                         return node;
                     }
-                    catch
+                    catch (Exception Exception)
                     {
+                        Debug.LogWarning($"cannot create node of class {nodeClassGuid} for signal {varGuidId}, Exception: {Exception}");
                     }
                 }
             }
@@ -225,7 +226,16 @@ namespace WorldBuilder.Nodes
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach (var assembly in assemblies)
             {
-                nodeTypes.AddRange(assembly.GetTypes()
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException exception)
+                {
+                    types = exception.Types.Where(type => type != null).ToArray();
+                }
+                nodeTypes.AddRange(types
                     .Where(myType => myType.IsClass && !myType.IsAbstract && myType.IsSubclassOf(nodeBaseType)));
             }
 

@@ -85,6 +85,16 @@ namespace WorldBuilder.Nodes
             return m_IsValid;
         }
 
+        public override void DestroyNode()
+        {
+            var val = SignalsManager.Instance.GetValueByGuid(m_VarGuid) as StringSignal;
+            if (val is not null)
+            {
+                val.OnValueChanged -= OnValueChanged; // a deleted node no longer listens
+            }
+            base.DestroyNode();
+        }
+
         public void RunAction()
         {
             Run();

@@ -94,7 +94,7 @@ namespace WorldBuilder.Nodes
             if(m_GameObjectInput.HasValidConnection())
             {
                 m_GameObjectId = m_GameObjectInput.GetGameObjectId();
-                var go = Core.Components.ObjectManager.Instance.GetObjectIdentifierData(m_GameObjectId).gameObject;
+                var go = Core.Components.ObjectManager.Instance.GetObjectIdentifierData(m_GameObjectId)?.gameObject;
                 if (go != null)
                 {
                     SetMaterialColor(go, color);
@@ -114,7 +114,7 @@ namespace WorldBuilder.Nodes
                     mat.color = color;
                 }
             }
-            else
+            else if (go.GetComponent<Renderer>() != null)
             {
                 foreach (Material mat in go.GetComponent<Renderer>().materials)
                 {

@@ -294,7 +294,7 @@ namespace WorldBuilder.Nodes.IO
             else if (output is ColorOutput colorOutput)
             {
                 var color = colorOutput.GetColorValue;
-                return new Vector3(color.r, color.g, color.b);
+                return new Vector4(color.r, color.g, color.b, color.a);
             }
             return Vector4.zero;
         }
@@ -344,7 +344,7 @@ namespace WorldBuilder.Nodes.IO
 
         private byte ScaleToByte(float colorValue)
         {
-            return (byte)(colorValue * 255);
+            return (byte)(Mathf.Clamp01(colorValue) * 255);
         }
 
         public virtual TaskNode.TaskDescription GetTaskDescription()

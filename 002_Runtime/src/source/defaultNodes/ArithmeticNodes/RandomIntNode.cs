@@ -93,10 +93,10 @@ namespace WorldBuilder.Nodes
 
             if (m_MinInput.HasValidConnection() && m_MaxInput.HasValidConnection())
             {
-                return m_Random.Next(m_MinInput.GetInt(), m_MaxInput.GetInt());
+                return m_Random.Next(Math.Min(m_MinInput.GetInt(), m_MaxInput.GetInt()), Math.Max(m_MinInput.GetInt(), m_MaxInput.GetInt()));
             }
             else if (m_MaxInput.HasValidConnection()){
-                return m_Random.Next(m_MaxInput.GetInt());
+                return m_Random.Next(Math.Min(0, m_MaxInput.GetInt()), Math.Max(0, m_MaxInput.GetInt()));
             }
 
             return m_Random.Next();

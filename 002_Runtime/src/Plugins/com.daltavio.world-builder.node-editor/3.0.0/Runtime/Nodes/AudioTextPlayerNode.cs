@@ -143,9 +143,11 @@ public class AudioTextPlayerNode : NodeBase
     {
         var audioData = GetAudioData();
         audioData?.SetAsset(asset.MetaData.Id);
-        GetAudioSource().loop = false;
+        var audioSource = GetAudioSource();
+        if (audioSource != null)
+            audioSource.loop = false;
         audioData?.Play();
-        asset.OnAssetLoaded -= OnAssetLoaded;
+        asset.OnAssetLoaded -= OnAssetLoadedPlay;
     }
 
     private void OnAssetLoaded(Asset asset)

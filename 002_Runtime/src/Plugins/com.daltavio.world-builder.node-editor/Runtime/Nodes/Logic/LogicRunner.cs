@@ -93,7 +93,8 @@ namespace WorldBuilder.Nodes {
                 fileContent = jsonString;
                 myFile.Close();
             }
-            catch (Exception) {
+            catch (Exception exception) {
+                Debug.LogError($"Couldn't read logic file {path}: {exception.Message}");
                 m_RunTree = wasRunningBeforeLoad;
                 fileContent = "{}";
                 return new NodeFile();

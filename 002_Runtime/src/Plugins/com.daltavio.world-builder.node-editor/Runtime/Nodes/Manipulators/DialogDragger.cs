@@ -89,7 +89,7 @@ namespace Worldbuilder.Nodes.Manipulators
         {
             m_DraggingTitle = false;
 
-            target.ReleaseMouse();
+            target.ReleasePointer(m_PointerId);
 
             e.StopPropagation();
         }

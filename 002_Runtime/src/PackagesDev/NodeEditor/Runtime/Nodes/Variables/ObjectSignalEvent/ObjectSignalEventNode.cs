@@ -79,6 +79,16 @@ namespace WorldBuilder.Nodes
 
         }
 
+        public override void DestroyNode()
+        {
+            var signal = SignalsManager.Instance.GetValueByGuid(m_VarGuid) as ObjectSignal;
+            if (signal != null)
+            {
+                signal.OnValueChanged -= OnValueChanged; // a deleted node no longer listens
+            }
+            base.DestroyNode();
+        }
+
         public void RunAction()
         {
             Run();

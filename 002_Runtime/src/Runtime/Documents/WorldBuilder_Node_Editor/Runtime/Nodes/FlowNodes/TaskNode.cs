@@ -122,8 +122,8 @@ namespace WorldBuilder.Nodes
                 }
                 m_TaskDescription.CurrentTask = m_TaskDescription.TaskList.Count > 0 ? m_TaskDescription.TaskList[0].TaskName : "";
                 SetCurrentTask(m_TaskDescription.CurrentTask);
-                GroupGuid = nodeFileEntry.GroupGuid;
             }
+            GroupGuid = nodeFileEntry.GroupGuid;
         }
 
         public void SetNextTask()
