@@ -191,10 +191,11 @@ namespace WorldBuilder.Tests
 
             Assert.Equal(new[] { AssetTypes.Model3d, AssetTypes.Model3d, AssetTypes.Image, AssetTypes.Audio, AssetTypes.Video, AssetTypes.ImageSequence, AssetTypes.Text, AssetTypes.Undefined },
                 new[] { "glb", ".FBX", "png", "wav", "mp4", "pptx", "txt", "hdr" }.Select(AssetTypeUtilities.GetAssetTypeByFileEnding));
-            Assert.Equal(new[] { true, false, true, true, false },
-                new[] { (AssetTypes.Model3d, "glb"), (AssetTypes.Model3d, "fbx"), (AssetTypes.SkyBox, ".HDR"), (AssetTypes.ImageSequence, "png"), (AssetTypes.Image, "webp") }
+            Assert.Equal(new[] { true, false, true, true, false, false },
+                new[] { (AssetTypes.Model3d, "glb"), (AssetTypes.Model3d, "fbx"), (AssetTypes.SkyBox, ".HDR"), (AssetTypes.ImageSequence, "png"), (AssetTypes.Image, "webp"), (AssetTypes.Model3d, "") }
                     .Select(check => AssetTypeUtilities.IsInternalFileType(check.Item1, check.Item2)));
             Assert.Equal(new[] { "jpg", "jpeg", "png" }, AssetTypeUtilities.GetInternalFileTypesByAssetType(AssetTypes.ImageSequence));
+            Assert.Contains("glb", AssetTypeUtilities.GetFileEndingsByAssetType(AssetTypes.Model3d)); // the import filter offers the model format itself
 
             Assert.True(AssetTypeUtilities.CanBePlaced(AssetTypes.Image) && AssetTypeUtilities.CanBeApplied(AssetTypes.Material));
             Assert.False(AssetTypeUtilities.CanBePlaced(AssetTypes.SkyBox) || AssetTypeUtilities.CanBeApplied(AssetTypes.Light));

@@ -161,6 +161,9 @@ namespace WorldBuilder.Tests
             Assert.True(webPlayer.isPlaying);
             SavedLocation.Restored(playStop).ChangeValue(false);
             Assert.False(webPlayer.isPlaying);
+            using (new LogCapture())
+                SavedLocation.Restored(url).ChangeValue("videos/talk.mp4"); // no URL: the screen keeps its video
+            Assert.Equal("https://example.org/talk.mp4", webPlayer.url);
         }
 
         [Fact]

@@ -68,6 +68,11 @@ namespace WorldBuilder.Tests
             Assert.Equal(Path.Combine(m_TempFolder, "Output", "house.glb"), process.OutputFile);
             Assert.Equal("ISO-10303-21;", File.ReadAllText(process.OutputFile));
             Assert.Equal($"converted {model}\n", File.ReadAllText(Path.Combine(m_TempFolder, "Converter", "process_output.txt")));
+
+            // A converter that prints much while it works is read as it runs.
+            File.WriteAllText(converter, "#!/bin/sh\nseq 100000\ncp \"$1\" \"$2\"\n");
+            Assert.Equal(Process.ProcessStatus.Finished, Run(plugin.CreateImportProcess(model, Path.Combine(m_TempFolder, "Output"))).Status);
+            Assert.EndsWith("\n99999\n100000\n", File.ReadAllText(Path.Combine(m_TempFolder, "Converter", "process_output.txt")));
         }
 
         [Fact]
@@ -94,7 +99,7 @@ namespace WorldBuilder.Tests
         [Fact]
         public void ValidatorRules()
         {
-            Assert.True(Validator.IsValidEmail("ada.lovelace@example.org"));
+            Assert.True(Validator.IsValidEmail("ada.lovelace@example.org") && Validator.IsValidEmail("ada@example.info"));
             Assert.False(Validator.IsValidEmail("ada@example") || Validator.IsValidEmail("ada example.org") || Validator.IsValidEmail(""));
             Assert.True(Validator.IsNotNullAndEmpty("x") && Validator.IsPassword("secret"));
             Assert.False(Validator.IsNotNullAndEmpty(null) || Validator.IsNotNullAndEmpty("") || Validator.IsPassword(""));

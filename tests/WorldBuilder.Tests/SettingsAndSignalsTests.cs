@@ -30,6 +30,13 @@ namespace WorldBuilder.Tests
             Assert.Equal(3, loaded.ReadInt("Count"));
             Assert.Equal(1.5f, loaded.ReadFloat("Scale"));
             Assert.Equal(7, loaded.ReadInt("Missing", 7));
+
+            // A setting of a type this version doesn't know is taken as what its value reads as; the file keeps the rest.
+            File.WriteAllText(path, "{\"settings\":[{\"key\":\"Zoom\",\"value\":\"2\",\"settingType\":9},{\"key\":\"Name\",\"value\":\"Yard\",\"settingType\":1}]}");
+            new SettingsSystem().Load(path);
+            var reloaded = new SettingsSystem();
+            reloaded.Load(path);
+            Assert.Equal((2, "Yard"), (reloaded.ReadInt("Zoom"), reloaded.ReadString("Name")));
         }
 
         [Fact]

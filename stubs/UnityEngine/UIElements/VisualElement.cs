@@ -363,8 +363,8 @@ namespace UnityEngine.UIElements
         Vector3 ITransform.scale { get { return m_Scale; } set { m_Scale = value; } }
 
         // ---- state ----
-        // enabledSelf has a setter here (get-only in Unity) because World Builder assigns it.
-        public bool enabledSelf { get; set; }
+        public bool enabledSelf { get; private set; }
+        public void SetEnabled(bool value) { enabledSelf = value; }
         public bool enabledInHierarchy { get { return enabledSelf && (m_Parent == null || m_Parent.enabledInHierarchy); } }
 
         public bool visible

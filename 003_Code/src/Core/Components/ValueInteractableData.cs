@@ -484,12 +484,14 @@ namespace WorldBuilder.Core.Components
 
         private void ApplyModelRotation(Vector3 modelRotation)
         {
-            m_Handle.localRotation = Quaternion.Euler(modelRotation);
+            if (m_Handle != null)
+                m_Handle.localRotation = Quaternion.Euler(modelRotation);
         }
 
         private void ApplyModelScale(Vector3 modelScale)
         {
-            m_Handle.localScale = modelScale;
+            if (m_Handle != null)
+                m_Handle.localScale = modelScale;
         }
 
         private bool AreAllChildrenOnLayer(GameObject go, int layer)

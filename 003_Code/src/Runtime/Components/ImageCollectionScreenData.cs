@@ -146,7 +146,7 @@ namespace WorldBuilder.Core.Components
 
         public void NextImage()
         {
-            if (m_TextureFrames == null)
+            if (m_TextureFrames == null || m_TextureFrames.Count == 0)
                 return;
 
             if (m_AutoPlay && IsLooping)

@@ -74,6 +74,10 @@ namespace WorldBuilder.Core.Components
                 {
                     m_ExposedChildrenVisibilities.Add(child.GetComponent<VisibilityData>().IsVisible);
                 }
+                else
+                {
+                    m_ExposedChildrenVisibilities.Add(true); // keeps each later child at its own index
+                }
             }
         }
 

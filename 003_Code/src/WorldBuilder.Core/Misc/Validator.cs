@@ -10,7 +10,7 @@ namespace WorldBuilder.Misc
         public static bool IsValidEmail(string email)
         {
             Regex rx = new Regex(
-            @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$",
+            @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$",
             RegexOptions.IgnoreCase);
             return !string.IsNullOrEmpty(email) && rx.IsMatch(email);
         }

@@ -59,6 +59,7 @@ namespace WorldBuilder.UI
 
         public virtual void Close(string transition = "bottom-side-transition")
         {
+            m_Window.RemoveFromClassList(m_LastTransition);
             m_Window.AddToClassList(transition);
             m_LastTransition = transition;
             m_IsOpen = false;

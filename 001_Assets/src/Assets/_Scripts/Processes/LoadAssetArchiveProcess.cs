@@ -139,12 +139,15 @@ namespace Scripts.Processes
                         var singleAssetMemoryStreams = new Dictionary<string, System.IO.MemoryStream>();
                         foreach (var entry in zipArchive.Entries)
                         {
+                            if (string.IsNullOrEmpty(entry.Name))
+                                continue; // a folder
+
                             using (var stream = entry.Open())
                             {
                                 var memoryStream = new System.IO.MemoryStream();
                                 stream.CopyTo(memoryStream);
                                 memoryStream.Position = 0;
-                                singleAssetMemoryStreams.Add(entry.Name, memoryStream);
+                                singleAssetMemoryStreams.Add(singleAssetMemoryStreams.ContainsKey(entry.Name) ? entry.FullName : entry.Name, memoryStream);
                             }
                         }
 

@@ -12,7 +12,7 @@ namespace WorldBuilder.UI
         Default = 0,
         Info = 1,
         Primary = 1 << 1,
-        Secondary = 3,
+        Secondary = 1 << 2,
         Confirm = 1 << 3,
         Warning = 1 << 4,
         Error = 1 << 5

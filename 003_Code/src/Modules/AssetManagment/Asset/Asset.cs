@@ -37,6 +37,10 @@ namespace WorldBuilder.AssetManagment
         public Asset(AssetMetaData metaData, IAssetsProvider assetsProvider = null, string localAssetPath = null, bool isLoaded = true, bool isDownloaded = true)
         {
             m_MetaData = metaData;
+            m_Provider = assetsProvider;
+            m_LocalAssetPath = localAssetPath;
+            m_IsLoaded = isLoaded;
+            m_IsDownloaded = isDownloaded;
         }
         public Asset(IAssetsProvider provider, 
             AssetMetaData metaData, string localAssetPath, 
@@ -93,8 +97,11 @@ namespace WorldBuilder.AssetManagment
                 return;
             m_DownloadProcess.onFinished += (status) =>
             {
-                m_IsDownloaded = true;
-                OnAssetDownloaded?.Invoke(this);
+                if (status == Daltavio.Processes.Process.ProcessStatus.Success)
+                {
+                    m_IsDownloaded = true;
+                    OnAssetDownloaded?.Invoke(this);
+                }
             };
             m_DownloadProcess.Start();
         }

@@ -49,6 +49,11 @@ namespace WorldBuilder.AssetManagment
 
         public static void Create(string path, string[] filePaths)
         {
+            if (!path.EndsWith(FILE_ENDING) || System.Array.Exists(filePaths, filePath => !File.Exists(filePath)))
+            {
+                return;
+            }
+
             using (var zipArchive = ZipFile.Open(path, ZipArchiveMode.Create))
             {
                 foreach (var filePath in filePaths)

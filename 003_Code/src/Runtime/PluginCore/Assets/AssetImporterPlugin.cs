@@ -103,14 +103,14 @@ namespace WorldBuilder.AssetManagment
                 useSwitch.Add(ReferenceProvider.LocalizationSystem.Localize(ON_LABEL_KEY), () =>
                 {
                     ReferenceProvider.BuilderSettings.WriteBool(UseExperimentalKey, true, true);
-                    experimentalContainer.enabledSelf = true;
+                    experimentalContainer.SetEnabled(true);
                     infoBox.style.display = DisplayStyle.Flex;
                 }, null);
 
                 useSwitch.Add(ReferenceProvider.LocalizationSystem.Localize(OFF_LABEL_KEY), () =>
                 {
                     ReferenceProvider.BuilderSettings.WriteBool(UseExperimentalKey, false, true);
-                    experimentalContainer.enabledSelf = false;
+                    experimentalContainer.SetEnabled(false);
                     infoBox.style.display = DisplayStyle.None;
                 }, null);
 
@@ -121,7 +121,7 @@ namespace WorldBuilder.AssetManagment
 
                 bool currentUseValue = UseExperimental;
                 useSwitch.SelectNoNotify(currentUseValue ? 0 : 1);
-                experimentalContainer.enabledSelf = currentUseValue;
+                experimentalContainer.SetEnabled(currentUseValue);
                 infoBox.style.display = currentUseValue ? DisplayStyle.Flex : DisplayStyle.None;
             }
 

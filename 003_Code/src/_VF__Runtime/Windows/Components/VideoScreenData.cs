@@ -663,7 +663,14 @@ namespace WorldBuilder.Core.Components
                 return;
             }
 
-            m_VideoUrl = (new System.Uri(url)).ToString();
+            if (!System.Uri.TryCreate(url, System.UriKind.Absolute, out System.Uri uri))
+            {
+                Debug.LogWarning("Not a video URL: " + url);
+                m_VideoUrl = null;
+                return;
+            }
+
+            m_VideoUrl = uri.ToString();
             m_VideoPlayer.clip = null;
             m_VideoPlayer.url = m_VideoUrl;
             m_VideoPlayer.source = VideoSource.Url;

@@ -267,6 +267,7 @@ namespace WorldBuilder.AssetManagment
                     };
                 case AssetTypes.Model3d:
                     return new[] {
+                        "glb",
                         "fbx",
                         "obj",
                         "ifc"
@@ -285,7 +286,7 @@ namespace WorldBuilder.AssetManagment
         public static bool IsInternalFileType(AssetTypes assetType, string fileEnding)
         {
             fileEnding = fileEnding.ToLower();
-            if (fileEnding[0] == '.')
+            if (fileEnding.StartsWith("."))
             {
                 fileEnding = fileEnding.Substring(1, fileEnding.Length - 1);
             }

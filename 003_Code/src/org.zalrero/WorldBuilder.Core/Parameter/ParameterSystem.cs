@@ -27,7 +27,7 @@ namespace WorldBuilder.Parameter
             {
                 try
                 {
-                    T oldValue = (m_ParseFunc is null) ? value : m_ParseFunc(Value);
+                    T oldValue = (m_ParseFunc is null) ? (T)(object)Value : m_ParseFunc(Value);
                     Value = value.ToString();
                     OnValueChanged?.Invoke(value);
                     OnValueChangedOldAndNew?.Invoke(oldValue, value);

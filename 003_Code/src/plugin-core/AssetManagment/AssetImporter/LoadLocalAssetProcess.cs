@@ -32,12 +32,15 @@ namespace WorldBuilder.AssetManagment
                 fileStreams = new Dictionary<string, MemoryStream>();
                 foreach (ZipArchiveEntry entry in externalZipArchive.Entries)
                 {
+                    if (string.IsNullOrEmpty(entry.Name))
+                        continue; // a folder
+
                     using (Stream eS = entry.Open())
                     {
                         MemoryStream mS = new MemoryStream();
                         eS.CopyTo(mS);
                         mS.Position = 0;
-                        fileStreams.Add(entry.Name, mS);
+                        fileStreams.Add(fileStreams.ContainsKey(entry.Name) ? entry.FullName : entry.Name, mS);
                     }
                 }
                 

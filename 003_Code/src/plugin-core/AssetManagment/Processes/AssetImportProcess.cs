@@ -62,21 +62,26 @@ namespace WorldBuilder.AssetManagment.Processes
 
 				var convertionProcess = new System.Diagnostics.Process();
 				convertionProcess.StartInfo = startInfo;
-                convertionProcess.EnableRaisingEvents = true;
 
                 var directory = Path.GetDirectoryName(appPath);
                 var outputFilePath = Path.Combine(directory, "process_output.txt");
+                System.Threading.Tasks.Task<string> outputReading = null;
+                System.Threading.Tasks.Task<string> errorReading = null;
                 convertionProcess.Exited += (obj, event_args) =>
                 {
-                    var output = convertionProcess.StandardOutput.ReadToEnd();
+                    var output = outputReading.Result;
                     File.WriteAllText(outputFilePath, output);
-                    File.AppendAllText(outputFilePath, convertionProcess.StandardError.ReadToEnd());
+                    File.AppendAllText(outputFilePath, errorReading.Result);
                     UnityEngine.Debug.Log(output);
                     m_IsCLConversionRunning = false;
                 };
 
                 m_IsCLConversionRunning = true;
 				convertionProcess.Start();
+                // Both pipes are read while the converter runs, so that it never waits on a full pipe; its exit is watched once they are.
+                outputReading = convertionProcess.StandardOutput.ReadToEndAsync();
+                errorReading = convertionProcess.StandardError.ReadToEndAsync();
+                convertionProcess.EnableRaisingEvents = true;
 			}
 			catch (Exception e)
 			{

@@ -16,9 +16,11 @@ namespace WorldBuilder.Core
 
         private void Update()
         {
-            foreach (ManagedAudioSource source in m_AudioSources)
+            // A copy: a source's on-stop action may deregister it.
+            foreach (ManagedAudioSource source in new List<ManagedAudioSource>(m_AudioSources))
             {
-                if (!source.Source.isPlaying &&
+                if (source.Source != null &&
+                    !source.Source.isPlaying &&
                     source.IsPaused == false &&
                     source.IsStopped == false &&
                     source.OnStopActionHasBeenInvoked == false)

@@ -69,6 +69,7 @@ namespace WorldBuilder.Settings
             }
             
             SettingsContainer allSettings = JsonUtility.FromJson<SettingsContainer>(File.ReadAllText(m_Filepath));
+            bool saveResultingTypes = false;
             
             foreach (var setting in allSettings.settings)
             {
@@ -95,8 +96,14 @@ namespace WorldBuilder.Settings
                                                  "value = " + setting.value + ". " +
                                                  "Trying to parse and save with resulting settingType.");
                     m_ParameterSystem.TryParseAndWrite(setting.key, setting.value);
-                    Save();
+                    saveResultingTypes = true;
                 }
+            }
+
+            // Saved once all settings are read, so that the file keeps the ones after the unknown one.
+            if (saveResultingTypes)
+            {
+                Save();
             }
         }
         

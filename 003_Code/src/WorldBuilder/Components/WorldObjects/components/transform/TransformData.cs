@@ -77,7 +77,7 @@ namespace WorldBuilder.Core.Components
                 localPosition = position;
             }
 
-            localPosition -= CenterOffset;
+            localPosition -= transform.localRotation * Vector3.Scale(transform.localScale, CenterOffset);
 
             transform.localPosition = localPosition;
         }
