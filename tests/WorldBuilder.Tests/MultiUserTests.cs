@@ -194,6 +194,98 @@ namespace WorldBuilder.Tests
             }
         }
 
+        /// <summary>An entrance server that takes its time, and messages that TCP hands over in pieces: the game's frames
+        /// go on while the client waits, and the client and a MockUser read each message whole.</summary>
+        [Fact]
+        public void SlowRepliesAndMessagesInPiecesAreReadWhole()
+        {
+            var entrance = new TcpListener(IPAddress.Loopback, 0);
+            var runtime = new TcpListener(IPAddress.Loopback, 0);
+            entrance.Start();
+            runtime.Start();
+            int entrancePort = ((IPEndPoint)entrance.LocalEndpoint).Port;
+            var reply = new BinaryMessage<RuntimeServerRequestResponse>(MessageType.RuntimeServerRequestResponse,
+                new RuntimeServerRequestResponse { Url = $"tcp://127.0.0.1:{((IPEndPoint)runtime.LocalEndpoint).Port}" }).Serialize();
+            Serve(entrance, stream => { Thread.Sleep(1000); SendInPieces(stream, reply); });
+            Serve(runtime, stream => SendInPieces(stream, new BinaryMessage<UserJoinedMessage>(MessageType.UserJoined, new UserJoinedMessage { Guid = "joined" }).Serialize()));
+            try
+            {
+                using (var log = new ThreadSafeLog())
+                {
+                    var network = new GameObject("Client").AddComponent<NetworkManager>();
+                    var joined = new List<string>();
+                    network.OnUserJoined += message => joined.Add(message.Guid);
+                    network.ConnectToEntranceServer("user", "127.0.0.1", entrancePort, "", "");
+                    double longestFrame = 0;
+                    var clock = System.Diagnostics.Stopwatch.StartNew();
+                    while (joined.Count == 0 && clock.Elapsed.TotalSeconds < 20)
+                    {
+                        var frame = System.Diagnostics.Stopwatch.StartNew();
+                        FrameLoop.Step();
+                        longestFrame = Math.Max(longestFrame, frame.Elapsed.TotalSeconds);
+                        Thread.Sleep(2);
+                    }
+                    Assert.Equal("joined", Assert.Single(joined));
+                    Assert.True(longestFrame < 0.5, $"a frame took {longestFrame} s");
+
+                    PlayerScene.AddMockUsers(1, "127.0.0.1", entrancePort);
+                    FrameLoop.Run(1f);
+                    Thread.Sleep(500);
+                    Assert.DoesNotContain(log.Lines, line => line.Contains("Failed to read"));
+                }
+            }
+            finally
+            {
+                FrameLoop.Reset();
+                entrance.Stop();
+                runtime.Stop();
+            }
+        }
+
+        /// <summary>Answers each client once its first message is in, then reads until the client leaves.</summary>
+        private static void Serve(TcpListener listener, Action<NetworkStream> answer)
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var client = listener.AcceptTcpClient();
+                        client.NoDelay = true;
+                        new Thread(() =>
+                        {
+                            try
+                            {
+                                using (client)
+                                {
+                                    var stream = client.GetStream();
+                                    var received = new byte[1024];
+                                    stream.Read(received, 0, received.Length);
+                                    answer(stream);
+                                    while (stream.Read(received, 0, received.Length) > 0) { }
+                                }
+                            }
+                            catch (IOException) { }
+                            catch (ObjectDisposedException) { }
+                        }) { IsBackground = true }.Start();
+                    }
+                }
+                catch (SocketException) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Sends a framed message two bytes at a time.</summary>
+        private static void SendInPieces(NetworkStream stream, byte[] message)
+        {
+            byte[] frame = BitConverter.GetBytes(0xDEADBEEF).Concat(BitConverter.GetBytes(message.Length)).Concat(message).Concat(BitConverter.GetBytes(0xBEEFD00D)).ToArray();
+            for (int i = 0; i < frame.Length; i += 2)
+            {
+                stream.Write(frame, i, Math.Min(2, frame.Length - i));
+                Thread.Sleep(5);
+            }
+        }
+
         private static T RoundTrip<T>(MessageType messageType, T payload) where T : BinaryData, new()
         {
             byte[] bytes = new BinaryMessage<T>(messageType, payload).Serialize();

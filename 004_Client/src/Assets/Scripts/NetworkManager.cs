@@ -121,6 +121,7 @@ namespace Daltavio.VRWeb.MultiUser
             if (!m_TcpClient.Connected)
             {
                 Debug.LogError($"Could not connect to entrance server! Address: '{entranceServerIp}:{entranceServerPort}'");
+                m_TcpClient.Close();
                 m_ShouldReconnect = true;
                 yield break;
             }
@@ -137,8 +138,11 @@ namespace Daltavio.VRWeb.MultiUser
             
             SendPacket(messageBytes);
             
+            // The game goes on while the entrance server takes its time: read once its reply (or its close) is there.
+            yield return new WaitUntil(() => m_TcpClient.Client.Poll(0, SelectMode.SelectRead));
+            
             var magicNumber = new byte[4];
-            if (m_Stream.Read(magicNumber, 0, 4) != 4)
+            if (!ReadExactly(magicNumber))
             {
                 Debug.LogError("Failed to read start magic number");
                 yield break;
@@ -151,7 +155,7 @@ namespace Daltavio.VRWeb.MultiUser
                 yield break;
             }
             
-            if (m_Stream.Read(m_SizeHeader, 0, 4) != 4)
+            if (!ReadExactly(m_SizeHeader))
             {
                 Debug.LogError("Failed to read packet size header");
                 yield break;
@@ -177,7 +181,7 @@ namespace Daltavio.VRWeb.MultiUser
             }
             
             var endMagicNumber = new byte[4];
-            if (m_Stream.Read(endMagicNumber, 0, 4) != 4)
+            if (!ReadExactly(endMagicNumber))
             {
                 Debug.LogError("Failed to read end magic number");
                 yield break;
@@ -273,6 +277,7 @@ namespace Daltavio.VRWeb.MultiUser
             if (!m_TcpClient.Connected)
             {
                 Debug.LogError($"Could not connect to runtime server! Address: '{host}:{port}'");
+                m_TcpClient.Close();
                 m_ShouldReconnect = true;
                 yield break;
             }
@@ -338,7 +343,7 @@ namespace Daltavio.VRWeb.MultiUser
                 while (m_IsConnected)
                 {
                     var magicNumberBytes = new byte[4];
-                    if (m_Stream.Read(magicNumberBytes, 0, 4) != 4)
+                    if (!ReadExactly(magicNumberBytes))
                     {
                         throw new Exception("Failed to read start magic number");
                     }
@@ -349,7 +354,7 @@ namespace Daltavio.VRWeb.MultiUser
                         throw new Exception("Invalid start magic number");
                     }
                     
-                    if (m_Stream.Read(m_SizeHeader, 0, 4) != 4)
+                    if (!ReadExactly(m_SizeHeader))
                     {
                         throw new Exception("Failed to read packet size header");
                     }
@@ -372,7 +377,7 @@ namespace Daltavio.VRWeb.MultiUser
                     }
 
                     var endMagicNumberBytes = new byte[4];
-                    if (m_Stream.Read(endMagicNumberBytes, 0, 4) != 4)
+                    if (!ReadExactly(endMagicNumberBytes))
                     {
                         throw new Exception("Failed to read end magic number");
                     }
@@ -388,10 +393,30 @@ namespace Daltavio.VRWeb.MultiUser
             }
             catch (Exception e)
             {
-                Debug.LogError($"Error receiving data: {e.Message}");
+                // A connection this client closed itself is no error and is not reconnected.
+                if (m_IsConnected)
+                {
+                    Debug.LogError($"Error receiving data: {e.Message}");
+                    m_ShouldReconnect = true;
+                }
                 m_IsConnected = false;
-                m_ShouldReconnect = true;
             }
+        }
+
+        // Reads exactly buffer.Length bytes, which TCP may deliver in several pieces; false when the stream ends first.
+        private bool ReadExactly(byte[] buffer)
+        {
+            var received = 0;
+            while (received < buffer.Length)
+            {
+                var read = m_Stream.Read(buffer, received, buffer.Length - received);
+                if (read == 0)
+                {
+                    return false;
+                }
+                received += read;
+            }
+            return true;
         }
 
         private void ProcessMessage(byte[] message)
@@ -623,6 +648,7 @@ namespace Daltavio.VRWeb.MultiUser
                 }
             }
             
+            m_IsConnected = false; // the receive thread ends when the server closes, with no reconnect
             if (m_ReceiveThread is {IsAlive: true})
             {
                 m_ReceiveThread.Join(100);

@@ -90,7 +90,7 @@ namespace Daltavio.VRWeb.MultiUser
 
                 // Read and verify start magic number
                 byte[] startMagicBytes = new byte[4];
-                if (m_Stream.Read(startMagicBytes, 0, 4) != 4)
+                if (!ReadExactly(startMagicBytes))
                 {
                     throw new Exception("Failed to read start magic number");
                 }
@@ -101,7 +101,7 @@ namespace Daltavio.VRWeb.MultiUser
                 }
 
                 // Read packet size header
-                if (m_Stream.Read(m_SizeHeader, 0, 4) != 4)
+                if (!ReadExactly(m_SizeHeader))
                 {
                     throw new Exception("Failed to read packet size header");
                 }
@@ -121,7 +121,7 @@ namespace Daltavio.VRWeb.MultiUser
                 
                 // Read and verify end magic number
                 byte[] endMagicBytes = new byte[4];
-                if (m_Stream.Read(endMagicBytes, 0, 4) != 4)
+                if (!ReadExactly(endMagicBytes))
                 {
                     throw new Exception("Failed to read end magic number");
                 }
@@ -288,7 +288,7 @@ namespace Daltavio.VRWeb.MultiUser
         private void ReceiveData()
         {
             byte[] sizeHeader = new byte[4];
-            byte[] buffer = new byte[4096];
+            byte[] buffer = new byte[65536]; // as large as NetworkManager's: an update of many users is larger than 4096 bytes
 
             try
             {
@@ -296,7 +296,7 @@ namespace Daltavio.VRWeb.MultiUser
                 {
                     // Read start magic number
                     byte[] startMagicBytes = new byte[4];
-                    if (m_Stream.Read(startMagicBytes, 0, 4) != 4)
+                    if (!ReadExactly(startMagicBytes))
                     {
                         throw new Exception("Failed to read start magic number");
                     }
@@ -307,11 +307,15 @@ namespace Daltavio.VRWeb.MultiUser
                     }
 
                     // Read packet size header
-                    if (m_Stream.Read(sizeHeader, 0, 4) != 4)
+                    if (!ReadExactly(sizeHeader))
                     {
                         throw new Exception("Failed to read packet size header");
                     }
                     int messageSize = BitConverter.ToInt32(sizeHeader, 0);
+                    if (messageSize < 0 || messageSize > buffer.Length)
+                    {
+                        throw new Exception($"Invalid packet size: {messageSize}");
+                    }
 
                     // Read message
                     int totalBytesRead = 0;
@@ -327,7 +331,7 @@ namespace Daltavio.VRWeb.MultiUser
                     
                     // Read end magic number
                     byte[] endMagicBytes = new byte[4];
-                    if (m_Stream.Read(endMagicBytes, 0, 4) != 4)
+                    if (!ReadExactly(endMagicBytes))
                     {
                         throw new Exception("Failed to read end magic number");
                     }
@@ -340,9 +344,28 @@ namespace Daltavio.VRWeb.MultiUser
             }
             catch (Exception e)
             {
-                Debug.LogError($"MockUser {m_UserId} error receiving data: {e.Message}");
+                if (m_IsConnected) // a connection closed by this mock user itself is no error
+                {
+                    Debug.LogError($"MockUser {m_UserId} error receiving data: {e.Message}");
+                }
                 m_IsConnected = false;
             }
+        }
+
+        // Reads exactly buffer.Length bytes, which TCP may deliver in several pieces; false when the stream ends first.
+        private bool ReadExactly(byte[] buffer)
+        {
+            int totalBytesRead = 0;
+            while (totalBytesRead < buffer.Length)
+            {
+                int bytesRead = m_Stream.Read(buffer, totalBytesRead, buffer.Length - totalBytesRead);
+                if (bytesRead == 0)
+                {
+                    return false;
+                }
+                totalBytesRead += bytesRead;
+            }
+            return true;
         }
 
         private void CleanUpConnection()
@@ -402,6 +425,7 @@ namespace Daltavio.VRWeb.MultiUser
                 }
             }
 
+            m_IsConnected = false; // the receive thread ends when the server closes
             if (m_ReceiveThread != null && m_ReceiveThread.IsAlive)
             {
                 m_ReceiveThread.Join(100); // Wait for thread to finish with timeout
