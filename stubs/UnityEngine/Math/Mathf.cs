@@ -75,6 +75,21 @@ namespace UnityEngine
 
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 
+        // The shortest turn from current to target, in degrees between -180 and 180.
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = (target - current) % 360f;
+            if (delta > 180f)
+            {
+                delta -= 360f;
+            }
+            else if (delta <= -180f)
+            {
+                delta += 360f;
+            }
+            return delta;
+        }
+
         public static float InverseLerp(float a, float b, float value)
         {
             if (a != b)

@@ -71,8 +71,10 @@ namespace WorldBuilder.AssetManagment
             if (m_LoadProcess.Status == Daltavio.Processes.Process.ProcessStatus.Running)
                 return;
             m_LoadProcess.SetAsset(this);
-            m_LoadProcess.onFinished += (status) =>
+            Action<Daltavio.Processes.Process.ProcessStatus> onLoadFinished = null;
+            onLoadFinished = (status) =>
             {
+                m_LoadProcess.onFinished -= onLoadFinished; // each Load listens to its own run only
                 if (status == Daltavio.Processes.Process.ProcessStatus.Success)
                 {
                     m_Object = m_LoadProcess.LoadedObject;
@@ -81,6 +83,7 @@ namespace WorldBuilder.AssetManagment
                     OnAssetLoaded?.Invoke(this);
                 }
             };
+            m_LoadProcess.onFinished += onLoadFinished;
             m_LoadProcess.Start();
         }
         public void Unload(LoadLocalAssetProcess loadProcess)
@@ -95,14 +98,19 @@ namespace WorldBuilder.AssetManagment
                 return;
             if (m_DownloadProcess == null)
                 return;
-            m_DownloadProcess.onFinished += (status) =>
+            if (m_DownloadProcess.Status == Daltavio.Processes.Process.ProcessStatus.Running)
+                return;
+            Action<Daltavio.Processes.Process.ProcessStatus> onDownloadFinished = null;
+            onDownloadFinished = (status) =>
             {
+                m_DownloadProcess.onFinished -= onDownloadFinished; // each Download listens to its own run only
                 if (status == Daltavio.Processes.Process.ProcessStatus.Success)
                 {
                     m_IsDownloaded = true;
                     OnAssetDownloaded?.Invoke(this);
                 }
             };
+            m_DownloadProcess.onFinished += onDownloadFinished;
             m_DownloadProcess.Start();
         }
         public void SetAssetObject(object assetObject)

@@ -354,7 +354,8 @@ namespace WorldBuilder.Core.Components
             m_Rigidbody.detectCollisions = false;
             flyBackTimer = 0;
             var flyDirection = transform.position - m_OriginalPosition;
-            var rotateDirection = transform.eulerAngles - m_OriginalRotation;
+            var rotateDirection = new Vector3(Mathf.DeltaAngle(m_OriginalRotation.x, transform.eulerAngles.x),
+                Mathf.DeltaAngle(m_OriginalRotation.y, transform.eulerAngles.y), Mathf.DeltaAngle(m_OriginalRotation.z, transform.eulerAngles.z)); // the short way round
             while (flyBackTimer < m_FlyBackTime)
             {
                 flyBackTimer += Time.deltaTime;

@@ -372,22 +372,24 @@ namespace WorldBuilder.Core.Components
             m_Rigidbody.isKinematic = true;
             flyBackTimer = 0;
             Vector3 flyDirection = transform.position - m_OriginalPosition;
-            Vector3 rotateDirection = transform.eulerAngles - m_OriginalRotation;
+            Vector3 rotateDirection = new Vector3(Mathf.DeltaAngle(m_OriginalRotation.x, transform.eulerAngles.x),
+                Mathf.DeltaAngle(m_OriginalRotation.y, transform.eulerAngles.y), Mathf.DeltaAngle(m_OriginalRotation.z, transform.eulerAngles.z)); // the short way round
             Vector3 scaleDirection = transform.localScale - m_OriginalScale;
 
             while (flyBackTimer < m_FlyBackTime)
             {
                 flyBackTimer += Time.deltaTime;
 
-                // if position and rotation are at their original state, fly back is done. exit loop.
-                if (transform.position == m_OriginalPosition && transform.eulerAngles == m_OriginalRotation)
+                // if position, rotation and scale are at their original state, fly back is done. exit loop.
+                if (transform.position == m_OriginalPosition && transform.eulerAngles == m_OriginalRotation && transform.localScale == m_OriginalScale)
                     break;
 
-                // if this is the last frame, set position and rotation to original state to make sure it is as accurate as possible.
+                // if this is the last frame, set position, rotation and scale to original state to make sure it is as accurate as possible.
                 if (flyBackTimer >= m_FlyBackTime)
                 {
                     transform.position = m_OriginalPosition;
                     transform.eulerAngles = m_OriginalRotation;
+                    transform.localScale = m_OriginalScale;
                 }
                 // if not, calculate next step and continue the loop. 
                 else

@@ -72,6 +72,7 @@ namespace WorldBuilder.AssetManagment.Processes
                     var output = outputReading.Result;
                     File.WriteAllText(outputFilePath, output);
                     File.AppendAllText(outputFilePath, errorReading.Result);
+                    convertionProcess.Dispose();
                     UnityEngine.Debug.Log(output);
                     m_IsCLConversionRunning = false;
                 };
