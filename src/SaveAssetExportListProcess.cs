@@ -85,7 +85,7 @@ public class SaveAssetExportListProcess : Process
         }
 
         if (!string.IsNullOrEmpty(m_LocationData.AmbientAudioData.AssetGuidString) &&
-            m_LocationData.AmbientAudioData.AssetGuidString != "00000000-0000-0000-0000-000000000000")
+            m_LocationData.AmbientAudioData.AssetGuidString != System.Guid.Empty.ToString())
         {
             assetIds.Add(m_LocationData.AmbientAudioData.AssetGuidString);
         }

@@ -67,7 +67,7 @@ namespace Scripts.Processes
 
                 if (m_UseShallowAssets)
                 {
-                    if(!string.IsNullOrEmpty(locationData.SkyboxAssetId)) RenderSettings.skybox = m_LoadAssetArchiveProcess.LoadedAssets.GetValueOrDefault(locationData.SkyboxAssetId)?.Object as Material;
+                    RenderSettings.skybox = m_LoadAssetArchiveProcess.LoadedAssets.GetValueOrDefault(locationData.SkyboxAssetId)?.Object as Material;
                 }
                 else
                 {
@@ -97,7 +97,7 @@ namespace Scripts.Processes
                     {
                         if (component.GetType() == typeof(VisualObjectData))
                         {
-                            VisualObjectData dataComponent = ((VisualObjectData)component);
+                            VisualObjectData dataComponent = (VisualObjectData)component;
 
                             var shallowAsset = m_LoadAssetArchiveProcess.LoadedAssets[dataComponent.AssetGuid];
 
@@ -125,7 +125,6 @@ namespace Scripts.Processes
                     }
 
                     InitializeGameObject(newGameObject, gameObjectData);
-                    newGameObject = null;
                 }
 
                 yield return null;
@@ -160,7 +159,7 @@ namespace Scripts.Processes
 
                         if (component.GetType() == typeof(VisualObjectData))
                         {
-                            VisualObjectData dataComponent = ((VisualObjectData)component);
+                            VisualObjectData dataComponent = (VisualObjectData)component;
 
                             var asset = AssetDatabase.Instance.Search(System.Guid.Parse(dataComponent.AssetGuid));
 
@@ -191,7 +190,6 @@ namespace Scripts.Processes
                     }
 
                     InitializeGameObject(newGameObject, gameObjectData);
-                    newGameObject = null;
                 }
 
                 yield return null;

@@ -49,8 +49,8 @@ namespace Scripts.Processes
 
             Debug.Log("Loading asset archive...");
 
-            var fetchObjectManager = new GameObject("ObjectManager");
-            fetchObjectManager.AddComponent<ObjectManager>();
+            var objectManager = new GameObject("ObjectManager");
+            objectManager.AddComponent<ObjectManager>();
 
             var json = System.IO.File.ReadAllText(m_AssetExportListPath);
             var assetExportList =
@@ -86,10 +86,10 @@ namespace Scripts.Processes
                 .text;
             var builtInAssetList = JsonConvert.DeserializeObject<AssetList>(builtInAssetJson);
 
-            var builtInAssetIds = new List<AssetMetaData>();
+            var builtInAssets = new List<AssetMetaData>();
             foreach (var asset in builtInAssetList.m_Assets)
             {
-                builtInAssetIds.Add(asset);
+                builtInAssets.Add(asset);
             }
 
             var referenceProvider = Object.FindAnyObjectByType<DeserializationReferenceProvider>();
@@ -100,22 +100,22 @@ namespace Scripts.Processes
             {
                 var isBuiltInAsset = false;
                 AssetMetaData assetMetaData = null;
-                foreach (var builtInAssetId in builtInAssetIds)
+                foreach (var builtInAsset in builtInAssets)
                 {
-                    if (builtInAssetId.Id.ToString() == shallowAsset.Guid)
+                    if (builtInAsset.Id.ToString() == shallowAsset.Guid)
                     {
                         isBuiltInAsset = true;
-                        assetMetaData = builtInAssetId;
+                        assetMetaData = builtInAsset;
                         break;
                     }
                 }
 
                 if (isBuiltInAsset)
                 {
-                    var loadAssetFromMemoryStreamProcess = new LoadBuiltInAssetProcess(assetMetaData);
-                    loadAssetFromMemoryStreamProcess.Start();
-                    yield return new WaitUntil(() => loadAssetFromMemoryStreamProcess.IsFinished());
-                    shallowAsset.Object = loadAssetFromMemoryStreamProcess.LoadedObject;
+                    var loadBuiltInAssetProcess = new LoadBuiltInAssetProcess(assetMetaData);
+                    loadBuiltInAssetProcess.Start();
+                    yield return new WaitUntil(() => loadBuiltInAssetProcess.IsFinished());
+                    shallowAsset.Object = loadBuiltInAssetProcess.LoadedObject;
                     if (shallowAsset.AssetType == AssetTypes.GameObject)
                     {
                         var loadedGameObject = shallowAsset.Object as GameObject;

@@ -212,12 +212,12 @@ namespace Scripts.Serialization
             var jObject = serializer.Deserialize<JObject>(reader);
 
             string shaderName = (string)jObject["ShaderName"];
-            object color = jObject["Color"].ToObject(typeof(Color), serializer);
+            var color = jObject["Color"].ToObject<Color>(serializer);
             float metallic = (float)jObject["Metallicity"];
             float smoothness = (float)jObject["Smoothness"];
             MaterialHelper.SurfaceType surfaceType = (MaterialHelper.SurfaceType)((int)jObject["SurfaceType"]);
 
-            Material material = new Material(Shader.Find(shaderName)) { color = (Color)color };
+            Material material = new Material(Shader.Find(shaderName)) { color = color };
             material.SetFloat("_Metallic", metallic);
             material.SetFloat("_Smoothness", smoothness);
             MaterialHelper.SetSurfaceType(material, surfaceType);
@@ -246,7 +246,7 @@ namespace Scripts.Serialization
         {
             var jObject = serializer.Deserialize<JObject>(reader);
 
-            object materialObject = jObject["Material"].ToObject(typeof(Material), serializer);
+            var material = jObject["Material"].ToObject<Material>(serializer);
 
             string textureAssetGuid = (string)jObject["TextureAssetGuid"];
             MaterialHelper.SurfaceType surfaceType = (MaterialHelper.SurfaceType)((int)jObject["MaterialSurfaceType"]);
@@ -255,16 +255,16 @@ namespace Scripts.Serialization
 
             if (string.IsNullOrEmpty(textureAssetGuid))
             {
-                wbMaterial = new WBMaterial((Material)materialObject, surfaceType, System.Guid.Empty);
+                wbMaterial = new WBMaterial(material, surfaceType, System.Guid.Empty);
             }
             else
             {
                 if(System.Guid.TryParse(textureAssetGuid, out var guid))
                 {
-                    wbMaterial = new WBMaterial((Material)materialObject, surfaceType, guid);
+                    wbMaterial = new WBMaterial(material, surfaceType, guid);
                 }else
                 {
-                    wbMaterial = new WBMaterial((Material)materialObject, surfaceType, System.Guid.Empty);
+                    wbMaterial = new WBMaterial(material, surfaceType, System.Guid.Empty);
                 }
             }
 

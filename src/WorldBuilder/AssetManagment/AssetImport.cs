@@ -126,7 +126,7 @@ namespace WorldBuilder.AssetManagment
             {
                 case "HDR":
                     {
-                        return LoadHDRImage(stream); ;
+                        return LoadHDRImage(stream);
                     }
 
                 case "JPG":
@@ -276,26 +276,26 @@ namespace WorldBuilder.AssetManagment
                 processStartInfo.CreateNoWindow = true;
                 processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-                Process convertionProcess = new Process();
-                convertionProcess.StartInfo = processStartInfo;
+                Process conversionProcess = new Process();
+                conversionProcess.StartInfo = processStartInfo;
                 string outputFilePath = Path.Combine(exportPath, "process_output.txt");
                 Task<string> outputReading = null;
                 Task<string> errorReading = null;
-                convertionProcess.Exited += (obj, args) =>
+                conversionProcess.Exited += (obj, args) =>
                 {
                     string output = outputReading.Result;
                     File.WriteAllText(outputFilePath, output);
                     File.AppendAllText(outputFilePath, errorReading.Result);
-                    convertionProcess.Dispose();
+                    conversionProcess.Dispose();
 
                     resultCallback?.Invoke(Directory.GetFiles(exportPath, "*.png").OrderBy(file => file.Length).ThenBy(file => file).ToList(), output);
                 };
 
-                convertionProcess.Start();
+                conversionProcess.Start();
                 // Both pipes are read while the converter runs, so that it never waits on a full pipe; its exit is watched once they are.
-                outputReading = convertionProcess.StandardOutput.ReadToEndAsync();
-                errorReading = convertionProcess.StandardError.ReadToEndAsync();
-                convertionProcess.EnableRaisingEvents = true;
+                outputReading = conversionProcess.StandardOutput.ReadToEndAsync();
+                errorReading = conversionProcess.StandardError.ReadToEndAsync();
+                conversionProcess.EnableRaisingEvents = true;
             }
             catch (Exception e)
             {
