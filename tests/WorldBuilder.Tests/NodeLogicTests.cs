@@ -103,7 +103,7 @@ namespace WorldBuilder.Tests
             var clampedLerp = Node<LerpFloat>(null, Float(0), Float(10), Float(2));
             var notBelow = Node<InvertBoolNode>(null, Node<CompareFloatNode>("<=", rest, clampedLerp));
             var degreeSine = Node<MathFunction1Node>(null, Float(30));
-            var random = Node<RandomFlaotNode>(null, Int(42), Float(5), Float(6));
+            var random = Node<RandomFloatNode>(null, Int(42), Float(5), Float(6));
             var dice = Node<RandomIntNode>(null, Int(7), Int(1), Int(7));
             LogChain(rounded, rest, notBelow, degreeSine, random, dice);
 

@@ -278,10 +278,10 @@ namespace WorldBuilder.Nodes
                 m_NodeBox.RemoveFromHierarchy();
             }
 
-            var inputs = NodeTree.NodeList;
-            if (inputs.ContainsKey(NodeInstanceGuid))
+            var nodes = NodeTree.NodeList;
+            if (nodes.ContainsKey(NodeInstanceGuid))
             {
-                inputs.Remove(NodeInstanceGuid);
+                nodes.Remove(NodeInstanceGuid);
             }
         }
 
@@ -346,7 +346,7 @@ namespace WorldBuilder.Nodes
             InputBase nextFlow = FindNextRunInput();
             if (nextFlow != null)
             {
-                nextFlow.ExcuteRunAction();
+                nextFlow.ExecuteRunAction();
             }
         }
 
@@ -378,7 +378,7 @@ namespace WorldBuilder.Nodes
             InputBase nextInput = NodeTree.FindInput(flowOutput.InputReference);
             if (nextInput != null)
             {
-                nextInput.ExcuteRunAction();
+                nextInput.ExecuteRunAction();
             }
         }
         public InputBase FindInput(Guid inputGuid)

@@ -10,10 +10,10 @@ namespace WorldBuilder.Nodes.Utils
         private List<string> m_OperationList;
         public string Operation { get { return m_Operation; } }
 
-        public NodeOperationDropdown(string operationStarValue, string leftValueLabel, string rightValueLabel,
+        public NodeOperationDropdown(string operationStartValue, string leftValueLabel, string rightValueLabel,
             List<string> operationList)
         {
-            m_Operation = operationStarValue;
+            m_Operation = operationStartValue;
             m_OperationList = operationList;
         }
     }

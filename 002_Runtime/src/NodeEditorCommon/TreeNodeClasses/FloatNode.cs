@@ -35,7 +35,7 @@ namespace WorldBuilder.Nodes
             GroupGuid = nodeFileEntry.GroupGuid;
         }
 
-        void MakeIO( Guid nodeInstanceGuid, float v, Guid floatInputId, Guid floatInputRef, Guid floatOutputId, Guid floatOutputRef )
+        void MakeIO( Guid nodeInstanceGuid, float floatValue, Guid floatInputId, Guid floatInputRef, Guid floatOutputId, Guid floatOutputRef )
         {
             if( IsSetter )
             {
@@ -48,7 +48,7 @@ namespace WorldBuilder.Nodes
             {
                 m_FloatOutput = new FloatOutput( NodeTree, nodeInstanceGuid, floatOutputId, null, IsEditable, "Decimal Number" );
                 m_FloatOutput.InputReference = floatOutputRef;
-                m_FloatOutput.FloatValue = v;
+                m_FloatOutput.FloatValue = floatValue;
 
                 Outputs.Add( m_FloatOutput );
             }

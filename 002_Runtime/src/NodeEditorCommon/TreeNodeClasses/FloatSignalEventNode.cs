@@ -34,7 +34,7 @@ namespace WorldBuilder.Nodes
         public FloatSignalEventNode( NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry )
             : base( nodeTree, nodeFileEntry.Identity )
         {
-            var nodeFileEntryExtraDataString = nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID ? nodeFile.StringList[ nodeFileEntry.ExtraDataStringId ] : "00000000-0000-0000-0000-000000000000";
+            var nodeFileEntryExtraDataString = nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID ? nodeFile.StringList[ nodeFileEntry.ExtraDataStringId ] : NodeTree.INVALID_GUID_STRING;
             m_VarGuid = Guid.Parse(nodeFileEntryExtraDataString);
 
             MakeIO( nodeFileEntry.Identity, m_VarGuid, nodeFileEntry.Outputs[ 0 ].Identity, nodeFileEntry.Outputs[ 0 ].ConnectionGuid,

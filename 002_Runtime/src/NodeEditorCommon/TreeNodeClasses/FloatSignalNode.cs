@@ -50,7 +50,7 @@ namespace WorldBuilder.Nodes
         public FloatSignalNode( NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry )
             : base( nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes, VarMode.notAVariable )
         {
-            var nodeFileEntryExtraDataString = nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID ? nodeFile.StringList[ nodeFileEntry.ExtraDataStringId ] : "00000000-0000-0000-0000-000000000000";
+            var nodeFileEntryExtraDataString = nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID ? nodeFile.StringList[ nodeFileEntry.ExtraDataStringId ] : NodeTree.INVALID_GUID_STRING;
             m_VarGuid = Guid.Parse(nodeFileEntryExtraDataString);
             FindSignal();
         }

@@ -39,8 +39,8 @@ namespace WorldBuilder.Nodes.IO
         }
 
         public BoolOutput(NodeTree nodeTree, Guid ownerGuid, Guid outputGuid, 
-            Func<bool> getValue, bool candEditValue = false, string displayName = "Boolean")
-            : base(nodeTree, ownerGuid, outputGuid, "Boolean", NodeFactory.VarType.Bool, "connector_symbol_filled_circle")
+            Func<bool> getValue, bool canEditValue = false, string displayName = "Boolean")
+            : base(nodeTree, ownerGuid, outputGuid, "Boolean", NodeFactory.VarType.Bool, NodeBase.SYMBOL_CIRCLE_FILLED)
         {
             m_Labels = new List<string> { "False", "True" };
 
@@ -53,7 +53,7 @@ namespace WorldBuilder.Nodes.IO
                 GetBoolValue = InternalGetBoolValue;
             }
 
-            m_CanEditValue = candEditValue;
+            m_CanEditValue = canEditValue;
 
             m_DisplayName = displayName;
         }

@@ -16,7 +16,7 @@ namespace WorldBuilder.Nodes.IO
 
         public ColorOutput(NodeTree nodeTree, Guid ownerGuid, Guid outputGuid,
             string displayName = "Color")
-            : base(nodeTree, ownerGuid, outputGuid, displayName, NodeFactory.VarType.Color, "connector_symbol_filled_circle")
+            : base(nodeTree, ownerGuid, outputGuid, displayName, NodeFactory.VarType.Color, NodeBase.SYMBOL_CIRCLE_FILLED)
         {
         }
 

@@ -9,7 +9,7 @@ namespace WorldBuilder.Nodes.IO
 {
     public class ExportOutput : OutputBase
     {
-        public ExportOutput(NodeTree nodeTree, Guid ownerGuid, Guid outputGuid, string displayName, NodeFactory.VarType varType, string symbolClass = "connector_symbol_filled_circle")
+        public ExportOutput(NodeTree nodeTree, Guid ownerGuid, Guid outputGuid, string displayName, NodeFactory.VarType varType, string symbolClass = NodeBase.SYMBOL_CIRCLE_FILLED)
             : base(nodeTree, ownerGuid, outputGuid, displayName, varType, symbolClass)
         {
         }

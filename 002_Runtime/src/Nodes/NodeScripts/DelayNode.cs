@@ -78,7 +78,7 @@ namespace WorldBuilder.Nodes
 
             if (m_PassedTime >= m_DurationInput.GetFloat() && m_OnDelayOutput.InputReference != WorldBuilder.Nodes.NodeTree.INVALID_GUID)
             {
-                NodeTree.Inputs[m_OnDelayOutput.InputReference].ExcuteRunAction();
+                NodeTree.Inputs[m_OnDelayOutput.InputReference].ExecuteRunAction();
             }
         }
 

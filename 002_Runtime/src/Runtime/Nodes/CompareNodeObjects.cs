@@ -44,8 +44,8 @@ namespace WorldBuilder.Nodes {
         }
 
         bool IsEqual() {
-            System.Guid a = m_BInput.GetGameObjectId();
-            System.Guid b = m_AInput.GetGameObjectId();
+            System.Guid b = m_BInput.GetGameObjectId();
+            System.Guid a = m_AInput.GetGameObjectId();
             return a == b;
         }
     }

@@ -15,7 +15,7 @@ namespace WorldBuilder.Nodes {
 
         WorldBuilder.Nodes.IO.InputBase m_VectorAInput;
         WorldBuilder.Nodes.IO.InputBase m_VectorBInput;
-        WorldBuilder.Nodes.IO.BoolOutput m_DistanceOutput;
+        WorldBuilder.Nodes.IO.BoolOutput m_ResultOutput;
 
         public static string NODE_GUID { get => "c7b457f8-822f-49f6-83d5-289c3990bc1b"; }
         public static string NODE_CLASS_NAME { get => "Compare (x,y) == (x,y)"; }
@@ -38,9 +38,9 @@ namespace WorldBuilder.Nodes {
             m_VectorAInput.DisplayName = "a";
             m_VectorBInput = Inputs[1];
             m_VectorBInput.DisplayName = "b";
-            m_DistanceOutput = Outputs[0] as IO.BoolOutput;
-            m_DistanceOutput.DisplayName = "result";
-            m_DistanceOutput.SetGetValueFunc(() => Compare());
+            m_ResultOutput = Outputs[0] as IO.BoolOutput;
+            m_ResultOutput.DisplayName = "result";
+            m_ResultOutput.SetGetValueFunc(() => Compare());
         }
 
         bool Compare() {

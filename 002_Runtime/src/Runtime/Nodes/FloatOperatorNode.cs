@@ -37,8 +37,8 @@ namespace WorldBuilder.Nodes {
         }
 
         public FloatOperatorNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes) {
-            string row = (nodeFileEntry.ExtraDataStringId != WorldBuilder.Nodes.NodeTree.INVALID_GUID) ? nodeFile.StringList[nodeFileEntry.ExtraDataStringId] : "+";
-            m_OperationHandler = new NodeOperationDropdown(row, "x", "y", m_OperationList);
+            string operationStr = (nodeFileEntry.ExtraDataStringId != WorldBuilder.Nodes.NodeTree.INVALID_GUID) ? nodeFile.StringList[nodeFileEntry.ExtraDataStringId] : "+";
+            m_OperationHandler = new NodeOperationDropdown(operationStr, "x", "y", m_OperationList);
         }
 
         protected override void MakeIO(NodeFileEntry nodeFileEntry) {

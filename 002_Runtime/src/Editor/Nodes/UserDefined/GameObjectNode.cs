@@ -31,7 +31,7 @@ namespace WorldBuilder.Nodes
         Vector3Output m_ScaleOutput;
         Vector3Output m_LocalPositionOutput;
         Vector4Output m_LocalRotationOutput;
-        BoolOutput m_VisiblityOutput;
+        BoolOutput m_VisibilityOutput;
 
         InputBase m_FlowInput;
 
@@ -150,8 +150,8 @@ namespace WorldBuilder.Nodes
             m_LocalRotationOutput = new Vector4Output(NodeTree, nodeInstanceGuid, localRotId, () => trans() is Transform t ? new Vector4(t.localRotation.x, t.localRotation.y, t.localRotation.z, t.localRotation.w) : default, false, "Vector 4");
             m_LocalRotationOutput.InputReference = localRotRef;
 
-            m_VisiblityOutput = new BoolOutput(NodeTree, nodeInstanceGuid, visibilityId, () => visibilityData() is VisibilityData v && v.IsVisible, false, "Boolean");
-            m_VisiblityOutput.InputReference = visibilityRef;
+            m_VisibilityOutput = new BoolOutput(NodeTree, nodeInstanceGuid, visibilityId, () => visibilityData() is VisibilityData v && v.IsVisible, false, "Boolean");
+            m_VisibilityOutput.InputReference = visibilityRef;
 
             m_GameObjectOutput.DisplayName = "scene object";
             m_PositionOutput.DisplayName = "position";
@@ -159,7 +159,7 @@ namespace WorldBuilder.Nodes
             m_ScaleOutput.DisplayName = "scale";
             m_LocalPositionOutput.DisplayName = "relative position";
             m_LocalRotationOutput.DisplayName = "relative rotation";
-            m_VisiblityOutput.DisplayName = "visibility";
+            m_VisibilityOutput.DisplayName = "visibility";
 
 
             Outputs.Add(m_FlowOutput);
@@ -169,7 +169,7 @@ namespace WorldBuilder.Nodes
             Outputs.Add(m_ScaleOutput);
             Outputs.Add(m_LocalPositionOutput);
             Outputs.Add(m_LocalRotationOutput);
-            Outputs.Add(m_VisiblityOutput);
+            Outputs.Add(m_VisibilityOutput);
         }
 
         private void MakeInputs(Guid nodeInstanceGuid,
@@ -257,7 +257,7 @@ namespace WorldBuilder.Nodes
             {
                 if (m_GameObjectInput.HasValidConnection())
                 {
-                    GameObjectOutput gameObjectOutput = (NodeTree.FindOutput(m_GameObjectInput.OutputReference) as GameObjectOutput);
+                    GameObjectOutput gameObjectOutput = NodeTree.FindOutput(m_GameObjectInput.OutputReference) as GameObjectOutput;
                     m_GameObjectId = gameObjectOutput.GameObjectValue;
 
                     ObjectIdentifierData outData = ObjectManager.Instance.GetObjectIdentifierData(m_GameObjectId);
@@ -276,37 +276,37 @@ namespace WorldBuilder.Nodes
 
                 if (m_PositionInput.HasValidConnection())
                 {
-                    Vector3Output vector3Output = (NodeTree.FindOutput(m_PositionInput.OutputReference) as Vector3Output);
+                    Vector3Output vector3Output = NodeTree.FindOutput(m_PositionInput.OutputReference) as Vector3Output;
                     go.transform.position = vector3Output.Vector3Value;
                 }
 
                 if (m_RotationInput.HasValidConnection())
                 {
-                    Vector4Output vector4Output = (NodeTree.FindOutput(m_RotationInput.OutputReference) as Vector4Output);
+                    Vector4Output vector4Output = NodeTree.FindOutput(m_RotationInput.OutputReference) as Vector4Output;
                     go.transform.rotation = new Quaternion(vector4Output.Vector4Value.x, vector4Output.Vector4Value.y, vector4Output.Vector4Value.z, vector4Output.Vector4Value.w);
                 }
 
                 if (m_ScaleInput.HasValidConnection())
                 {
-                    Vector3Output vector3Output = (NodeTree.FindOutput(m_ScaleInput.OutputReference) as Vector3Output);
+                    Vector3Output vector3Output = NodeTree.FindOutput(m_ScaleInput.OutputReference) as Vector3Output;
                     go.transform.localScale = vector3Output.Vector3Value;
                 }
 
                 if (m_LocalPositionInput.HasValidConnection())
                 {
-                    Vector3Output vector3Output = (NodeTree.FindOutput(m_LocalPositionInput.OutputReference) as Vector3Output);
+                    Vector3Output vector3Output = NodeTree.FindOutput(m_LocalPositionInput.OutputReference) as Vector3Output;
                     go.transform.localPosition = vector3Output.Vector3Value;
                 }
 
                 if (m_LocalRotationInput.HasValidConnection())
                 {
-                    Vector4Output vector4Output = (NodeTree.FindOutput(m_LocalRotationInput.OutputReference) as Vector4Output);
+                    Vector4Output vector4Output = NodeTree.FindOutput(m_LocalRotationInput.OutputReference) as Vector4Output;
                     go.transform.localRotation = new Quaternion(vector4Output.Vector4Value.x, vector4Output.Vector4Value.y, vector4Output.Vector4Value.z, vector4Output.Vector4Value.w);
                 }
 
                 if (m_VisibilityInput.HasValidConnection())
                 {
-                    BoolOutput boolOutput = (NodeTree.FindOutput(m_VisibilityInput.OutputReference) as BoolOutput);
+                    BoolOutput boolOutput = NodeTree.FindOutput(m_VisibilityInput.OutputReference) as BoolOutput;
                     VisibilityData visibilityData = go.GetComponent<VisibilityData>();
                     if (visibilityData != null)
                         visibilityData.ChangeVisibility(boolOutput.BoolValue);
@@ -314,7 +314,7 @@ namespace WorldBuilder.Nodes
 
                 if (m_SetFlyBackInput.HasValidConnection())
                 {
-                    BoolOutput boolOutput = (NodeTree.FindOutput(m_SetFlyBackInput.OutputReference) as BoolOutput);
+                    BoolOutput boolOutput = NodeTree.FindOutput(m_SetFlyBackInput.OutputReference) as BoolOutput;
                     VisualObjectData visualObjectData = go.GetComponent<VisualObjectData>();
                     if (visualObjectData != null)
                         visualObjectData.SetFlyBack(boolOutput.BoolValue);

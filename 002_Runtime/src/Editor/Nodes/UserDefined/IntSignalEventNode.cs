@@ -45,7 +45,7 @@ namespace WorldBuilder.Nodes
         public IntSignalEventNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry)
             : base(nodeTree, nodeFileEntry.Identity)
         {
-            string varGuid = (nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID) ? nodeFile.StringList[nodeFileEntry.ExtraDataStringId] : "00000000-0000-0000-0000-000000000000";
+            string varGuid = (nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID) ? nodeFile.StringList[nodeFileEntry.ExtraDataStringId] : NodeTree.INVALID_GUID_STRING;
             m_VarGuid = Guid.Parse(varGuid);
             MakeIO(nodeFileEntry.Identity, 
                 m_VarGuid, 

@@ -84,9 +84,9 @@ namespace WorldBuilder.Nodes
             {
                 node = create?.Invoke(nodeTree, Guid.NewGuid());
             }
-            catch (Exception Exception)
+            catch (Exception exception)
             {
-                Debug.LogException(Exception);
+                Debug.LogException(exception);
             }
 
             if (node != null)
@@ -107,9 +107,9 @@ namespace WorldBuilder.Nodes
                         nodeTree.AddNode(node);
                         return node;
                     }
-                    catch (Exception Exception)
+                    catch (Exception exception)
                     {
-                        Debug.LogWarning($"cannot create node of class {nodeFileEntry.ClassGuid}, Exception: {Exception}");
+                        Debug.LogWarning($"cannot create node of class {nodeFileEntry.ClassGuid}, Exception: {exception}");
                     }
                 }
             }
@@ -117,7 +117,7 @@ namespace WorldBuilder.Nodes
             return null;
         }
 
-        public NodeBase CreateSignalNode(NodeTree nodeTree, Guid varGuidId, Guid nodeClassGuid)
+        public NodeBase CreateSignalNode(NodeTree nodeTree, Guid signalGuid, Guid nodeClassGuid)
         {
             NodeBase node = null;
             foreach (var nodeDescription in m_NodeDescriptons)
@@ -126,13 +126,13 @@ namespace WorldBuilder.Nodes
                 {
                     try
                     {
-                        node = nodeDescription.create?.Invoke(nodeTree, varGuidId);
+                        node = nodeDescription.create?.Invoke(nodeTree, signalGuid);
                         nodeTree.AddNode(node);
                         return node;
                     }
-                    catch (Exception Exception)
+                    catch (Exception exception)
                     {
-                        Debug.LogWarning($"cannot create node of class {nodeClassGuid} for signal {varGuidId}, Exception: {Exception}");
+                        Debug.LogWarning($"cannot create node of class {nodeClassGuid} for signal {signalGuid}, Exception: {exception}");
                     }
                 }
             }
@@ -209,9 +209,9 @@ namespace WorldBuilder.Nodes
                     var nodeDescription = CreateNodeDescriptionFromType(nodeType, guids);
                     if (nodeDescription != null) nodeDescriptions.Add(nodeDescription);
                 }
-                catch (Exception Exception)
+                catch (Exception exception)
                 {
-                    Debug.LogError(Exception);
+                    Debug.LogError(exception);
                 }
             }
 
@@ -271,8 +271,7 @@ namespace WorldBuilder.Nodes
             var isSearchable = true;
             if (isSearchableProperty != null)
             {
-                var value = isSearchableProperty.GetValue(null);
-                isSearchable = (bool) value;
+                isSearchable = (bool) isSearchableProperty.GetValue(null);
             }
 
             var createConstructorInfo = type.GetConstructor(new Type[]{ typeof(NodeTree), typeof(Guid)});

@@ -67,8 +67,8 @@ namespace WorldBuilder.Nodes
         private UnityEngine.Vector3 Calc()
         {
             float factor = m_ScalarFloat.GetFloat();
-            UnityEngine.Vector3 vect4 = m_Vector3.GetVector3();
-            return factor * vect4;
+            UnityEngine.Vector3 vect3 = m_Vector3.GetVector3();
+            return factor * vect3;
         }
     }
 }

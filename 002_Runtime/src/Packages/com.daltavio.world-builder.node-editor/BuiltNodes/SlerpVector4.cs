@@ -22,7 +22,7 @@ namespace WorldBuilder.Nodes
         private InputBase m_AVector4;
         private InputBase m_BVector4;
         private InputBase m_Scalar;
-        private Vector4Output m_ScaledOutput;
+        private Vector4Output m_ResultOutput;
 
         static SlerpVector4()
         {
@@ -63,9 +63,9 @@ namespace WorldBuilder.Nodes
             m_Scalar = Inputs[2];
             m_Scalar.DisplayName = "t";
 
-            m_ScaledOutput = Outputs[0] as Vector4Output;
-            m_ScaledOutput.DisplayName = "result";
-            m_ScaledOutput.SetGetValueFunc(Calc);
+            m_ResultOutput = Outputs[0] as Vector4Output;
+            m_ResultOutput.DisplayName = "result";
+            m_ResultOutput.SetGetValueFunc(Calc);
         }
 
         private UnityEngine.Vector4 Calc()

@@ -66,10 +66,10 @@ namespace WorldBuilder.Nodes
             m_NewValueOutput.DisplayName = "New Value";
             Outputs.Add(m_NewValueOutput);
 
-            var val = SignalsManager.Instance.GetValueByGuid(varGuid) as StringSignal;
-            if (val is not null)
+            var signal = SignalsManager.Instance.GetValueByGuid(varGuid) as StringSignal;
+            if (signal is not null)
             {
-                val.OnValueChanged += OnValueChanged;
+                signal.OnValueChanged += OnValueChanged;
             }
             else
             {
@@ -80,17 +80,17 @@ namespace WorldBuilder.Nodes
 
         public override bool Validate()
         {
-            var val = SignalsManager.Instance.GetValueByGuid(m_VarGuid) as StringSignal;
-            m_IsValid = val is not null;
+            var signal = SignalsManager.Instance.GetValueByGuid(m_VarGuid) as StringSignal;
+            m_IsValid = signal is not null;
             return m_IsValid;
         }
 
         public override void DestroyNode()
         {
-            var val = SignalsManager.Instance.GetValueByGuid(m_VarGuid) as StringSignal;
-            if (val is not null)
+            var signal = SignalsManager.Instance.GetValueByGuid(m_VarGuid) as StringSignal;
+            if (signal is not null)
             {
-                val.OnValueChanged -= OnValueChanged; // a deleted node no longer listens
+                signal.OnValueChanged -= OnValueChanged; // a deleted node no longer listens
             }
             base.DestroyNode();
         }

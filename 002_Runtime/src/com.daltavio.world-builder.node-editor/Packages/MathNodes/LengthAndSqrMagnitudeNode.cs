@@ -25,7 +25,7 @@ namespace WorldBuilder.Nodes
         InputBase m_VectorInput;
 
         FloatOutput m_LengthOutput;
-        FloatOutput m_MagnitudeOutput;
+        FloatOutput m_SqrMagnitudeOutput;
 
         public LengthAndSqrMagnitudeV2Node(NodeTree nodeTree, Guid nodeInstanceGuid) :
             base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes, VarMode.notAVariable)
@@ -46,9 +46,9 @@ namespace WorldBuilder.Nodes
             m_LengthOutput.DisplayName = "length";
             m_LengthOutput.SetGetValueFunc(CalcLength);
 
-            m_MagnitudeOutput = Outputs[1] as FloatOutput;
-            m_MagnitudeOutput.DisplayName = "sqrMagnitude";
-            m_MagnitudeOutput.SetGetValueFunc(CalcMagnitude);
+            m_SqrMagnitudeOutput = Outputs[1] as FloatOutput;
+            m_SqrMagnitudeOutput.DisplayName = "sqrMagnitude";
+            m_SqrMagnitudeOutput.SetGetValueFunc(CalcSqrMagnitude);
         }
 
         private float CalcLength()
@@ -59,7 +59,7 @@ namespace WorldBuilder.Nodes
             return m_VectorInput.GetVector2().magnitude;
         }
 
-        private float CalcMagnitude()
+        private float CalcSqrMagnitude()
         {
             if (!m_VectorInput.HasValidConnection())
                 return 0;
@@ -88,7 +88,7 @@ namespace WorldBuilder.Nodes
         InputBase m_VectorInput;
 
         FloatOutput m_LengthOutput;
-        FloatOutput m_MagnitudeOutput;
+        FloatOutput m_SqrMagnitudeOutput;
 
         public LengthAndSqrMagnitudeV3Node(NodeTree nodeTree, Guid nodeInstanceGuid) :
             base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes, VarMode.notAVariable)
@@ -109,9 +109,9 @@ namespace WorldBuilder.Nodes
             m_LengthOutput.DisplayName = "length";
             m_LengthOutput.SetGetValueFunc(CalcLength);
 
-            m_MagnitudeOutput = Outputs[1] as FloatOutput;
-            m_MagnitudeOutput.DisplayName = "sqrMagnitude";
-            m_MagnitudeOutput.SetGetValueFunc(CalcMagnitude);
+            m_SqrMagnitudeOutput = Outputs[1] as FloatOutput;
+            m_SqrMagnitudeOutput.DisplayName = "sqrMagnitude";
+            m_SqrMagnitudeOutput.SetGetValueFunc(CalcSqrMagnitude);
         }
 
         private float CalcLength()
@@ -122,7 +122,7 @@ namespace WorldBuilder.Nodes
             return m_VectorInput.GetVector3().magnitude;
         }
 
-        private float CalcMagnitude()
+        private float CalcSqrMagnitude()
         {
             if (!m_VectorInput.HasValidConnection())
                 return 0;

@@ -115,8 +115,8 @@ namespace WorldBuilder.Nodes
         private Vector2 Calc()
         {
             float t = Math.Clamp(m_Scalar.GetFloat(), 0, 1);
-            Vector3 a = m_AVector.GetVector2();
-            Vector3 b = m_BVector.GetVector2();
+            Vector2 a = m_AVector.GetVector2();
+            Vector2 b = m_BVector.GetVector2();
 
             return Vector2.Lerp(a, b, t);
         }

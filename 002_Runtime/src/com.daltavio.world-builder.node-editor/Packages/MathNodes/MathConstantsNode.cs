@@ -56,7 +56,7 @@ namespace WorldBuilder.Nodes
             switch(m_OperationHandler.Operation)
             {
                 case "Pi":
-                    return 3.14159265359f;
+                    return Mathf.PI;
                 case "e":
                     return 2.71828182845f;
                 case "Phi (Golden Ratio)":

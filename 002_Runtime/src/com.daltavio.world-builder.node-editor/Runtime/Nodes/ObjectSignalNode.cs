@@ -61,7 +61,7 @@ public class ObjectSignalNode : NodeBase
     public ObjectSignalNode( NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry )
     : base( nodeTree, nodeFileEntry.Identity )
     {
-        string varGuidStr = "00000000-0000-0000-0000-000000000000";
+        string varGuidStr = Guid.Empty.ToString();
 
         if( nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID )
             varGuidStr = nodeFile.StringList[ nodeFileEntry.ExtraDataStringId ];

@@ -50,10 +50,10 @@ namespace WorldBuilder.Nodes
             GroupGuid = nodeFileEntry.GroupGuid;
         }
 
-        private void MakeInputs(Guid ownerId, Guid flowInput, Guid flowInputRef,
-            Guid gameObjectInputId, Guid gameObjectInputRef, Guid colorInput, Guid ColorInputRef)
+        private void MakeInputs(Guid ownerId, Guid flowInputId, Guid flowInputRef,
+            Guid gameObjectInputId, Guid gameObjectInputRef, Guid colorInputId, Guid colorInputRef)
         {
-            m_FlowInput = new InputBase(NodeTree, ownerId, flowInput, "",
+            m_FlowInput = new InputBase(NodeTree, ownerId, flowInputId, "",
             NodeFactory.VarType.Flow, SYMBOL_FLOW);
             m_FlowInput.OutputReference = flowInputRef;
             m_FlowInput.RunAction = RunAction;
@@ -64,13 +64,13 @@ namespace WorldBuilder.Nodes
             m_GameObjectInput.OutputReference = gameObjectInputRef;
             Inputs.Add(m_GameObjectInput);
 
-            m_ColorInput = new InputBase(NodeTree, ownerId, colorInput, "color",
+            m_ColorInput = new InputBase(NodeTree, ownerId, colorInputId, "color",
                 NodeFactory.VarType.Color, SYMBOL_CIRCLE_FILLED);
             m_ColorInput.CompatibleTypes = new System.Collections.Generic.List<NodeFactory.VarType> 
             {
                 NodeFactory.VarType.Vector3, NodeFactory.VarType.Vector4
             };
-            m_ColorInput.OutputReference = ColorInputRef;
+            m_ColorInput.OutputReference = colorInputRef;
             Inputs.Add(m_ColorInput);
         }
 

@@ -5,10 +5,10 @@ namespace WorldBuilder.Nodes.IO
     public class GameObjectOutput : StringOutput
     {
         private Guid m_GameObjectId;
-        private Func<Guid> GetGameObject;
+        private Func<Guid> GetGameObjectValue;
         public Guid GameObjectValue
         {
-            get { return GetGameObject(); }
+            get { return GetGameObjectValue(); }
             set { m_GameObjectId = value; }
         }
 
@@ -29,11 +29,11 @@ namespace WorldBuilder.Nodes.IO
         {
             if (getValue != null)
             {
-                GetGameObject = getValue;
+                GetGameObjectValue = getValue;
             }
             else
             {
-                GetGameObject = InternalGetGameObjectValue;
+                GetGameObjectValue = InternalGetGameObjectValue;
             }
 
             Type = NodeFactory.VarType.GameObject;
@@ -43,11 +43,11 @@ namespace WorldBuilder.Nodes.IO
         {
             if (getValue != null)
             {
-                GetGameObject = getValue;
+                GetGameObjectValue = getValue;
             }
             else
             {
-                GetGameObject = InternalGetGameObjectValue;
+                GetGameObjectValue = InternalGetGameObjectValue;
             }
         }
     }

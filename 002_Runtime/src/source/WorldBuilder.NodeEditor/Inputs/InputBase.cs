@@ -41,7 +41,7 @@ namespace WorldBuilder.Nodes.IO
 
 		public virtual List<NodeFactory.VarType> CompatibleTypes { get; set; }
 
-		public InputBase(NodeTree nodeTree, Guid ownerGuid, Guid inputGuid, string displayName, NodeFactory.VarType varType, string symbolClass= "connector_symbol_filled_circle")
+		public InputBase(NodeTree nodeTree, Guid ownerGuid, Guid inputGuid, string displayName, NodeFactory.VarType varType, string symbolClass= NodeBase.SYMBOL_CIRCLE_FILLED)
         {
             OwnerGuid = ownerGuid;
             InputGuid = inputGuid;
@@ -432,7 +432,7 @@ namespace WorldBuilder.Nodes.IO
             this.OutputReference = NodeTree.INVALID_GUID;
         }
 
-        public void ExcuteRunAction()
+        public void ExecuteRunAction()
         {
             if (RunAction == null)
             {

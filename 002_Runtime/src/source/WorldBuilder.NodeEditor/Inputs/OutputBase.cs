@@ -53,7 +53,7 @@ namespace WorldBuilder.Nodes.IO
 			set { m_DisplayName = value; }
 		}
 
-		public OutputBase(NodeTree nodeTree, Guid ownerGuid, Guid outputGuid, string displayName, VarType varType, string symbolClass = "connector_symbol_filled_circle")
+		public OutputBase(NodeTree nodeTree, Guid ownerGuid, Guid outputGuid, string displayName, VarType varType, string symbolClass = NodeBase.SYMBOL_CIRCLE_FILLED)
 		{
 			OwnerGuid = ownerGuid;
 			OutputGuid = outputGuid;

@@ -22,7 +22,7 @@ namespace WorldBuilder.Nodes.IO
 
         public virtual TextField TextField { get { return m_TextField; } }
 
-        public StringOutput(NodeTree nodeTree, Guid ownerGuid, Guid outputGuid, Func<string> getValue, bool canEditValue = false, string displayName = "Text") : base(nodeTree, ownerGuid, outputGuid,  displayName, NodeFactory.VarType.String, "connector_symbol_filled_circle")
+        public StringOutput(NodeTree nodeTree, Guid ownerGuid, Guid outputGuid, Func<string> getValue, bool canEditValue = false, string displayName = "Text") : base(nodeTree, ownerGuid, outputGuid,  displayName, NodeFactory.VarType.String, NodeBase.SYMBOL_CIRCLE_FILLED)
         {
             if (getValue != null)
             {

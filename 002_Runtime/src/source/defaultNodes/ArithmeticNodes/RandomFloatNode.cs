@@ -6,7 +6,7 @@ using WorldBuilder.Nodes.IO;
 
 namespace WorldBuilder.Nodes
 {
-    public class RandomFlaotNode : NodeBase, INodeBase
+    public class RandomFloatNode : NodeBase, INodeBase
     {
         private static List<NodeFactory.VarType> m_InputTypes;
         private static List<NodeFactory.VarType> m_OutputTypes;
@@ -38,19 +38,19 @@ namespace WorldBuilder.Nodes
         public static List<NodeFactory.VarType> OutputTypes
         { get { return m_OutputTypes; } }
 
-        static RandomFlaotNode()
+        static RandomFloatNode()
         {
             m_InputTypes = new List<NodeFactory.VarType>() { NodeFactory.VarType.Int, NodeFactory.VarType.Float, NodeFactory.VarType.Float };
             m_OutputTypes = new List<NodeFactory.VarType>() { NodeFactory.VarType.Float, NodeFactory.VarType.Float };
             m_StaticRandom = new System.Random();
         }
 
-        public RandomFlaotNode(NodeTree nodeTree, Guid nodeInstanceGuid)
+        public RandomFloatNode(NodeTree nodeTree, Guid nodeInstanceGuid)
             : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes, VarMode.notAVariable)
         {
         }
 
-        public RandomFlaotNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry)
+        public RandomFloatNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry)
             : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes, VarMode.notAVariable)
         {
             

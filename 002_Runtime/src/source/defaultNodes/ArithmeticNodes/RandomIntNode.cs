@@ -115,8 +115,7 @@ namespace WorldBuilder.Nodes
                     m_Random = new System.Random();
                 }
             }
-            int randomBoolean = m_Random.Next(0, 2);
-            return randomBoolean;
+            return m_Random.Next(0, 2);
         }
     }
 }

@@ -10,10 +10,10 @@ namespace WorldBuilder.Nodes
 {
     public class RotateNode : NodeBase, INodeBase
     {
-        private InputBase m_AngleFloat;
+        private InputBase m_AngleInput;
         private InputBase m_AxisInput;
         private InputBase m_ExteriorAxisInput;
-        private InputBase m_ExtCenterPoint;
+        private InputBase m_ExteriorCenterInput;
         private InputBase m_GameObjectInput;
         private GameObjectOutput m_GameObjectOutput;
 
@@ -65,10 +65,10 @@ namespace WorldBuilder.Nodes
             m_GameObjectInput.OutputReference = gameObjectInRef;
             Inputs.Add(m_GameObjectInput);
 
-            m_AngleFloat = new InputBase(NodeTree, nodeInstanceGuid, angleId, "angle", NodeFactory.VarType.Float, NodeBase.SYMBOL_CIRCLE_FILLED);
-            m_AngleFloat.OutputReference = angleRef;
-            m_AngleFloat.CompatibleTypes = new List<NodeFactory.VarType>() { NodeFactory.VarType.Int };
-            Inputs.Add(m_AngleFloat);
+            m_AngleInput = new InputBase(NodeTree, nodeInstanceGuid, angleId, "angle", NodeFactory.VarType.Float, NodeBase.SYMBOL_CIRCLE_FILLED);
+            m_AngleInput.OutputReference = angleRef;
+            m_AngleInput.CompatibleTypes = new List<NodeFactory.VarType>() { NodeFactory.VarType.Int };
+            Inputs.Add(m_AngleInput);
 
             m_AxisInput = new InputBase(NodeTree, nodeInstanceGuid, axisId, "self Axis(x,y,z,w)", NodeFactory.VarType.Vector3, NodeBase.SYMBOL_CIRCLE_FILLED);
             m_AxisInput.OutputReference = axisRef;
@@ -78,9 +78,9 @@ namespace WorldBuilder.Nodes
             m_ExteriorAxisInput.OutputReference = extAxisRef;
             Inputs.Add(m_ExteriorAxisInput);
 
-            m_ExtCenterPoint = new InputBase(NodeTree, nodeInstanceGuid, extCenterId, "ext. position(x,y,z)", NodeFactory.VarType.Vector3, NodeBase.SYMBOL_CIRCLE_FILLED);
-            m_ExtCenterPoint.OutputReference = extCenterRef;
-            Inputs.Add(m_ExtCenterPoint);
+            m_ExteriorCenterInput = new InputBase(NodeTree, nodeInstanceGuid, extCenterId, "ext. position(x,y,z)", NodeFactory.VarType.Vector3, NodeBase.SYMBOL_CIRCLE_FILLED);
+            m_ExteriorCenterInput.OutputReference = extCenterRef;
+            Inputs.Add(m_ExteriorCenterInput);
 
             var outFlow = new OutputBase(NodeTree, nodeInstanceGuid, flowOutId, "", NodeFactory.VarType.Flow, NodeBase.SYMBOL_FLOW);
             Outputs.Add(outFlow);
@@ -98,19 +98,18 @@ namespace WorldBuilder.Nodes
 
         public void RunAction()
         {
-            Guid guid = m_GameObjectInput.GetGameObjectId();
             var gameObject = ObjectManager.Instance.GetObjectIdentifierData(m_GameObjectInput.GetGameObjectId()).gameObject;
             Transform gameObjectTransform = gameObject.transform;
-            float angle = m_AngleFloat.GetFloat();
+            float angle = m_AngleInput.GetFloat();
             Vector3 axis = m_AxisInput.GetVector3();
             Vector3 extAxis = m_ExteriorAxisInput.GetVector3();
-            Vector3 extCenterPoint = m_ExtCenterPoint.GetVector3();
+            Vector3 extCenterPoint = m_ExteriorCenterInput.GetVector3();
 
             if (m_AxisInput.HasValidConnection())
             {
                 gameObjectTransform.Rotate(axis, angle, Space.Self);
             }
-            else if (m_ExteriorAxisInput.HasValidConnection() && m_ExtCenterPoint.HasValidConnection())
+            else if (m_ExteriorAxisInput.HasValidConnection() && m_ExteriorCenterInput.HasValidConnection())
             {
                 gameObjectTransform.RotateAround(extCenterPoint, extAxis, angle);
             }

@@ -27,7 +27,7 @@ namespace WorldBuilder.Nodes
 
         Vector3Output m_PositionOutput;
         Vector3Output m_RotationOutput;
-        Vector3Output m_GazeDirectionOutput;
+        Vector3Output m_PointDirectionOutput;
 
         HandType m_HandType;
 
@@ -64,7 +64,7 @@ namespace WorldBuilder.Nodes
         void Initialize(Guid nodeInstanceGuid, 
             Guid positionOutputId, Guid positionOutputRef, 
             Guid rotationOutputId, Guid rotationOutputRef, 
-            Guid gazeDirectionOutputId, Guid gazeDirectionOutputRef)
+            Guid pointDirectionOutputId, Guid pointDirectionOutputRef)
         {
 
             m_PositionOutput = new Vector3Output(NodeTree,
@@ -85,18 +85,18 @@ namespace WorldBuilder.Nodes
             m_RotationOutput.InputReference = rotationOutputRef;
             Outputs.Add(m_RotationOutput);
 
-            m_GazeDirectionOutput = new Vector3Output(NodeTree,
+            m_PointDirectionOutput = new Vector3Output(NodeTree,
                 nodeInstanceGuid,
-                gazeDirectionOutputId,
+                pointDirectionOutputId,
                 GetPointDirection,
                 false,
                 "Vector 3");
-            m_GazeDirectionOutput.InputReference = gazeDirectionOutputRef;
-            Outputs.Add(m_GazeDirectionOutput);
+            m_PointDirectionOutput.InputReference = pointDirectionOutputRef;
+            Outputs.Add(m_PointDirectionOutput);
 
             m_PositionOutput.DisplayName = "position";
             m_RotationOutput.DisplayName = "rotation";
-            m_GazeDirectionOutput.DisplayName = "point direction";
+            m_PointDirectionOutput.DisplayName = "point direction";
         }
 
         Vector3 GetPosition()

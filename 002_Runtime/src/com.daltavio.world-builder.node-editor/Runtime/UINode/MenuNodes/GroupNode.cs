@@ -76,15 +76,15 @@ namespace WorldBuilder.Nodes
         {
             // delete all the child nodes
             base.DestroyNode();
-            List<NodeBase> toBeDestoryed = new List<NodeBase>();
+            List<NodeBase> toBeDestroyed = new List<NodeBase>();
             foreach (var item in m_NodeTree.NodeList)
             {
                 if (item.Value.GroupGuid == NodeInstanceGuid)
                 {
-                    toBeDestoryed.Add(item.Value);
+                    toBeDestroyed.Add(item.Value);
                 }
             }
-            foreach (var item in toBeDestoryed)
+            foreach (var item in toBeDestroyed)
             {
                 item.DestroyNode();
             }

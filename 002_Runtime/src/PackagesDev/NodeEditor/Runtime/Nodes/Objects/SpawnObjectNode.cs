@@ -97,16 +97,14 @@ namespace WorldBuilder.Nodes
             }
             if (m_PositionInput.HasValidConnection())
             {
-                var position = m_PositionInput.GetVector3();
-                spawnedObject.transform.position = position;
+                spawnedObject.transform.position = m_PositionInput.GetVector3();
             }
             if (m_RotationInput.HasValidConnection())
             {
-                var rotation = m_RotationInput.GetVector3();
-                spawnedObject.transform.eulerAngles = rotation;
+                spawnedObject.transform.eulerAngles = m_RotationInput.GetVector3();
             }
 
-            Debug.Log("Spawn Object: " + asset.MetaData.Name + " | Parent: " + (parentObject == null ? "null" : parentObject?.name));
+            Debug.Log("Spawn Object: " + asset.MetaData.Name + " | Parent: " + (parentObject == null ? "null" : parentObject.name));
             Run();
         }
     }

@@ -29,7 +29,7 @@ namespace WorldBuilder.Nodes
 
         public ParamsNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity)
         {
-            m_KeyString = nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID ? nodeFile.StringList[nodeFileEntry.ExtraDataStringId] : "00000000-0000-0000-0000-000000000000";
+            m_KeyString = nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID ? nodeFile.StringList[nodeFileEntry.ExtraDataStringId] : NodeTree.INVALID_GUID_STRING;
             try
             {
                 Parameter p = JsonUtility.FromJson<Parameter>(m_KeyString);
@@ -49,7 +49,7 @@ namespace WorldBuilder.Nodes
         {
             IO.InputBase flowInput = new IO.InputBase(NodeTree, nodeInstanceGuid, flowInputId, "", NodeFactory.VarType.Flow, SYMBOL_FLOW);
             flowInput.OutputReference = flowInputRef;
-            flowInput.RunAction = new Action(this.RunAction);
+            flowInput.RunAction = RunAction;
             Inputs.Add(flowInput);
 
             m_StringInput = new IO.InputBase(NodeTree, nodeInstanceGuid, stringInputId, "Value", NodeFactory.VarType.String, SYMBOL_CIRCLE_FILLED);

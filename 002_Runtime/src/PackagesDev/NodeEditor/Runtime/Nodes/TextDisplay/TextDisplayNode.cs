@@ -11,7 +11,7 @@ namespace WorldBuilder.Nodes
     {
         IO.InputBase m_FlowIn;
         IO.InputBase m_GameObjectIn;
-        IO.InputBase m_TextInputIn;
+        IO.InputBase m_TextIn;
 
 
         public static string NODE_GUID { get => "e7d40495-2d59-4b71-9f73-3b71480c3953"; }
@@ -36,22 +36,22 @@ namespace WorldBuilder.Nodes
             // Input
             m_FlowIn = new IO.InputBase(NodeTree, ownerId, flowInId, "Set Text", NodeFactory.VarType.Flow, SYMBOL_FLOW);
             m_FlowIn.OutputReference = flowInRef;
-            m_FlowIn.RunAction = new Action(this.SetText);
+            m_FlowIn.RunAction = SetText;
             Inputs.Add(m_FlowIn);
 
             m_GameObjectIn = new IO.InputBase(NodeTree, ownerId, goInputId, "Text Object", NodeFactory.VarType.GameObject, SYMBOL_CIRCLE_FILLED);
             m_GameObjectIn.OutputReference = goInputRef;
             Inputs.Add(m_GameObjectIn);
 
-            m_TextInputIn = new IO.InputBase(NodeTree, ownerId, textInputId, "Text", NodeFactory.VarType.String, SYMBOL_CIRCLE_FILLED)
+            m_TextIn = new IO.InputBase(NodeTree, ownerId, textInputId, "Text", NodeFactory.VarType.String, SYMBOL_CIRCLE_FILLED)
             {
                 CompatibleTypes = new List<NodeFactory.VarType>() {
                     NodeFactory.VarType.Float, 
                     NodeFactory.VarType.Int }
 
             };
-            m_TextInputIn.OutputReference = textInputRef;
-            Inputs.Add(m_TextInputIn);
+            m_TextIn.OutputReference = textInputRef;
+            Inputs.Add(m_TextIn);
 
             // Output
             IO.OutputBase flowOut = new IO.OutputBase(NodeTree, ownerId, flowOutId, "Start", NodeFactory.VarType.Flow, SYMBOL_FLOW);
@@ -65,7 +65,7 @@ namespace WorldBuilder.Nodes
             if (textData == null)
                 return;
 
-            string text = m_TextInputIn.GetString();
+            string text = m_TextIn.GetString();
 
             if (text == null)
                 return;

@@ -74,10 +74,10 @@ public partial class AudioPlayerNode : NodeBase
 
     private void MakeIO(
         Guid ownerId,
-        Guid flowPlayInputId, Guid flowPlayInpufRef,
-        Guid flowStopInputId, Guid flowStopInpufRef,
-        Guid flowPosInputId, Guid flowPosInpufRef,
-        Guid posInputId, Guid posInpufRef,
+        Guid flowPlayInputId, Guid flowPlayInputRef,
+        Guid flowStopInputId, Guid flowStopInputRef,
+        Guid flowPosInputId, Guid flowPosInputRef,
+        Guid posInputId, Guid posInputRef,
         Guid goInputId, Guid goInputRef,
         Guid flowOutId, Guid flowOutRef,
         Guid isPlayingOutId, Guid isPlayingOutRef,
@@ -85,22 +85,22 @@ public partial class AudioPlayerNode : NodeBase
     )
     {
         m_PlayFlowIn             = new InputBase(NodeTree, ownerId, flowPlayInputId, "Play", NodeFactory.VarType.Flow, SYMBOL_FLOW);
-        m_PlayFlowIn.OutputReference = flowPlayInpufRef;
+        m_PlayFlowIn.OutputReference = flowPlayInputRef;
         m_PlayFlowIn.RunAction   = new Action(Play);
         Inputs.Add(m_PlayFlowIn);
 
         m_StopFlowIn             = new InputBase(NodeTree, ownerId, flowStopInputId, "Stop", NodeFactory.VarType.Flow, SYMBOL_FLOW);
-        m_StopFlowIn.OutputReference = flowStopInpufRef;
+        m_StopFlowIn.OutputReference = flowStopInputRef;
         m_StopFlowIn.RunAction   = new Action(Stop);
         Inputs.Add(m_StopFlowIn);
 
         m_SetPositionFlowIn             = new InputBase(NodeTree, ownerId, flowPosInputId, "Set Position", NodeFactory.VarType.Flow, SYMBOL_FLOW);
-        m_SetPositionFlowIn.OutputReference = flowPosInpufRef;
+        m_SetPositionFlowIn.OutputReference = flowPosInputRef;
         m_SetPositionFlowIn.RunAction   = new Action(SetPosition);
         Inputs.Add(m_SetPositionFlowIn);
 
         m_PositionFloatIn             = new InputBase(NodeTree, ownerId, posInputId, "Position", NodeFactory.VarType.Float, SYMBOL_CIRCLE_FILLED);
-        m_PositionFloatIn.OutputReference = posInpufRef;
+        m_PositionFloatIn.OutputReference = posInputRef;
         Inputs.Add(m_PositionFloatIn);
 
         m_GameObjectIn             = new InputBase(NodeTree, ownerId, goInputId, "Object", NodeFactory.VarType.GameObject, SYMBOL_CIRCLE_FILLED);

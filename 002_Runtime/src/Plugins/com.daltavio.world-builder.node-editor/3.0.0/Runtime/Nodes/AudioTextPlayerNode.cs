@@ -116,7 +116,7 @@ public class AudioTextPlayerNode : NodeBase
         m_WasPlayed = true;
         if(Guid.TryParse(m_Data.AudioAssetId, out Guid assetId))
         {
-            audioData.SetAsset(Guid.Parse(m_Data.AudioAssetId));
+            audioData.SetAsset(assetId);
             audioData.Play();
         }
             

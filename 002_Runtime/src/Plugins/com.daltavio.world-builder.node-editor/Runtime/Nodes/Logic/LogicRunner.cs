@@ -88,10 +88,10 @@ namespace WorldBuilder.Nodes {
             nodeTree.CurrentGroupGuid = NodeTree.INVALID_GUID;
 
             try {
-                var myFile = System.IO.File.OpenText(path);
-                jsonString    = myFile.ReadToEnd();
+                var reader = System.IO.File.OpenText(path);
+                jsonString    = reader.ReadToEnd();
                 fileContent = jsonString;
-                myFile.Close();
+                reader.Close();
             }
             catch (Exception exception) {
                 Debug.LogError($"Couldn't read logic file {path}: {exception.Message}");

@@ -23,9 +23,9 @@ namespace WorldBuilder.Nodes
         public static List<VarType> InputTypes => m_InputTypes;
         public static List<VarType> OutputTypes => m_OutputTypes;
 
-        private InputBase m_JsonFileInput;
+        private InputBase m_JsonStringInput;
 
-        private StringOutput m_JsonFileOutput;
+        private StringOutput m_JsonStringOutput;
         private StringOutput m_JsonResultOutput;
 
         private string m_PatternString = "";
@@ -53,12 +53,12 @@ namespace WorldBuilder.Nodes
 
         protected override void MakeIO(NodeFileEntry nodeFileEntry)
         {
-            m_JsonFileInput = Inputs[0];
-            m_JsonFileInput.DisplayName = "JSon string";
+            m_JsonStringInput = Inputs[0];
+            m_JsonStringInput.DisplayName = "JSon string";
 
-            m_JsonFileOutput = Outputs[0] as StringOutput;
-            m_JsonFileOutput.DisplayName = "JSon string";
-            m_JsonFileOutput.SetGetValueFunc(() => { return m_JsonFileInput.GetString(); });
+            m_JsonStringOutput = Outputs[0] as StringOutput;
+            m_JsonStringOutput.DisplayName = "JSon string";
+            m_JsonStringOutput.SetGetValueFunc(() => { return m_JsonStringInput.GetString(); });
             m_JsonResultOutput = Outputs[1] as StringOutput;
             m_JsonResultOutput.DisplayName = "result";
             m_JsonResultOutput.SetGetValueFunc(ExtractPattern);
@@ -68,7 +68,7 @@ namespace WorldBuilder.Nodes
         private string ExtractPattern()
         {
             var pattern = m_PatternString;
-            var jsonString = m_JsonFileInput.GetString();
+            var jsonString = m_JsonStringInput.GetString();
 
             if (string.IsNullOrEmpty(pattern) || string.IsNullOrEmpty(jsonString))
             {

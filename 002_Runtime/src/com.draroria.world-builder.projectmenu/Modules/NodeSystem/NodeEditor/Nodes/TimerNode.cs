@@ -34,7 +34,7 @@ namespace WorldBuilder.Nodes
         }
 
         private void AddIO(Guid owner, Guid flowInId, Guid flowInConnectId, 
-            Guid resetInId, Guid ResetInConnectId,
+            Guid resetInId, Guid resetInConnectId,
             Guid flowOutId, Guid flowOutConnectId,
             Guid timeTotalOutId, Guid timeTotalConnectionId)
         {
@@ -45,7 +45,7 @@ namespace WorldBuilder.Nodes
             Inputs.Add(input1);
 
             m_ResetInput = new InputBase(NodeTree, owner, resetInId, "reset", VarType.Flow, SYMBOL_FLOW);
-            m_ResetInput.OutputReference = ResetInConnectId;
+            m_ResetInput.OutputReference = resetInConnectId;
             m_ResetInput.RunAction = ResetAction;
             Inputs.Add(m_ResetInput);
 

@@ -32,7 +32,7 @@ namespace WorldBuilder.Nodes
         private WebRequestNode.Params m_Params;
         private List<string> m_MessageTypes;
 
-        private DropdownField m_ListView;
+        private DropdownField m_MessageTypeDropdown;
         private TextField m_UrlTextField;
         private string m_Result;
 
@@ -47,7 +47,6 @@ namespace WorldBuilder.Nodes
 
         public WebRequestNode(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid)
         {
-            m_Params = new WebRequestNode.Params();
             m_MessageTypes = new List<string>()
             {
                 WebRequestProcess.MethodTypes.POST.ToString(),

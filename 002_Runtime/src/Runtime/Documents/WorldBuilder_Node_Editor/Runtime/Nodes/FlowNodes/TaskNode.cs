@@ -59,8 +59,7 @@ namespace WorldBuilder.Nodes
         {
             get
             {
-                Color warningColor = new Color(0.98046875f, 0.6875f, 0.6875f);
-                return warningColor;
+                return new Color(0.98046875f, 0.6875f, 0.6875f);
             }
         }
 
@@ -115,7 +114,7 @@ namespace WorldBuilder.Nodes
             if (nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID)
             {
                 serializedData = nodeFile.StringList[nodeFileEntry.ExtraDataStringId];
-                m_TaskDescription.TaskList = (List <TaskEntry>)JsonConvert.DeserializeObject(serializedData, typeof(List<TaskEntry>));
+                m_TaskDescription.TaskList = JsonConvert.DeserializeObject<List<TaskEntry>>(serializedData);
                 foreach (TaskEntry task in m_TaskDescription.TaskList)
                 {
                     task.Done = false;
