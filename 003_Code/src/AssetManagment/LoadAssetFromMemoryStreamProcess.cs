@@ -43,46 +43,46 @@ namespace WorldBuilder.AssetManagment
 
         protected override IEnumerator ProcessFunc()
         {
-            foreach (var path in m_AssetMemoryStreams)
+            foreach (var assetMemoryStream in m_AssetMemoryStreams)
             {
-                string assetPath = path.Key;
+                string assetPath = assetMemoryStream.Key;
                 IAssetImporter assetImporter = m_ReferenceProvider.AssetImporter;
                 switch (m_AssetType)
                 {
                     case AssetTypes.Audio:
-                        yield return assetImporter.ImportAudioFromMemoryStream(path.Value, clip =>
+                        yield return assetImporter.ImportAudioFromMemoryStream(assetMemoryStream.Value, clip =>
                         {
                             LoadedObject = clip;
                         }, assetPath);
                         break;
                     case AssetTypes.Model3d:
-                        yield return assetImporter.LoadModel3D(path.Value, assetPath, loadedObj =>
+                        yield return assetImporter.LoadModel3D(assetMemoryStream.Value, assetPath, loadedObj =>
                         {
                             LoadedObject = loadedObj;
                         });
                         break;
                     case AssetTypes.Image:
-                        LoadedObject = assetImporter.ImportImage(path.Value, assetPath)[0];
+                        LoadedObject = assetImporter.ImportImage(assetMemoryStream.Value, assetPath)[0];
                         break;
                     case AssetTypes.Texture:
-                        LoadedObject = assetImporter.ImportImage(path.Value, assetPath)[0];
+                        LoadedObject = assetImporter.ImportImage(assetMemoryStream.Value, assetPath)[0];
                         break;
                     case AssetTypes.ImageSequence:
-                        yield return LoadImageSequenceCoroutine(path.Value, assetPath, assetImporter);
+                        yield return LoadImageSequenceCoroutine(assetMemoryStream.Value, assetPath, assetImporter);
                         break;
                     case AssetTypes.SkyBox:
-                        LoadedObject = assetImporter.ImportCubemapMaterial(path.Value, assetPath);
+                        LoadedObject = assetImporter.ImportCubemapMaterial(assetMemoryStream.Value, assetPath);
                         break;
                     case AssetTypes.Material:
-                        WBMaterial wbMaterial = assetImporter.ImportMaterial(path.Value, assetPath);
+                        WBMaterial wbMaterial = assetImporter.ImportMaterial(assetMemoryStream.Value, assetPath);
                         DependantAssets = CreateDependantAssetsFromWBMaterial(wbMaterial);
                         LoadedObject = CreateMaterialFromWBMaterial(wbMaterial);
                         break;
                     case AssetTypes.Text:
-                        LoadedObject = assetImporter.ImportText(path.Value);
+                        LoadedObject = assetImporter.ImportText(assetMemoryStream.Value);
                         break;
                     case AssetTypes.Video:
-                        string filePath = m_LoadVideoFromStream ? CreateTempFileFromZipEntry(path.Value, assetPath) : CreateTempFileFromZipEntry(assetPath);
+                        string filePath = m_LoadVideoFromStream ? CreateTempFileFromZipEntry(assetMemoryStream.Value, assetPath) : CreateTempFileFromZipEntry(assetPath);
                         LoadedObject = assetImporter.ImportVideoFileUrl(filePath);
                         break;
                     case AssetTypes.Avatar:
@@ -125,7 +125,7 @@ namespace WorldBuilder.AssetManagment
         
         private string CreateTempFileFromZipEntry(string zipEntryName)
         {
-            string filePath = m_LocalAssetPath.Replace(".wbb", "_" + zipEntryName);
+            string filePath = m_LocalAssetPath.Replace("." + AssetFileHelper.FILE_ENDING, "_" + zipEntryName);
             EnsureInsideDirectory(Path.GetDirectoryName(m_LocalAssetPath), filePath, zipEntryName);
             
             if (!File.Exists(filePath))

@@ -5,7 +5,7 @@ namespace WorldBuilder.Hopper
 {
     public interface IHopperReference
     {
-        void ChangeLocation(string VrmlFilePath);
+        void ChangeLocation(string vrmlFilePath);
 
         void ShowInfoPopup(string title, string message, params (string label, Action action)[] buttons);
         void ShowWarningPopup(string title, string message, params (string label, Action action)[] buttons);

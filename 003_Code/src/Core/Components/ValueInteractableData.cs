@@ -41,7 +41,6 @@ namespace WorldBuilder.Core.Components
         protected const string HANDLE_GAME_OBJECT_NAME = "Handle";
 
         private const int TOOLS_LAYER = 28;
-        private const int DEFAULT_LAYER = 0;
         
         [JsonIgnore]
         protected MeshFilter m_MeshFilter;
@@ -114,8 +113,8 @@ namespace WorldBuilder.Core.Components
         public override List<string> GetAssetReferences()
         {
             List<string> refs = new List<string>();
-            Guid gtmp;
-            if (!String.IsNullOrEmpty(m_ModelAssetGuid) && System.Guid.TryParse(m_ModelAssetGuid, out gtmp) && gtmp != Guid.Empty)
+            Guid modelAssetGuid;
+            if (!String.IsNullOrEmpty(m_ModelAssetGuid) && System.Guid.TryParse(m_ModelAssetGuid, out modelAssetGuid) && modelAssetGuid != Guid.Empty)
             {
                 refs.Add(m_ModelAssetGuid);
             }
@@ -160,11 +159,11 @@ namespace WorldBuilder.Core.Components
         {
             if (id == Guid.Empty)
             {
-                Guid gtmp;
+                Guid objectGuid;
                 //Need to update Handle before setting the GUID string to empty
-                if (Guid.TryParse(m_ObjectGuid, out gtmp))
+                if (Guid.TryParse(m_ObjectGuid, out objectGuid))
                 {
-                    ObjectIdentifierData objectInLocation = ObjectManager.Instance.GetObjectIdentifierData(gtmp);
+                    ObjectIdentifierData objectInLocation = ObjectManager.Instance.GetObjectIdentifierData(objectGuid);
                     if (objectInLocation != null)
                     {
                         DisconnectLocationObjectHandle(objectInLocation);
@@ -313,8 +312,8 @@ namespace WorldBuilder.Core.Components
                 return "Tried to set non-default-layer object as a handle for a value interactable. This is not allowed.";
             }
 
-            Guid tmpParent;
-            if (Guid.TryParse(objectInLocation.ParentGuidAsString, out tmpParent) && tmpParent != Guid.Empty)
+            Guid parentGuid;
+            if (Guid.TryParse(objectInLocation.ParentGuidAsString, out parentGuid) && parentGuid != Guid.Empty)
             {
                 return "Tried to set a child object as a handle for a value interactable. This is not allowed.";
             }
@@ -551,8 +550,8 @@ namespace WorldBuilder.Core.Components
         //This coroutine will retry until the object is not null
         protected IEnumerator SetObjectCoroutine()
         {
-            Guid gtmp;
-            if(!Guid.TryParse(m_ObjectGuid, out gtmp) || gtmp == Guid.Empty)
+            Guid objectGuid;
+            if(!Guid.TryParse(m_ObjectGuid, out objectGuid) || objectGuid == Guid.Empty)
             {
                 yield break;
             }

@@ -41,10 +41,10 @@ namespace WorldBuilder.Core.Components
         public abstract void AfterDeserialization();
 
         protected T AddOrGetComponent<T>() where T : Component {
-            if(!gameObject.TryGetComponent(out T tComponent)) {
+            if(!gameObject.TryGetComponent(out T component)) {
                 return gameObject.AddComponent<T>();
             }
-            return tComponent;
+            return component;
         }
 
         protected T GetObjectFromAssetGuid<T>(string assetGuid) where T : class {

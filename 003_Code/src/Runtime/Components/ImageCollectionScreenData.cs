@@ -216,9 +216,9 @@ namespace WorldBuilder.Core.Components
             if (m_TextureFrames == null || (m_Index < 0 || m_Index >= m_TextureFrames.Count))
                 return;
 
-            var textureFrames = m_TextureFrames[m_Index];
+            var textureFrame = m_TextureFrames[m_Index];
 
-            if (textureFrames == null)
+            if (textureFrame == null)
                 return;
 
             float oldContentRatio = m_ContentRatio;
@@ -227,7 +227,7 @@ namespace WorldBuilder.Core.Components
             if (oldContentRatio != m_ContentRatio)
                 AdjustSize();
 
-            m_MeshRenderer.material.mainTexture = textureFrames.Texture;
+            m_MeshRenderer.material.mainTexture = textureFrame.Texture;
             m_MeshRenderer.material.mainTexture.wrapMode = TextureWrapMode.Clamp;
         }
 

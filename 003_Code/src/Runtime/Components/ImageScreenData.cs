@@ -70,8 +70,8 @@ namespace WorldBuilder.Core.Components
             MaterialHelper.SetSurfaceType(mat, MaterialHelper.SurfaceType.Transparent);
             m_MeshRenderer.material = mat;
 
-            int surfaceOrientationID = Shader.PropertyToID("_Cull");
-            m_MeshRenderer.material.SetFloat(surfaceOrientationID, 0);
+            int cullPropertyId = Shader.PropertyToID("_Cull");
+            m_MeshRenderer.material.SetFloat(cullPropertyId, 0);
 
             ChangeHasShadow(m_HasShadow);
             GenerateMesh(m_Width, m_Height, m_IsDoubleSided, m_ScreenType, null);

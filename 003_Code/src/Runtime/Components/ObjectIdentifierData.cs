@@ -102,18 +102,16 @@ namespace WorldBuilder.Core.Components
                 m_ExposedChildPaths = new List<List<int>>();
             }
 
-            int i = 0;
             for (int j = 0; j < m_ExposedChildPaths.Count; j++)
             {
                 List<int> childPath = m_ExposedChildPaths[j];
-                string guid = m_ExposedChildGuids[i];
+                string guid = m_ExposedChildGuids[j];
                 bool isVisible = true;
                 if (m_ExposedChildrenVisibilities != null && m_ExposedChildrenVisibilities.Count > j)
                 {
                     isVisible = m_ExposedChildrenVisibilities[j];
                 }
                 AddDataComponentsToExposedChild(childPath, guid, isVisible);
-                i++;
             }
         }
 
@@ -150,7 +148,7 @@ namespace WorldBuilder.Core.Components
 
         public bool ContainsChildPath(List<int> childPath)
         {
-            List<List<int>> paths = new List<List<int>>(m_ExposedChildPaths.FindAll(x => childPath.Count == x.Count));
+            List<List<int>> paths = m_ExposedChildPaths.FindAll(x => childPath.Count == x.Count);
 
             for(int i= 0; i < childPath.Count; i++) 
             {

@@ -45,7 +45,7 @@ namespace WorldBuilder.Misc
                 return false;
 
             //check for any restricted or unsupported values
-            string pattern = $@"^(CON|PRN|AUX|NUL|COM[1-9]|LPT[1-9])$";
+            string pattern = @"^(CON|PRN|AUX|NUL|COM[1-9]|LPT[1-9])$";
             if (Regex.IsMatch(folderName, pattern, RegexOptions.IgnoreCase))
                 return false;
 

@@ -42,12 +42,12 @@ namespace WorldBuilder.UI
             }
 
             //query for the relevant sub-elements
-            m_Content = m_Window.Q<VisualElement>("content");
+            m_Content = m_Window.Q<VisualElement>(UIWindowElementNames.CONTENT);
             if (m_Content == null)
                 m_Content = m_Window;
 
-            m_Header = m_Window.Q<VisualElement>("header");
-            m_Footer = m_Window.Q<VisualElement>("footer");
+            m_Header = m_Window.Q<VisualElement>(UIWindowElementNames.HEADER);
+            m_Footer = m_Window.Q<VisualElement>(UIWindowElementNames.FOOTER);
         }
 
         public virtual void Open()
@@ -57,7 +57,7 @@ namespace WorldBuilder.UI
             m_IsOpen = true;
         }
 
-        public virtual void Close(string transition = "bottom-side-transition")
+        public virtual void Close(string transition = UIWindowTransitions.BottomSideTransition)
         {
             m_Window.RemoveFromClassList(m_LastTransition);
             m_Window.AddToClassList(transition);

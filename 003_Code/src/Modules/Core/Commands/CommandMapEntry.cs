@@ -20,10 +20,10 @@ namespace WorldBuilder.Core.Commands
         public string Modifier2 => m_Modifier2;
         public string VoiceCommand => m_VoiceCommand;
 
-        public CommandMapEntry(Type commandType, string nameLocationKey, string descriptionLocalizationKey, string mainKey, string modifier1 = null, string modifier2 = null, string voiceCommand = null)
+        public CommandMapEntry(Type commandType, string nameLocalizationKey, string descriptionLocalizationKey, string mainKey, string modifier1 = null, string modifier2 = null, string voiceCommand = null)
         {
             m_CommandType = commandType;
-            m_NameLocalizationKey = nameLocationKey;
+            m_NameLocalizationKey = nameLocalizationKey;
             m_DescriptionLocalizationKey = descriptionLocalizationKey;
             m_MainKey = mainKey;
             m_Modifier1 = modifier1;

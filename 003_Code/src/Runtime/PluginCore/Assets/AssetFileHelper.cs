@@ -77,10 +77,10 @@ namespace WorldBuilder.AssetManagment
 
             using (var zipArchive = ZipFile.Open(path, ZipArchiveMode.Create))
             {
-                var file = zipArchive.CreateEntry(name);
+                var entry = zipArchive.CreateEntry(name);
 
                 using (var ms = new MemoryStream(data))
-                using (var stream = file.Open())
+                using (var stream = entry.Open())
                 {
                     ms.CopyTo(stream);
                 }

@@ -28,8 +28,6 @@ namespace WorldBuilder.Core.Components
         #endregion
 
         #region Private Fields
-        private const int k_InteractiveLayer = 28;
-        private const int k_TeleportInteractionLayer = 31;
 
         [JsonProperty("AssetGuid")]
         private string m_AssetGuid = "";
@@ -224,8 +222,8 @@ namespace WorldBuilder.Core.Components
                     }
                     
                     var grabInteractable = AddOrGetComponent<XRGrabInteractable>();
-                    gameObject.layer = k_InteractiveLayer;
-                    grabInteractable.interactionLayers = 1 << k_InteractiveLayer;
+                    gameObject.layer = INTERACTABLE_LAYER;
+                    grabInteractable.interactionLayers = 1 << INTERACTABLE_LAYER;
                     grabInteractable.useDynamicAttach = true;
                     grabInteractable.matchAttachPosition = true;
                     grabInteractable.matchAttachRotation = true;
@@ -233,7 +231,7 @@ namespace WorldBuilder.Core.Components
                     grabInteractable.reinitializeDynamicAttachEverySingleGrab = true;
                     var childCount = transform.childCount;
                     for (var i = 0; i < childCount; i++)
-                        transform.GetChild(i).gameObject.layer = k_InteractiveLayer;
+                        transform.GetChild(i).gameObject.layer = INTERACTABLE_LAYER;
                     grabInteractable.selectEntered.AddListener(evt => OnSelectEntered());
                     grabInteractable.selectExited.AddListener(evt => OnSelectExited());
                 }
@@ -241,7 +239,7 @@ namespace WorldBuilder.Core.Components
                 {
                     var teleportationArea = AddOrGetComponent<TeleportationArea>();
                     teleportationArea.teleportationProvider = FindFirstObjectByType<TeleportationProvider>();
-                    teleportationArea.interactionLayers = 1 << k_TeleportInteractionLayer;
+                    teleportationArea.interactionLayers = 1 << TELEPORT_LAYER;
                     teleportationArea.matchDirectionalInput = true;
                 }
             }
@@ -370,9 +368,9 @@ namespace WorldBuilder.Core.Components
                 {
                     var fractionOfFlyback = Time.deltaTime / m_FlyBackTime;
                     var movementDirection = flyDirection * fractionOfFlyback;
-                    var rotationDirection = rotateDirection * fractionOfFlyback;
+                    var rotationStep = rotateDirection * fractionOfFlyback;
                     transform.position -= movementDirection;
-                    transform.eulerAngles -= rotationDirection;
+                    transform.eulerAngles -= rotationStep;
                 }
                 yield return null;
             }

@@ -118,13 +118,13 @@ namespace WorldBuilder.Core.Components
             ScaleCollider(m_Width, m_Height);
         }
 
-        public void SetData(float height, float width, bool isDoubleSided, ScreenTypes screenTypes, bool hasShadows)
+        public void SetData(float height, float width, bool isDoubleSided, ScreenTypes screenType, bool hasShadow)
         {
             m_Height = height;
             m_Width = width;
             m_IsDoubleSided = isDoubleSided;
-            m_ScreenType = screenTypes;
-            m_HasShadow = hasShadows;
+            m_ScreenType = screenType;
+            m_HasShadow = hasShadow;
         }
 
         public virtual void ChangeHeight(float height, bool ignoreScreenType = false)
@@ -262,8 +262,8 @@ namespace WorldBuilder.Core.Components
 
                 // Components required for drag n drop
                 XRGrabInteractable interactable = AddOrGetComponent<XRGrabInteractable>();
-                gameObject.layer = 28;
-                interactable.interactionLayers = 268435456;
+                gameObject.layer = INTERACTABLE_LAYER;
+                interactable.interactionLayers = 1 << INTERACTABLE_LAYER;
                 interactable.useDynamicAttach = true;
                 interactable.matchAttachPosition = true;
                 interactable.matchAttachRotation = true;
@@ -273,14 +273,14 @@ namespace WorldBuilder.Core.Components
                 interactable.selectExited.AddListener(evt => OnSelectExited());
                 int childCount = transform.childCount;
                 for (int i = 0; i < childCount; i++)
-                    transform.GetChild(i).gameObject.layer = 28;
+                    transform.GetChild(i).gameObject.layer = INTERACTABLE_LAYER;
             }
             // Add teleport area
             else if (m_ScreenDataType == ScreenDataTypes.SolidAndTeleport)
             {
                 TeleportationArea teleportArea = AddOrGetComponent<TeleportationArea>();
                 teleportArea.teleportationProvider = GameObject.FindFirstObjectByType<TeleportationProvider>();
-                teleportArea.interactionLayers = int.MinValue;
+                teleportArea.interactionLayers = 1 << TELEPORT_LAYER;
                 teleportArea.matchDirectionalInput = true;
             }
         }
@@ -431,10 +431,10 @@ namespace WorldBuilder.Core.Components
             // Wait for TransformData to be deserialized
             while (gameObject.GetComponent<TransformData>() == null) yield return null;
 
-            TransformData ct = gameObject.GetComponent<TransformData>();
-            m_OriginalPosition = ct.WorldPosition;
-            m_OriginalRotation = ct.Rotation;
-            m_OriginalScale = ct.Scale;
+            TransformData transformData = gameObject.GetComponent<TransformData>();
+            m_OriginalPosition = transformData.WorldPosition;
+            m_OriginalRotation = transformData.Rotation;
+            m_OriginalScale = transformData.Scale;
         }
 
         protected void GenerateMesh(float width, float height, bool isDoubleSided, ScreenTypes screenType, MeshFilter meshFilter = null)

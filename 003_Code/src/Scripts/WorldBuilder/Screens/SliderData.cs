@@ -43,7 +43,7 @@ namespace WorldBuilder.Core.Components
             m_XRSlider = AddOrGetComponent<XRSlider>();
             m_XRSlider.SetPositionRange(m_MinPosition, m_MaxPosition);
             m_XRSlider.value = m_Value;
-            m_XRSlider.interactionLayers = 268435456;
+            m_XRSlider.interactionLayers = 1 << INTERACTABLE_LAYER;
 
             SetModel();
         }

@@ -82,9 +82,9 @@ namespace WorldBuilder.AssetManagment
             }
             else
             {
-                foreach (string m_AssetFilePath in m_AssetFilePaths)
+                foreach (string assetFilePath in m_AssetFilePaths)
                 {
-                    string extension = Path.GetExtension(m_AssetFilePath).ToLower();
+                    string extension = Path.GetExtension(assetFilePath).ToLower();
                     if (AssetTypeUtilities.GetAssetTypeByFileEnding(extension) != AssetTypes.Image)
                     {
                         Debug.LogError("All Files selected for import must be image files. One has the wrong file ending " + extension);

@@ -920,7 +920,7 @@ namespace WorldBuilder.Core.Components
 			SetCollider(rendererModel);
 
 			m_ModelTop = model;
-			AlignModelWithColliderToReference(((MeshCollider)m_Collider), m_ModelTop, m_Base);
+			AlignModelWithColliderToReference((MeshCollider)m_Collider, m_ModelTop, m_Base);
 			if (m_ModelBottom != null)
 				m_ModelBottom.gameObject.SetActive(true);
 
@@ -1086,7 +1086,7 @@ namespace WorldBuilder.Core.Components
 				Destroy(child.gameObject);
 
 			gameObject.name = PARENT_GAME_OBJECT_NAME;
-			gameObject.layer = 28;
+			gameObject.layer = INTERACTABLE_LAYER;
 			
 			GameObject button = new GameObject();
 			button.name = BUTTON_GAME_OBJECT_NAME;
@@ -1094,7 +1094,7 @@ namespace WorldBuilder.Core.Components
 			button.transform.localPosition = Vector3.zero;
 			button.transform.localRotation = Quaternion.identity;
 			button.transform.localScale = m_ButtonDimensions;
-			button.layer = 28;
+			button.layer = INTERACTABLE_LAYER;
 			m_Button = button.transform;
 			SetBoxCollider(button);
 			Rigidbody rb = button.AddComponent<Rigidbody>();
@@ -1109,7 +1109,7 @@ namespace WorldBuilder.Core.Components
 			buttonBase.transform.localPosition = Vector3.zero;
 			buttonBase.transform.localRotation = Quaternion.identity;
 			buttonBase.transform.localScale = Vector3.one;
-			buttonBase.layer = 28;
+			buttonBase.layer = INTERACTABLE_LAYER;
 			m_Base = buttonBase.transform;
 
 			GameObject foreground = new GameObject();
@@ -1118,7 +1118,7 @@ namespace WorldBuilder.Core.Components
 			foreground.transform.localPosition = Vector3.zero;
 			foreground.transform.localRotation = Quaternion.identity;
 			foreground.transform.localScale = Vector3.one;
-			foreground.layer = 28;
+			foreground.layer = INTERACTABLE_LAYER;
 			m_Foreground = foreground.transform;
 
 			ChangePadding(m_Padding);
@@ -1129,7 +1129,7 @@ namespace WorldBuilder.Core.Components
 			background.transform.localPosition = Vector3.zero;
 			background.transform.localRotation = Quaternion.identity;
 			background.transform.localScale = Vector3.one;
-			background.layer = 28;
+			background.layer = INTERACTABLE_LAYER;
 			m_Background = background.transform;
 
 			GameObject icon = new GameObject();
@@ -1138,7 +1138,7 @@ namespace WorldBuilder.Core.Components
 			icon.transform.localPosition = Vector3.zero;
 			icon.transform.localRotation = Quaternion.identity;
 			icon.transform.localScale = Vector3.one;
-			icon.layer = 28;
+			icon.layer = INTERACTABLE_LAYER;
 			
 			GameObject text = new GameObject();
 			text.name = TEXT_GAME_OBJECT_NAME;
@@ -1146,7 +1146,7 @@ namespace WorldBuilder.Core.Components
 			text.transform.localPosition = Vector3.zero;
 			text.transform.localRotation = Quaternion.identity;
 			text.transform.localScale = Vector3.one;
-			text.layer = 28;
+			text.layer = INTERACTABLE_LAYER;
 			
 			m_IconSpriteRenderer = icon.AddComponent<SpriteRenderer>();
 			m_IconSpriteRenderer.sortingLayerName = FOREGROUND_SORTING_LAYER_NAME;
@@ -1176,7 +1176,7 @@ namespace WorldBuilder.Core.Components
 			buttonBottom.transform.localScale = Vector3.one;
 			buttonBottom.transform.localPosition = Vector3.zero + Vector3.forward;
 			buttonBottom.transform.localRotation = Quaternion.identity;
-			buttonBottom.layer = 0;
+			buttonBottom.layer = DEFAULT_LAYER;
 			m_Bottom = buttonBottom.transform;
 
 			m_ButtonPhysics = button.AddComponent<ButtonPhysics>();
@@ -1197,7 +1197,7 @@ namespace WorldBuilder.Core.Components
 			bottomRenderer.transform.parent = buttonBottom.transform;
 			bottomRenderer.transform.localPosition = Vector3.zero;
 			bottomRenderer.transform.localRotation = Quaternion.identity;
-			bottomRenderer.layer = 0;
+			bottomRenderer.layer = DEFAULT_LAYER;
 			m_BottomRenderer = bottomRenderer.transform;
 			ChangeBorderWidth(m_BorderWidth);
 
@@ -1213,7 +1213,7 @@ namespace WorldBuilder.Core.Components
 			modelTop.transform.localPosition = Vector3.zero;
 			modelTop.transform.localRotation = Quaternion.identity;
 			modelTop.transform.localScale = Vector3.one;
-			modelTop.layer = 28;
+			modelTop.layer = INTERACTABLE_LAYER;
 			m_ModelTop = modelTop.transform;
 			m_ModelTop.gameObject.SetActive(false);
 
@@ -1223,7 +1223,7 @@ namespace WorldBuilder.Core.Components
 			modelBottom.transform.localPosition = Vector3.zero;
 			modelBottom.transform.localRotation = Quaternion.identity;
 			modelBottom.transform.localScale = Vector3.one;
-			modelBottom.layer = 0;
+			modelBottom.layer = DEFAULT_LAYER;
 			m_ModelBottom = modelBottom.transform;
 			m_ModelBottom.gameObject.SetActive(false);
 
@@ -1238,7 +1238,7 @@ namespace WorldBuilder.Core.Components
 			gizmoMaterial.color = new Color(m_ClickedColor.r, m_ClickedColor.g, m_ClickedColor.b, 0.2f);
 			MaterialHelper.SetSurfaceType(gizmoMaterial, MaterialHelper.SurfaceType.Transparent);
 			dimensionsGizmo.GetComponent<Renderer>().material = gizmoMaterial;
-			dimensionsGizmo.layer = 10;
+			dimensionsGizmo.layer = GIZMO_LAYER;
 			Destroy(dimensionsGizmo.GetComponent<Collider>());
 			m_DimensionsGizmo = dimensionsGizmo.transform;
 			ShowDimensionsGizmo(true);
@@ -1555,7 +1555,7 @@ namespace WorldBuilder.Core.Components
 			BoxCollider bc = go.AddComponent<BoxCollider>();
 			bc.size = new Vector3(STANDARD_WIDTH, STANDARD_HEIGHT, 3);
 			bc.center = new Vector3(0, 0, 0.5f);
-			go.layer = 28;
+			go.layer = INTERACTABLE_LAYER;
 			m_Collider = bc;
 			m_Collider.isTrigger = true;
 		}

@@ -35,12 +35,12 @@ namespace WorldBuilder.AssetManagment
                     if (string.IsNullOrEmpty(entry.Name))
                         continue; // a folder
 
-                    using (Stream eS = entry.Open())
+                    using (Stream entryStream = entry.Open())
                     {
-                        MemoryStream mS = new MemoryStream();
-                        eS.CopyTo(mS);
-                        mS.Position = 0;
-                        fileStreams.Add(fileStreams.ContainsKey(entry.Name) ? entry.FullName : entry.Name, mS);
+                        MemoryStream memoryStream = new MemoryStream();
+                        entryStream.CopyTo(memoryStream);
+                        memoryStream.Position = 0;
+                        fileStreams.Add(fileStreams.ContainsKey(entry.Name) ? entry.FullName : entry.Name, memoryStream);
                     }
                 }
                 

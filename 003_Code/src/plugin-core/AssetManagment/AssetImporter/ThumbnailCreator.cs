@@ -134,7 +134,7 @@ namespace WorldBuilder.AssetManagment
         public static Thumbnail GenerateThumbnailFromSkyboxTexture(Texture2D texture)
         {
             // Calclulate ratio
-            float rationAWidthToHeight = (float)texture.width / (float)texture.height;
+            float ratioWidthToHeight = (float)texture.width / (float)texture.height;
 
             int startIndexWidth = 0;
             int endIndexWidth = 0;
@@ -142,28 +142,28 @@ namespace WorldBuilder.AssetManagment
             int endIndexHeight = 0;
 
             // Calcualte where to crop texture
-            if (rationAWidthToHeight >= 5.99f) // six view texture
+            if (ratioWidthToHeight >= 5.99f) // six view texture
             {
                 startIndexWidth = (texture.width / 6) * 4;
                 endIndexWidth = (texture.width / 6) * 5 - 1;
                 startIndexHeight = 0;
                 endIndexHeight = texture.height - 1;
             }
-            else if (1.3233334f <= rationAWidthToHeight && rationAWidthToHeight < 5.99f) // cross texture
+            else if (1.3233334f <= ratioWidthToHeight && ratioWidthToHeight < 5.99f) // cross texture
             {
                 startIndexWidth = texture.width / 4;
                 endIndexWidth = (texture.width / 4) * 2 - 1;
                 startIndexHeight = texture.height / 3;
                 endIndexHeight = (texture.height / 3) * 2 - 1;
             }
-            else if (0.74f <= rationAWidthToHeight && rationAWidthToHeight < 1.3233334f) // vertical cross texture
+            else if (0.74f <= ratioWidthToHeight && ratioWidthToHeight < 1.3233334f) // vertical cross texture
             {
                 startIndexWidth = texture.width / 3;
                 endIndexWidth = (texture.width / 3) * 2 - 1;
                 startIndexHeight = texture.height / 4;
                 endIndexHeight = (texture.height / 4) * 2 - 1;
             }
-            else if (0.15666667f <= rationAWidthToHeight && rationAWidthToHeight < 0.74f) // horizontal lat long texture
+            else if (0.15666667f <= ratioWidthToHeight && ratioWidthToHeight < 0.74f) // horizontal lat long texture
             {
                 startIndexWidth = 0;
                 endIndexWidth = texture.width - 1;
@@ -171,10 +171,10 @@ namespace WorldBuilder.AssetManagment
                 endIndexHeight = (texture.height / 6) * 5 - 1;
             }
 
-            Texture2D cropedTexture = ExtractSectionOfTexture(texture,startIndexHeight,endIndexHeight,startIndexWidth,endIndexWidth);
-            if (cropedTexture != null)
+            Texture2D croppedTexture = ExtractSectionOfTexture(texture,startIndexHeight,endIndexHeight,startIndexWidth,endIndexWidth);
+            if (croppedTexture != null)
             {
-                return new Thumbnail(Thumbnail.ThumbnailType.Texture, cropedTexture);
+                return new Thumbnail(Thumbnail.ThumbnailType.Texture, croppedTexture);
             }
 
             Debug.LogWarning("Couldn't create thumbnail from sky box texture");
@@ -318,13 +318,13 @@ namespace WorldBuilder.AssetManagment
             float incX = (1.0f / scale);
             float incY = (1.0f / scale);
 
-            for (int px = 0; px < newHeight; px++)
+            for (int y = 0; y < newHeight; y++)
             {
-                for (int py = 0; py < newWidth; py++)
+                for (int x = 0; x < newWidth; x++)
                 {
-                    float pxc = py * incX;
-                    float pyc = px * incY;
-                    resizedTexturePixels[px * newWidth + py] = originalTexture.GetPixelBilinear(pxc /(float)originalWidth, pyc /(float)originalHeight);
+                    float sourceX = x * incX;
+                    float sourceY = y * incY;
+                    resizedTexturePixels[y * newWidth + x] = originalTexture.GetPixelBilinear(sourceX /(float)originalWidth, sourceY /(float)originalHeight);
                 }
             }
 

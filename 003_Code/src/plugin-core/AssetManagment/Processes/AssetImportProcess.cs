@@ -60,29 +60,29 @@ namespace WorldBuilder.AssetManagment.Processes
 				startInfo.CreateNoWindow = true;
 				startInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-				var convertionProcess = new System.Diagnostics.Process();
-				convertionProcess.StartInfo = startInfo;
+				var conversionProcess = new System.Diagnostics.Process();
+				conversionProcess.StartInfo = startInfo;
 
                 var directory = Path.GetDirectoryName(appPath);
                 var outputFilePath = Path.Combine(directory, "process_output.txt");
                 System.Threading.Tasks.Task<string> outputReading = null;
                 System.Threading.Tasks.Task<string> errorReading = null;
-                convertionProcess.Exited += (obj, event_args) =>
+                conversionProcess.Exited += (obj, event_args) =>
                 {
                     var output = outputReading.Result;
                     File.WriteAllText(outputFilePath, output);
                     File.AppendAllText(outputFilePath, errorReading.Result);
-                    convertionProcess.Dispose();
+                    conversionProcess.Dispose();
                     UnityEngine.Debug.Log(output);
                     m_IsCLConversionRunning = false;
                 };
 
                 m_IsCLConversionRunning = true;
-				convertionProcess.Start();
+				conversionProcess.Start();
                 // Both pipes are read while the converter runs, so that it never waits on a full pipe; its exit is watched once they are.
-                outputReading = convertionProcess.StandardOutput.ReadToEndAsync();
-                errorReading = convertionProcess.StandardError.ReadToEndAsync();
-                convertionProcess.EnableRaisingEvents = true;
+                outputReading = conversionProcess.StandardOutput.ReadToEndAsync();
+                errorReading = conversionProcess.StandardError.ReadToEndAsync();
+                conversionProcess.EnableRaisingEvents = true;
 			}
 			catch (Exception e)
 			{

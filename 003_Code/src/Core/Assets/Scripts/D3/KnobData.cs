@@ -68,7 +68,7 @@ public class KnobData : ValueInteractableData
         m_XRKnob = this.AddOrGetComponent<XRKnob>();
         m_XRKnob.SetRotationRange(m_MinAngle, m_MaxAngle);
         m_XRKnob.value = m_Value;
-        m_XRKnob.interactionLayers = 1 << 28;
+        m_XRKnob.interactionLayers = 1 << INTERACTABLE_LAYER;
 
         // Default UI Colors
         m_DefaultModelColor = Color.red;
@@ -175,10 +175,10 @@ public class KnobData : ValueInteractableData
     /// <param name="objectGuid">Guid of target object.</param>
     protected override string TrySetLocationObjectAsHandle(string objectGuid, bool setPosToObjectPos = false)
     {
-        string echo = base.TrySetLocationObjectAsHandle(objectGuid, setPosToObjectPos);
+        string errorMessage = base.TrySetLocationObjectAsHandle(objectGuid, setPosToObjectPos);
         m_XRKnob.SetHandle(m_Handle);
         m_XRKnob.value = m_Value;
-        return echo;
+        return errorMessage;
     }
 
     /// <summary>
@@ -198,21 +198,21 @@ public class KnobData : ValueInteractableData
     {
         Mesh mesh = new Mesh();
 
-        var knonbMesh = GenerateCubeMesh(0.25f, 0.1f, 0.25f);
+        var knobMesh = GenerateCubeMesh(0.25f, 0.1f, 0.25f);
         var handleMesh = GenerateCubeMesh(0.1f, 0.1f, 0.1f);
 
         var combinedVertices = new List<Vector3>();
         var combinedNormals = new List<Vector3>();
         var combinedTriangles = new List<int>();
 
-        var triangles = knonbMesh.GetIndices(0);
+        var triangles = knobMesh.GetIndices(0);
 
-        // Add meshA data
-        combinedVertices.AddRange(knonbMesh.vertices);
-        combinedNormals.AddRange(knonbMesh.normals);
+        // Add knob mesh data
+        combinedVertices.AddRange(knobMesh.vertices);
+        combinedNormals.AddRange(knobMesh.normals);
         combinedTriangles.AddRange(triangles);
 
-        // Add meshB data with vertex offset
+        // Add handle mesh data with vertex offset
         for(int i = 0; i < handleMesh.vertices.Length; i++)
         {
             var v = handleMesh.vertices[i];
@@ -224,9 +224,7 @@ public class KnobData : ValueInteractableData
 
         foreach(int triIndex in handleMesh.GetIndices(0))
         {
-            int newIndex = triIndex;
-            newIndex += 24;
-            combinedTriangles.Add(newIndex);
+            combinedTriangles.Add(triIndex + 24);
         }
 
         mesh.vertices = combinedVertices.ToArray();

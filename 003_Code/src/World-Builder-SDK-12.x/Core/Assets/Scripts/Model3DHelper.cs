@@ -42,11 +42,11 @@ public static class Model3DHelper
     /// <param name="parent">Where in the objects to look for meshes.</param>
     static void AddMeshColliders(Transform parent)
     {
-        var children = parent.GetComponentsInChildren<MeshFilter>();
-        foreach(var child in children)
+        var meshFilters = parent.GetComponentsInChildren<MeshFilter>();
+        foreach(var meshFilter in meshFilters)
         {
-            var mesh = child.gameObject.AddComponent<MeshCollider>();
-            mesh.sharedMesh = child.sharedMesh;
+            var meshCollider = meshFilter.gameObject.AddComponent<MeshCollider>();
+            meshCollider.sharedMesh = meshFilter.sharedMesh;
         }
     }
     

@@ -337,7 +337,7 @@ namespace WorldBuilder.Core.Components
 
         private void GenerateBorderMesh(float width, float height, float borderWidth)
         {
-            float BORDER_WIDTH = borderWidth / 100;
+            float borderThickness = borderWidth / 100;
             Mesh borderMesh = new Mesh();
 
             Vector3[] vertices = new Vector3[]
@@ -347,10 +347,10 @@ namespace WorldBuilder.Core.Components
                 new Vector3(width,height,0),
                 new Vector3(0,height,0),
 
-                new Vector3(BORDER_WIDTH,BORDER_WIDTH,0),
-                new Vector3(width - BORDER_WIDTH,BORDER_WIDTH,0),
-                new Vector3(width - BORDER_WIDTH, height - BORDER_WIDTH,0),
-                new Vector3(BORDER_WIDTH, height - BORDER_WIDTH, 0),
+                new Vector3(borderThickness,borderThickness,0),
+                new Vector3(width - borderThickness,borderThickness,0),
+                new Vector3(width - borderThickness, height - borderThickness,0),
+                new Vector3(borderThickness, height - borderThickness, 0),
             };
 
             borderMesh.vertices = vertices;

@@ -112,7 +112,7 @@ namespace WorldBuilder.Core.Components
 
 			ObjectIdentifierData objectIdentifierData = other.GetComponentInParent<ObjectIdentifierData>();
 
-			if (objectIdentifierData != null || other.gameObject.layer == 26 || other.gameObject.layer == 30)
+			if (objectIdentifierData != null || other.gameObject.layer == 26 || other.gameObject.layer == PLAYER_LAYER)
 				m_ObjectSignalConnector.SetObject(objectIdentifierData);
 		}
 

@@ -173,8 +173,7 @@ namespace WorldBuilder.Signals
 
             foreach (var id in m_IncomingSignalGuids)
             {
-                var g = Guid.TryParse(id, out var guid);
-                if (g && SignalsManager.Instance.GetValueByGuid(guid) != null)
+                if (Guid.TryParse(id, out var guid) && SignalsManager.Instance.GetValueByGuid(guid) != null)
                 {
                     return true;
                 }
@@ -191,8 +190,7 @@ namespace WorldBuilder.Signals
 
             foreach (var id in m_OutgoingSignalGuids)
             {
-                var g = Guid.TryParse(id, out var guid);
-                if (g && SignalsManager.Instance.GetValueByGuid(guid) != null)
+                if (Guid.TryParse(id, out var guid) && SignalsManager.Instance.GetValueByGuid(guid) != null)
                 {
                     return true;
                 }
