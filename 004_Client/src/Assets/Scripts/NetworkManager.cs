@@ -267,7 +267,7 @@ namespace Daltavio.VRWeb.MultiUser
                 yield break;
             }
             
-            var host = split[1].Substring(2); // :// sonrası
+            var host = split[1].Substring(2); // Remove "//" from host
             var port = int.Parse(split[2]);
             
             m_TcpClient = new TcpClient();
@@ -580,14 +580,14 @@ namespace Daltavio.VRWeb.MultiUser
                 return;
             }
             
-            var transform = new UserTransform();
-            transform.Position = Daltavio.VRWeb.NetworkMessages.Vector3.FromUnityVector(avatarState.Position);
-            transform.Rotation = Daltavio.VRWeb.NetworkMessages.Quaternion.FromUnityQuaternion(avatarState.Rotation);
+            var userTransform = new UserTransform();
+            userTransform.Position = Daltavio.VRWeb.NetworkMessages.Vector3.FromUnityVector(avatarState.Position);
+            userTransform.Rotation = Daltavio.VRWeb.NetworkMessages.Quaternion.FromUnityQuaternion(avatarState.Rotation);
 
             var userNonVrUpdateMessage = new UserNonVrUpdateMessage()
             {
                 Guid = m_UserId,
-                Transform = transform,
+                Transform = userTransform,
                 AnimationInfoQueue = new List<AnimationInformation>(avatarState.AnimationInformations)
             };
             

@@ -143,9 +143,9 @@ namespace Daltavio.VRWeb.MultiUser
                     return;
                 }
 
-                var methodDetailsMessage = new BinaryMessage<RuntimeServerRequestResponse>(MessageType.RuntimeServerRequestResponse, new RuntimeServerRequestResponse());
-                methodDetailsMessage.Deserialize(m_ReceiveBuffer, ref index);
-                string serverUrl = methodDetailsMessage.MessagePayload.Url;
+                var responseMessage = new BinaryMessage<RuntimeServerRequestResponse>(MessageType.RuntimeServerRequestResponse, new RuntimeServerRequestResponse());
+                responseMessage.Deserialize(m_ReceiveBuffer, ref index);
+                string serverUrl = responseMessage.MessagePayload.Url;
                 DisconnectFromEntranceServer();
                 ConnectToRuntimeServer(serverUrl, m_AvatarLink, m_AvatarModel);
             }
